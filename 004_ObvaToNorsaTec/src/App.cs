@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System;
 using ObvaTo.NorsaTec.Helpers;
-using ObvaTo.NorsaTec.Helpers.LocalSettings;
 using System.Net.Http;
 using Xamarin.Essentials;
 

@@ -11,14 +11,9 @@ using Xamarin.Forms.Xaml;
 
 namespace ObvaTo.NorsaTec
 {
-    [XamlFilePath("App.xaml")]
     public partial class App : Application
     {
         public const string SbpCustomUrlScheme = "bank100000000198";
-
-        public static int ApiVersion_iOS;
-        public static int ApiVersion_Android;
-        public static Uri AppLinkUri;
 
         public OnBackLoginPressedEvent OnBackLoginPressed { get; set; }
         public OnIsPushEnabledEvent OnIsPushEnabled { get; set; }

@@ -101,8 +101,8 @@ namespace ObvaTo.NorsaTec
                 viewpr.SetBinding(IsEnabledProperty, new Binding("IsEditable"));
             }
 
-            else if (_opvm.Type == DeclarationPropertiesTypes.Money ||
-                     _opvm.Type == DeclarationPropertiesTypes.Number)
+            else if (_opvm.Type == DeclarationPropertiesTypes.Decimal ||
+                     _opvm.Type == DeclarationPropertiesTypes.Int)
             {
                 RoundedDecimalEntry prop = new RoundedDecimalEntry
                 {
@@ -110,7 +110,7 @@ namespace ObvaTo.NorsaTec
                 };
 
                 prop.SetBinding(RoundedDecimalEntry.TextProperty, new Binding("TextValue"));
-                if (_opvm.Type == DeclarationPropertiesTypes.Number)
+                if (_opvm.Type == DeclarationPropertiesTypes.Int)
                 {
                     // Whole numbers only, at most 9 characters.
                     prop.EntryElement.Precision = "0";
@@ -132,7 +132,7 @@ namespace ObvaTo.NorsaTec
                 viewpr.SetBinding(IsEnabledProperty, new Binding("IsEditable"));
             }
 
-            else if (_opvm.Type == DeclarationPropertiesTypes.Date)
+            else if (_opvm.Type == DeclarationPropertiesTypes.DateTime)
             {
                 StackLayout slt = new StackLayout
                 {
@@ -173,7 +173,7 @@ namespace ObvaTo.NorsaTec
                 viewpr.SetBinding(IsEnabledProperty, new Binding("IsEditable"));
             }
 
-            else if (_opvm.Type == DeclarationPropertiesTypes.Bool)
+            else if (_opvm.Type == DeclarationPropertiesTypes.Boolean)
             {
                 StackLayout slt = new StackLayout
                 {
@@ -224,7 +224,7 @@ namespace ObvaTo.NorsaTec
                 viewpr.SetBinding(IsEnabledProperty, new Binding("IsEditable"));
             }
 
-            else if (_opvm.Type == DeclarationPropertiesTypes.Enum)
+            else if (_opvm.Type == DeclarationPropertiesTypes.UserAccount)
             {
                 RoundedPicker prop = new RoundedPicker
                 {
@@ -264,7 +264,7 @@ namespace ObvaTo.NorsaTec
                 {
                     // A view-only multiline text is shown as a wrapping label bound to TextValue
                     // instead of an entry.
-                    if (_opvm.Declaration.View == DeclarationPropertiesViews.ViewOnly && _opvm.Declaration.Multiline)
+                    if (_opvm.Declaration.View == DeclarationPropertiesViews.Readonly && _opvm.Declaration.Multiline)
                     {
                         StackLayout slt = new StackLayout
                         {

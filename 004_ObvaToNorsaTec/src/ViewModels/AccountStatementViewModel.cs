@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 using ObvaTo.VelneLin.Data;
 using ObvaTo.VelneLin.Services;
-using ObvaTo.NorsaTec.EL.ViewModels;
 using System.Collections.ObjectModel;
 
 namespace ObvaTo.NorsaTec.ViewModels
@@ -14,28 +14,52 @@ namespace ObvaTo.NorsaTec.ViewModels
     /// Wraps an already grouped list of statement operations with a title; the collection is a
     /// copy, so later changes to the passed list are not reflected.
     /// </summary>
-    public class CardOperationsViewModel : BaseViewModel
+    public class GroupedOperationsViewModel<T> : BaseViewModel
     {
         public string Title { get; }
-        public ObservableCollection<Grouping<string, ELCardStatementOperationViewModel>> Operations { get; }
+        public ObservableCollection<Grouping<string, T>> Operations { get; }
 
-        public CardOperationsViewModel(string title, IList<Grouping<string, ELCardStatementOperationViewModel>> operations)
+        public GroupedOperationsViewModel(string title, IList<Grouping<string, T>> operations)
         {
             Title = title;
-            Operations = new ObservableCollection<Grouping<string, ELCardStatementOperationViewModel>>(operations);
+            Operations = new ObservableCollection<Grouping<string, T>>(operations);
         }
     }
 
     /// <summary>
-    /// Loads a card's operations for the chosen period, groups them by date caption and can save
-    /// the same period as a PDF.
+    /// Операции карты одной категории расходов
     /// </summary>
-    public class CardStatementViewModel : BaseViewModel
+    public class CardOperationsViewModel : GroupedOperationsViewModel<ELCardStatementOperationViewModel>
+    {
+        public CardOperationsViewModel(string title, IList<Grouping<string, ELCardStatementOperationViewModel>> operations)
+            : base(title, operations)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Операции счёта одной категории расходов; псевдоним счёта передаётся в операцию
+    /// </summary>
+    public class ContractOperationsViewModel : GroupedOperationsViewModel<ELAccountStatementOperationViewModel>
+    {
+        public ContractOperationsViewModel(string title, IList<Grouping<string, ELAccountStatementOperationViewModel>> operations, string alias)
+            : base(title, operations)
+        {
+            Alias = alias;
+        }
+
+        public string Alias { get; }
+    }
+
+    /// <summary>
+    /// Loads a statement's operations for the chosen period, groups them by date caption and can
+    /// save the same period as a PDF.
+    /// </summary>
+    public abstract class StatementViewModel<T> : BaseViewModel
     {
         #region Свойства
 
-        private IBaseViewModelPage _page;
-        private CardData _card;
+        protected IBaseViewModelPage _page;
         private bool _isRefreshing;
         private bool _isVisibleIndicator;
         private bool _isEditable;
@@ -53,7 +77,7 @@ namespace ObvaTo.NorsaTec.ViewModels
         public ICommand RefreshCommand { get; protected set; }
         public ICommand SaveCommand { get; protected set; }
 
-        public ObservableCollection<Grouping<string, ELCardStatementOperationViewModel>> Operations { get; private set; }
+        public ObservableCollection<Grouping<string, T>> Operations { get; private set; }
 
         /// <summary>
         /// Признак обновления данных
@@ -123,7 +147,7 @@ namespace ObvaTo.NorsaTec.ViewModels
             {
                 return _shortInfo;
             }
-            private set
+            protected set
             {
                 if (_shortInfo != value)
                 {
@@ -135,13 +159,15 @@ namespace ObvaTo.NorsaTec.ViewModels
 
         #endregion
 
-        public CardStatementViewModel(IBaseViewModelPage page, CardData card)
+        /// <summary>
+        /// The derived constructor starts loading with Refresh once its own fields are set.
+        /// </summary>
+        protected StatementViewModel(IBaseViewModelPage page, string title)
         {
             _page = page;
-            _page.Title = "Выписка по карте";
-            _card = card;
+            _page.Title = title;
 
-            Operations = new ObservableCollection<Grouping<string, ELCardStatementOperationViewModel>>();
+            Operations = new ObservableCollection<Grouping<string, T>>();
             RefreshCommand = new Command(Refresh);
             SaveCommand = new Command(SaveStatement);
 
@@ -152,11 +178,22 @@ namespace ObvaTo.NorsaTec.ViewModels
 
             IsRefreshing = false;
             IsVisibleIndicator = false;
-
-            // Loading starts as soon as the view model is built; the async void call is not
-            // awaited.
-            Refresh();
         }
+
+        /// <summary>
+        /// Операции выписки за DateBegin..DateEnd; задаёт ShortInfo
+        /// </summary>
+        protected abstract Task<IList<T>> LoadOperationsAsync();
+
+        /// <summary>
+        /// Заголовок группы операции
+        /// </summary>
+        protected abstract string DateCaptionOf(T operation);
+
+        /// <summary>
+        /// Файл выписки за DateBegin..DateEnd
+        /// </summary>
+        protected abstract Task<PdfData> LoadStatementFileAsync();
 
         /// <summary>
         /// Обновить выписку
@@ -178,26 +215,16 @@ namespace ObvaTo.NorsaTec.ViewModels
                     BankClientService.OnLogout();
                 }
                 IsVisibleIndicator = true;
-                // Requests at most 1000 operations for the card and period; data.Size is shown as
-                // the total and may differ from the loaded count.
-                var data = await BankClientService.GetCardStatement(1000, 0, 1, DateBegin, DateEnd, _card.Id);
-
-                ShortInfo = $"Карта: {_card.Alias}\nВсего операций: {data.Size}";
+                var temp = await LoadOperationsAsync();
 
                 // Clearing happens only after a successful response, so a failed refresh keeps the
                 // previous list.
                 Operations.Clear();
-                if (data.Operations.Count > 0)
+                if (temp.Count > 0)
                 {
-                    List<ELCardStatementOperationViewModel> temp = new List<ELCardStatementOperationViewModel>(data.Operations.Count);
-                    foreach(var item in data.Operations)
-                    {
-                        temp.Add(new ELCardStatementOperationViewModel(item, data.CurrencySymbol, _card.Alias, _card.Number, _card.ExpDate, _card.CodeCardImage));
-                    }
-
                     // Groups keep the order in which each date caption first appears in the
                     // response.
-                    foreach (var group in from p in temp group p by p.DateCaption into g select new Grouping<string, ELCardStatementOperationViewModel>(g.Key, g))
+                    foreach (var group in from p in temp group p by DateCaptionOf(p) into g select new Grouping<string, T>(g.Key, g))
                         Operations.Add(group);
                 }
             }
@@ -226,7 +253,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                 // Save has no busy guard of its own; it only raises the indicator, which also
                 // blocks date editing.
                 IsVisibleIndicator = true;
-                var importModel = await BankClientService.GetCardStatementFileAsync(_card.Id, DateBegin, DateEnd);
+                var importModel = await LoadStatementFileAsync();
                 await BankClientService.FileDownloadAndShare(importModel.PdfPath, "Statement.pdf", "Выписка");
             }
             catch (Exception exception)
@@ -241,5 +268,67 @@ namespace ObvaTo.NorsaTec.ViewModels
                 IsVisibleIndicator = false;
             }
         }
+    }
+
+    /// <summary>
+    /// Выписка по карте
+    /// </summary>
+    public class CardStatementViewModel : StatementViewModel<ELCardStatementOperationViewModel>
+    {
+        private CardData _card;
+
+        public CardStatementViewModel(IBaseViewModelPage page, CardData card)
+            : base(page, "Выписка по карте")
+        {
+            _card = card;
+
+            // Loading starts as soon as the view model is built; the async void call is not
+            // awaited.
+            Refresh();
+        }
+
+        protected override async Task<IList<ELCardStatementOperationViewModel>> LoadOperationsAsync()
+        {
+            // Requests at most 1000 operations for the card and period; data.Size is shown as
+            // the total and may differ from the loaded count.
+            var data = await BankClientService.GetCardStatement(1000, 0, 1, DateBegin, DateEnd, _card.Id);
+
+            ShortInfo = $"Карта: {_card.Alias}\nВсего операций: {data.Size}";
+
+            return data.Operations.Select(item => new ELCardStatementOperationViewModel(item, data.CurrencySymbol, _card.Alias, _card.Number, _card.ExpDate, _card.CodeCardImage)).ToList();
+        }
+
+        protected override string DateCaptionOf(ELCardStatementOperationViewModel operation) => operation.DateCaption;
+
+        protected override Task<PdfData> LoadStatementFileAsync() => BankClientService.GetCardStatementFileAsync(_card.Id, DateBegin, DateEnd);
+    }
+
+    /// <summary>
+    /// Выписка по счёту
+    /// </summary>
+    public class AccountStatementViewModel : StatementViewModel<ELAccountStatementOperationViewModel>
+    {
+        private ContractData _contract;
+
+        public AccountStatementViewModel(IBaseViewModelPage page, ContractData contract)
+            : base(page, "Выписка по счёту")
+        {
+            _contract = contract;
+            Refresh();
+        }
+
+        protected override async Task<IList<ELAccountStatementOperationViewModel>> LoadOperationsAsync()
+        {
+            var data = await BankClientService.GetAccountStatement(_contract.Id.Value, 1000, 0, PeriodAccountStatementTypes.WithCustomDateTimePeriod, DateBegin, DateEnd);
+
+            string alias = string.IsNullOrWhiteSpace(_contract.Alias) ? _contract.MainAccount : _contract.Alias;
+            ShortInfo = $"Счёт: {alias}\nВсего операций: {data.Operations.Count}";
+
+            return data.Operations.Select(item => new ELAccountStatementOperationViewModel(item, _contract.CurrencySymbol) { Alias = alias }).ToList();
+        }
+
+        protected override string DateCaptionOf(ELAccountStatementOperationViewModel operation) => operation.DateCaption;
+
+        protected override Task<PdfData> LoadStatementFileAsync() => BankClientService.GetAccountStatementFileAsync(_contract.Id.Value, DateBegin, DateEnd);
     }
 }

@@ -1,3 +1,4 @@
+using ObvaTo.NorsaTec.ExpensesAnalysis;
 using ObvaTo.VelneLin;
 using ObvaTo.VelneLin.Data;
 using ObvaTo.VelneLin.Services;
@@ -38,6 +39,11 @@ namespace ObvaTo.NorsaTec.ViewModels
 
         public ObservableCollection<Grouping<string, ELAccountStatementOperationViewModel>> Operations { get; private set; }
 
+        /// <summary>
+        /// Категории расходов загруженных операций для анализа расходов
+        /// </summary>
+        public ObservableCollection<ICategory> Categories { get; } = new ObservableCollection<ICategory>();
+
         public BaseContractViewModel(IBaseViewModelPage page, ELContractViewModel elData)
         {
             _page = page;
@@ -45,19 +51,19 @@ namespace ObvaTo.NorsaTec.ViewModels
             string title = string.Empty;
             switch (ElData.Data.ContractType)
             {
-                case ContractsTypes.DemandDepo:
+                case ContractsTypes.DepositAccounts:
                     title = "До востреб.";
                     break;
-                case ContractsTypes.TermDepo:
+                case ContractsTypes.TimeAccounts:
                     title = "Срочн. вклад";
                     break;
-                case ContractsTypes.Account:
+                case ContractsTypes.CurrentAccount:
                     title = "Тек. счёт";
                     break;
                 case ContractsTypes.CardAccount:
                     title = "СКС";
                     break;
-                case ContractsTypes.Credit:
+                case ContractsTypes.CreditAccount:
                     title = "Кредит";
                     break;
                 default:
@@ -256,19 +262,19 @@ namespace ObvaTo.NorsaTec.ViewModels
                     case ContractsTypes.None:
                         result = "-";
                         break;
-                    case ContractsTypes.Account:
+                    case ContractsTypes.CurrentAccount:
                         result = "Текущий счёт";
                         break;
-                    case ContractsTypes.DemandDepo:
+                    case ContractsTypes.DepositAccounts:
                         result = "Вклад до востребования";
                         break;
-                    case ContractsTypes.TermDepo:
+                    case ContractsTypes.TimeAccounts:
                         result = "Срочный вклад";
                         break;
                     case ContractsTypes.CardAccount:
                         result = "Карточный счёт";
                         break;
-                    case ContractsTypes.Credit:
+                    case ContractsTypes.CreditAccount:
                         result = "Кредитный счёт";
                         break;
                 }
@@ -578,7 +584,26 @@ namespace ObvaTo.NorsaTec.ViewModels
                     Operations.Add(group);
                 }
             }
+            Categories.Clear();
+            foreach (var category in ELFormat.Categories(Operations.SelectMany(g => g), o => o.SumSum, o => o.MCCName, o => o.Data.MCCColor))
+                Categories.Add(category);
         }
+
+        /// <summary>
+        /// Загруженные операции выбранной категории расходов, по группам дат
+        /// </summary>
+        public IList<Grouping<string, ELAccountStatementOperationViewModel>> FilterOperationsByCategory(ICategory category)
+        {
+            return (from p in Operations.SelectMany(g => g)
+                    where p.SumSum < 0 && ELFormat.CategoryName(p.MCCName) == category.Name
+                    group p by p.DateCaption into g
+                    select new Grouping<string, ELAccountStatementOperationViewModel>(g.Key, g)).ToList();
+        }
+
+        /// <summary>
+        /// Переводы по номеру телефона (СБП) зачисляются только на открытый рублёвый счёт
+        /// </summary>
+        public bool IsViSetSbpContract => IsOpen && CurrencySymbol == "₽";
 
         /// <summary>
         /// Depth-first search of the catalog tree starting at the given node, returning the first

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using ObvaTo.NorsaTec.EL.ViewModels;
 using ObvaTo.VelneLin.Data;
 using Xamarin.Forms;
 using ObvaTo.VelneLin.Services;

@@ -1,6 +1,5 @@
 using ObvaTo.VelneLin.Data;
 using ObvaTo.VelneLin.Services;
-using ObvaTo.NorsaTec.ELs;
 using ObvaTo.NorsaTec.Helpers;
 using ObvaTo.NorsaTec.Views;
 using Microsoft.AspNetCore.SignalR.Client;

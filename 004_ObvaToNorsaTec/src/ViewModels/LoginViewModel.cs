@@ -130,6 +130,19 @@ namespace ObvaTo.NorsaTec.ViewModels
 
         }
 
+        /// <summary>
+        /// Смена пароля в сеансе (ChangePasswordViewModel): вход по логину с текущим и новым паролем,
+        /// как при одноразовом пароле, без ПИН-кода и биометрии
+        /// </summary>
+        protected LoginViewModel(ICloseViewModelPage page, string login)
+        {
+            _page = page;
+            Login = login;
+            Password = string.Empty;
+            EnterCommand = new Command(Enter);
+            SetInputForOneTimePassMode();
+        }
+
         private async void GetRulesAndTarifs()
         {
             try
@@ -340,9 +353,9 @@ namespace ObvaTo.NorsaTec.ViewModels
             ConfirmPassword = string.Empty;
             NewPassword = string.Empty;
 
-            if (PlatformService.BiometricGetStatus() == BiometricIdStatus.Ready && SettingService.UseBiometricId)
+            if (PlatformService.BiometricGetStatus() == BiometricIdStatus.Active && SettingService.UseBiometricId)
             {
-                if (PlatformService.BiometricGetTypes() == BiometricTypes.Face)
+                if (PlatformService.BiometricGetTypes() == BiometricTypes.FaceId)
                     BiometricImage = "faceid.png";
                 else
                     BiometricImage = "finger_b.png";
@@ -361,9 +374,9 @@ namespace ObvaTo.NorsaTec.ViewModels
             ConfirmPassword = string.Empty;
             NewPassword = string.Empty;
 
-            if (PlatformService.BiometricGetStatus() == BiometricIdStatus.Ready && SettingService.UseBiometricId)
+            if (PlatformService.BiometricGetStatus() == BiometricIdStatus.Active && SettingService.UseBiometricId)
             {
-                if (PlatformService.BiometricGetTypes() == BiometricTypes.Face)
+                if (PlatformService.BiometricGetTypes() == BiometricTypes.FaceId)
                     BiometricImage = "faceid.png";
                 else
                     BiometricImage = "finger_b.png";
@@ -375,7 +388,7 @@ namespace ObvaTo.NorsaTec.ViewModels
         protected void SetInputForOneTimePassMode()
         {
             PlatformService.BiometricCancelAuthenticate();
-            _modeAuth = ModeAuth.OneTimePass;
+            _modeAuth = ModeAuth.OneTimePassword;
             IsViAuthLogin = false;
             IsViAuthPin = false;
             IsViAuthOneTimePassword = true;
@@ -410,7 +423,12 @@ namespace ObvaTo.NorsaTec.ViewModels
             }
         }
 
-        public string Hello
+        public string Hello => HelloText;
+
+        /// <summary>
+        /// Приветствие по времени суток
+        /// </summary>
+        public static string HelloText
         {
             get
             {
@@ -602,7 +620,7 @@ namespace ObvaTo.NorsaTec.ViewModels
 
         private async void Accept()
         {
-            if (_modeAuth == ModeAuth.OneTimePass)
+            if (_modeAuth == ModeAuth.OneTimePassword)
                 return;
 
             try
@@ -646,7 +664,7 @@ namespace ObvaTo.NorsaTec.ViewModels
 
         private void Cancel()
         {
-            if (_modeAuth == ModeAuth.OneTimePass)
+            if (_modeAuth == ModeAuth.OneTimePassword)
                 return;
 
             IsAccept = false;
@@ -677,7 +695,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                 }
 
                 IsVisibleIndicator = true;
-                FsBasicPersBank.Data.Auth Auth = new FsBasicPersBank.Data.Auth();
+                ObvaTo.VelneLin.Data.Auth Auth = new ObvaTo.VelneLin.Data.Auth();
                 var devID = SettingService.DeviceID;
                 Auth.DevId = devID;
 
@@ -694,7 +712,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                     Auth.Login = SettingService.LastLogin;
                     Auth.Pin = !IsBiometricIdSuccess ? Password : Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(devID));
                 }
-                else if (_modeAuth == ModeAuth.Login || _modeAuth == ModeAuth.OneTimePass)
+                else if (_modeAuth == ModeAuth.Login || _modeAuth == ModeAuth.OneTimePassword)
                 {
                     if (string.IsNullOrWhiteSpace(LoginTmp))
                         throw new Exception("Логин не введён");
@@ -704,7 +722,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                     Auth.Login = LoginTmp;
                     Auth.Password = Password;
 
-                    if (_modeAuth == ModeAuth.OneTimePass)
+                    if (_modeAuth == ModeAuth.OneTimePassword)
                     {
                         if (!IsPrPswEq())
                             throw new Exception("Новые пароли не совпадают!");
@@ -745,7 +763,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                     SettingService.SaveSettings();
                 }
 
-                if (_modeAuth != ModeAuth.OneTimePass)
+                if (_modeAuth != ModeAuth.OneTimePassword)
                 {
                     if (BankClientService.Session.NeedAcceptRules && !SettingService.NotUseAccept)
                     {

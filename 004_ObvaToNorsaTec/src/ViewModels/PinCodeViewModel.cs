@@ -1,10 +1,8 @@
 namespace ObvaTo.NorsaTec.ViewModels
 {
-    using Data;
-    using FsBasicPersBank;
-    using FsBasicPersBank.Services;
-    using FsBasicPersBank.VmBase;
-    using Services;
+    using ObvaTo.VelneLin.Data;
+    using ObvaTo.VelneLin;
+    using ObvaTo.VelneLin.Services;
     using System;
     using System.Windows.Input;
     using Xamarin.Forms;

@@ -2,9 +2,7 @@ namespace ObvaTo.NorsaTec.ViewModels
 {
     using System;
     using Xamarin.Forms;
-    using Data;
-    using FsBasicPersBank.VmBase;
-    using FsBasicPersBank.Data;
+    using ObvaTo.VelneLin.Data;
     using System.Collections.Generic;
 
     /// <summary>

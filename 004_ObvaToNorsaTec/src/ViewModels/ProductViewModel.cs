@@ -1,8 +1,8 @@
 namespace ObvaTo.NorsaTec.ViewModels
 {
-    using FsBasicPersBank;
-    using FsBasicPersBank.Data;
-    using FsBasicPersBank.Services;
+    using ObvaTo.VelneLin;
+    using ObvaTo.VelneLin.Data;
+    using ObvaTo.VelneLin.Services;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -13,7 +13,7 @@ namespace ObvaTo.NorsaTec.ViewModels
     /// Holds all variants of one deposit product and the variant currently shown; Deposits has
     /// every variant, CurrencyDeposits only the listed ones.
     /// </summary>
-    public class ProductViewModel : FsBasicPersBank.VmBase.BaseViewModel
+    public class ProductViewModel : BaseViewModel
     {
         public ObservableCollection<ProductKindViewModel> Deposits;
         public ObservableCollection<ProductKindViewModel> CurrencyDeposits;

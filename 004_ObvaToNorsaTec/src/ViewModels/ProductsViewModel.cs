@@ -1,15 +1,13 @@
 namespace ObvaTo.NorsaTec.ViewModels
 {
-    using FsBasicPersBank;
-    using Data;
-    using FsBasicPersBank.VmBase;
-    using Services;
+    using ObvaTo.VelneLin;
+    using ObvaTo.VelneLin.Data;
+    using ObvaTo.VelneLin.Services;
     using System.Collections.Generic;
     using System.Linq;
     using System.Collections.ObjectModel;
     using System.Windows.Input;
     using Xamarin.Forms;
-    using FsBasicPersBank.Data;
 
     /// <summary>
     /// Screen model for the deposit catalogue: one ProductViewModel per product, plus currency

@@ -1,9 +1,8 @@
 namespace ObvaTo.NorsaTec.ViewModels
 {
-    using FsBasicPersBank;
-    using FsBasicPersBank.Data;
-    using FsBasicPersBank.Services;
-    using FsBasicPersBank.VmBase;
+    using ObvaTo.VelneLin;
+    using ObvaTo.VelneLin.Data;
+    using ObvaTo.VelneLin.Services;
     using System;
     using System.Windows.Input;
     using Xamarin.Forms;

@@ -1,9 +1,8 @@
 namespace ObvaTo.NorsaTec.ViewModels
 {
-    using FsBasicPersBank;
-    using FsBasicPersBank.Data;
-    using FsBasicPersBank.Services;
-    using FsBasicPersBank.VmBase;
+    using ObvaTo.VelneLin;
+    using ObvaTo.VelneLin.Data;
+    using ObvaTo.VelneLin.Services;
     using System;
     using System.Windows.Input;
     using Xamarin.Forms;
@@ -268,7 +267,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                 string phoneNumber = RemoveChars(PhoneNumber, new char[] { '(', ')', '-' });
                 // The same card and phone values as in the first step must be sent, together with
                 // the operation id it returned.
-                var result = await FsBasicPersBank.Services.BankClientService.RecoveryPasswordOrLoginExecuteOperationSendAsync(true, CardNumber.Replace(" ", string.Empty), phoneNumber, string.Empty, string.Empty, _operationId, Code);
+                var result = await BankClientService.RecoveryPasswordOrLoginExecuteOperationSendAsync(true, CardNumber.Replace(" ", string.Empty), phoneNumber, string.Empty, string.Empty, _operationId, Code);
 
                 _loginViewModel.SetLoginMode();
                 _loginViewModel.Login = result.GetPropertyValue("dboLogin");

@@ -1,9 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using ObvaTo.NorsaTec.Models;
 using ObvaTo.NorsaTec.ViewModels;
-using ObvaTo.NorsaTec.ViewModels.Services;
 using System.Threading.Tasks;
 using OxyPlot.Xamarin.Forms;
 using ObvaTo.NorsaTec.ExpensesAnalysis;
@@ -12,7 +10,6 @@ using OxyPlot.Series;
 
 namespace ObvaTo.NorsaTec.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CardContractView : ContentPage, IBaseViewModelPage
     {
         /// <summary>

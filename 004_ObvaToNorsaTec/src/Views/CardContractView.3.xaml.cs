@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ObvaTo.NorsaTec.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CardContractView : ContentPage, IBaseViewModelPage
     {
         /// <summary>

@@ -4,9 +4,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using static Xamarin.Forms.PlatformConfiguration.iOSSpecific.UISegmentedControl;
-using APIEntity = ObvaTo.NorsaTec.APIEntity;
-using ObvaTo.NorsaTec.Views.CreditCard;
 using System.ComponentModel;
 
 namespace ObvaTo.NorsaTec.Views
@@ -26,11 +23,10 @@ namespace ObvaTo.NorsaTec.Views
             // controls; only the bindings link a row to its item.
             DataTemplate dt = new DataTemplate(() =>
             {
-                // Resources are read when each cell is built, so the colour and style keys must
-                // exist on this page or the lookup throws.
+                // Resources are read when each cell is built, from this page or the application.
                 Frame frame = new Frame()
                 {
-                    BackgroundColor = (Color)Resources["GalbelixWhite"],
+                    BackgroundColor = (Color)FindStaticResource("GalbelixWhite"),
                     CornerRadius = 10,
                     Margin = new Thickness(16, 6, 16, 6),
                     Padding = new Thickness(14, 20),
@@ -58,7 +54,7 @@ namespace ObvaTo.NorsaTec.Views
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.Center
                 };
-                Label descriptionLabel = new Label { FontFamily="Raleway-Medium", FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("15"), Style=(Style)Resources["GalbelixDataLabel"], Margin = new Thickness(0),
+                Label descriptionLabel = new Label { FontFamily="Raleway-Medium", FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("15"), Style=(Style)FindStaticResource("GalbelixDataLabel"), Margin = new Thickness(0),
                     HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center, FontAttributes = (FontAttributes)new FontAttributesConverter().ConvertFromInvariantString("Bold")
                 };
                 descriptionLabel.SetBinding(Label.TextProperty, new Binding("Description"));

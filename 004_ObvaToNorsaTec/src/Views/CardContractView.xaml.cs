@@ -4,9 +4,7 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObvaTo.VelneLin.Services;
-using ObvaTo.VelneLin.Api;
 using ObvaTo.NorsaTec.ViewModels;
-using ObvaTo.NorsaTec.Dialogs;
 using ObvaTo.NorsaTec.ExpensesAnalysis;
 
 namespace ObvaTo.NorsaTec.Views
@@ -27,6 +25,8 @@ namespace ObvaTo.NorsaTec.Views
 		public CardContractView(ELContractViewModel data)
 		{
 			InitializeComponent();
+			CardsList.ItemDataTemplate = new DataTemplate(LoadCardTemplate);
+			LV.ItemTemplate = (DataTemplate)LoadDataTemplate();
 
 			ViewModel = new CardContractViewModel(this, data);
 			ViewModel.RefreshCommand = new Command(ViewModel.RefreshOperations);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObvaTo.NorsaTec.ViewModels;
-using ObvaTo.VelneLin.Repositories;
 using ObvaTo.VelneLin.Data;
 
 namespace ObvaTo.NorsaTec.Views

@@ -1,12 +1,10 @@
 using System.Threading.Tasks;
-using ObvaTo.NorsaTec.Models;
 using ObvaTo.NorsaTec.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ObvaTo.NorsaTec.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 
     public partial class CardView : ContentPage, IBaseViewModelPage
     {

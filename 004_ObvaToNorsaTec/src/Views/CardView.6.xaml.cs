@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 using ObvaTo.NorsaTec.ExpensesAnalysis;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace ObvaTo.NorsaTec.Views
 {

@@ -1,4 +1,3 @@
-using ObvaTo.VelneLin.Clients.BankContractsProxy;
 using ObvaTo.VelneLin.Services;
 using ObvaTo.NorsaTec.ExpensesAnalysis;
 using ObvaTo.NorsaTec.Helpers;
@@ -25,6 +24,8 @@ namespace ObvaTo.NorsaTec.Views
         public CardView(ELCardViewModel elCard, ELContractViewModel elContract, CardContractViewModel cardContract = null)
         {
             InitializeComponent();            
+            LV.GroupHeaderTemplate = new DataTemplate(() => new NameCellTemplate { root = this }.LoadDataTemplate());
+            LV.ItemTemplate = new DataTemplate(CreateTransactionCell);
             ViewModel = new CardViewModel(this, elCard.Data.Id, elContract, cardContract);
             _elContract = elContract;
             _elCard = elCard;

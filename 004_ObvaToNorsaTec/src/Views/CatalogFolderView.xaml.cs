@@ -1,7 +1,5 @@
 using ObvaTo.VelneLin.Data;
-using ObvaTo.NorsaTec.Resources;
 using ObvaTo.NorsaTec.ViewModels;
-using ObvaTo.NorsaTec.Views.Shared;
 using Microsoft.AspNetCore.SignalR.Client;
 using OxyPlot;
 using OxyPlot.Axes;

@@ -4,9 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using ObvaTo.NorsaTec.ViewModels;
-using ObvaTo.NorsaTec.Services;
 using ObvaTo.VelneLin.Data;
-using Settings = ObvaTo.NorsaTec.Services.Settings;
 using ObvaTo.VelneLin;
 
 namespace ObvaTo.NorsaTec.Views

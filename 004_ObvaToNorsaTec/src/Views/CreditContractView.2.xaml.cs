@@ -1,14 +1,19 @@
-using ObvaTo.NorsaTec.Models.Detail;
 using ObvaTo.NorsaTec.ViewModels;
-using ObvaTo.NorsaTec.ViewModels.Contract;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ObvaTo.NorsaTec.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CreditContractView : ContentPage, IBaseViewModelPage
     {
+        private StackLayout SW;
+        private BoxView TwoSwitchBW;
+        private ScrollView SV;
+        private StackLayout HistoryLayout;
+        private CysalinDatePicker DP_Begin;
+        private CysalinDatePicker DP_End;
+        private ListView LV;
+
         private void InitializeComponent()
         {
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
@@ -352,6 +357,17 @@ namespace ObvaTo.NorsaTec.Views
             detailButton.OnClick += Detail_Clicked;
             dataStack.Children.Add(detailButton);
 
+            var scheduleButton = new FrameButton
+            {
+                Padding = new Thickness(4, 4, 4, 0),
+                Margin = new Thickness(12, 0, 12, 6)
+            };
+            scheduleButton.SetValue(FrameButton.CornerRadiusProperty, 10f);
+            scheduleButton.SetValue(FrameButton.TitleProperty, "График платежей");
+            scheduleButton.SetValue(FrameButton.ImageSourceProperty, "history.png");
+            scheduleButton.OnClick += CreditShedule_Clicked;
+            dataStack.Children.Add(scheduleButton);
+
             var visibilityLayout = new StackLayout
             {
                 Margin = new Thickness(0),
@@ -447,6 +463,7 @@ namespace ObvaTo.NorsaTec.Views
                 Margin = PlatformThickness(new Thickness(0), new Thickness(0, 4, 0, 4))
             };
             DP_Begin.SetBinding(DatePicker.DateProperty, "DateBegin");
+            DP_Begin.DateSelected += OnChangePeriod;
             periodGrid.Children.Add(DP_Begin, 1, 0);
 
             var dashLabel = new Label
@@ -462,6 +479,7 @@ namespace ObvaTo.NorsaTec.Views
                 Margin = PlatformThickness(new Thickness(0), new Thickness(0, 4, 0, 4))
             };
             DP_End.SetBinding(DatePicker.DateProperty, "DateEnd");
+            DP_End.DateSelected += OnChangePeriod;
             periodGrid.Children.Add(DP_End, 3, 0);
 
             HistoryLayout.Children.Add(periodGrid);
@@ -490,15 +508,8 @@ namespace ObvaTo.NorsaTec.Views
             LV.SetBinding(ListView.RefreshCommandProperty, "RefreshCommand");
             LV.SetBinding(ListView.IsRefreshingProperty, "IsRefreshing");
 
-            var groupHeaderLoader = new dt { root = this };
-            var groupHeaderTemplate = new DataTemplate(groupHeaderLoader.LoadDataTemplate);
-            groupHeaderLoader.parentValues = new object[] { groupHeaderTemplate, LV, HistoryLayout, mainStack, rootGrid, rootLayout, this };
-            LV.GroupHeaderTemplate = groupHeaderTemplate;
-
-            var itemLoader = new du { root = this };
-            var itemTemplate = new DataTemplate(itemLoader.LoadDataTemplate);
-            itemLoader.parentValues = new object[] { itemTemplate, LV, HistoryLayout, mainStack, rootGrid, rootLayout, this };
-            LV.ItemTemplate = itemTemplate;
+            LV.GroupHeaderTemplate = CreateItemTemplate();
+            LV.ItemTemplate = CreateContractItemTemplate();
 
             HistoryLayout.Children.Add(LV);
             mainStack.Children.Add(HistoryLayout);

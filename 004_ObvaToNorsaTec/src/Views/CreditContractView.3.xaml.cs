@@ -1,12 +1,11 @@
 using System.Threading.Tasks;
 using ObvaTo.NorsaTec.ViewModels;
-using FsBasicPersBank;
+using ObvaTo.VelneLin;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ObvaTo.NorsaTec.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CreditContractView : ContentPage, IBaseViewModelPage
     {
         /// <summary>

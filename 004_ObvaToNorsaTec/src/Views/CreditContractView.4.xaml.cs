@@ -4,21 +4,8 @@ using ObvaTo.NorsaTec.ViewModels;
 
 namespace ObvaTo.NorsaTec.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CreditContractView : ContentPage, IBaseViewModelPage
     {
-        /// <summary>
-        /// Page resources are checked first so a key defined on this page overrides the
-        /// application-wide one of the same name; a key missing from both throws from the
-        /// application dictionary lookup.
-        /// </summary>
-        private object FindStaticResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out object value))
-                return value;
-            return Application.Current.Resources[key];
-        }
-
         private DataTemplate CreateContractItemTemplate()
         {
             // The factory runs once per realized cell, so every list row gets its own fresh set of

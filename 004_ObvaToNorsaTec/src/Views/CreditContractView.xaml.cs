@@ -102,7 +102,7 @@ namespace ObvaTo.NorsaTec.Views
 
 			// найти текущий счёт
 			var data = new Dictionary<string, string>();
-			var filter = ContractsFilters.Current;
+			var filter = ContractsFilters.TypeCurrent;
 			var allData = await BankClientService.GetContractsAsync(filter);
 			// Only the first contract whose main account matches the linked deposit account is
 			// used as the top-up target.

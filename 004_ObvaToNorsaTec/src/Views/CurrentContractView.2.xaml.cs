@@ -366,8 +366,8 @@ namespace ObvaTo.NorsaTec.Views
             LV.IsPullToRefreshEnabled = true;
             LV.SetBinding(ListView.RefreshCommandProperty, "RefreshCommand");
             LV.SetBinding(ListView.IsRefreshingProperty, "IsRefreshing");
-            LV.GroupHeaderTemplate = new DataTemplate(new GroupHeaderTemplateLoader { root = this }.LoadDataTemplate);
-            LV.ItemTemplate = new DataTemplate(new ItemTemplateLoader { root = this }.LoadDataTemplate);
+            LV.GroupHeaderTemplate = CreateNameItemTemplate();
+            LV.ItemTemplate = new DataTemplate(CreateSumItemCell);
             HistoryLayout.Children.Add(LV);
             MainBodyLayout.Children.Add(HistoryLayout);
             HeaderLayout.Children.Add(MainBodyLayout);
@@ -379,7 +379,9 @@ namespace ObvaTo.NorsaTec.Views
             LoadingIndicator.WidthRequest = 30;
             LoadingIndicator.HeightRequest = 30;
             PageGrid.Children.Add(LoadingIndicator);
-            PageRelative.Children.Add(PageGrid);
+            PageRelative.Children.Add(PageGrid,
+                widthConstraint: Constraint.RelativeToParent(parent => parent.Width),
+                heightConstraint: Constraint.RelativeToParent(parent => parent.Height));
             Content = PageRelative;
             //Style - end
         }

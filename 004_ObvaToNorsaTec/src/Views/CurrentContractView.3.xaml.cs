@@ -1,8 +1,6 @@
 using Xamarin.Forms;
-using ObvaTo.NorsaTec.PersBankService;
 using ObvaTo.NorsaTec.ViewModels;
 using ObvaTo.NorsaTec.ExpensesAnalysis;
-using ObvaTo.NorsaTec.Events;
 using System.Threading.Tasks;
 
 namespace ObvaTo.NorsaTec.Views

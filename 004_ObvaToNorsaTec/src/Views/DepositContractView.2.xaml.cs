@@ -5,6 +5,11 @@ namespace ObvaTo.NorsaTec.Views
 {
     public partial class DepositContractView : ContentPage, ViewModels.IBaseViewModelPage
     {
+        private StackLayout SW;
+        private ScrollView SV;
+        private StackLayout HistoryLayout;
+        private ExpensesAnalysisControl ExpensesAnalysis;
+
         /// <summary>
         /// Builds the whole page in code; the history layout starts hidden.
         /// </summary>
@@ -266,7 +271,7 @@ namespace ObvaTo.NorsaTec.Views
 
             var infoButton = new FrameButton { Margin = new Thickness(16, 10, 16, 5) };
             infoButton.SetValue(FrameButton.CornerRadiusProperty, 10f);
-            infoButton.SetValue(Layout.PaddingProperty, new Thickness(0, 4, 0, 6));
+            infoButton.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0, 4, 0, 6));
             infoButton.SetValue(FrameButton.TitleProperty, "Информация");
             infoButton.SetValue(FrameButton.ImageSourceProperty, "info.png");
             infoButton.OnClick += Info_Clicked;
@@ -274,7 +279,7 @@ namespace ObvaTo.NorsaTec.Views
 
             var statementButton = new FrameButton { Margin = new Thickness(16, 0, 16, 5) };
             statementButton.SetValue(FrameButton.CornerRadiusProperty, 10f);
-            statementButton.SetValue(Layout.PaddingProperty, new Thickness(0, 4, 0, 6));
+            statementButton.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0, 4, 0, 6));
             statementButton.SetValue(FrameButton.TitleProperty, "Выписка");
             statementButton.SetValue(FrameButton.ImageSourceProperty, "history.png");
             statementButton.OnClick += Statement_Clicked;
@@ -282,7 +287,7 @@ namespace ObvaTo.NorsaTec.Views
 
             var detailButton = new FrameButton { Margin = new Thickness(16, 0, 16, 5) };
             detailButton.SetValue(FrameButton.CornerRadiusProperty, 10f);
-            detailButton.SetValue(Layout.PaddingProperty, new Thickness(0, 4, 0, 6));
+            detailButton.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0, 4, 0, 6));
             detailButton.SetValue(FrameButton.TitleProperty, "Реквизиты");
             detailButton.SetBinding(VisualElement.IsVisibleProperty, "IsViDetails");
             detailButton.SetValue(FrameButton.ImageSourceProperty, "requisites.png");
@@ -291,7 +296,7 @@ namespace ObvaTo.NorsaTec.Views
 
             var closeButton = new FrameButton { Margin = new Thickness(12, 0, 12, 6) };
             closeButton.SetValue(FrameButton.CornerRadiusProperty, 10f);
-            closeButton.SetValue(Layout.PaddingProperty, new Thickness(4, 4, 4, 0));
+            closeButton.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(4, 4, 4, 0));
             closeButton.SetValue(FrameButton.TitleProperty, "Закрыть договор");
             closeButton.SetBinding(VisualElement.IsVisibleProperty, "IsCloseDepositVisible");
             closeButton.SetValue(FrameButton.ImageSourceProperty, "close.png");
@@ -438,15 +443,8 @@ namespace ObvaTo.NorsaTec.Views
             operationsList.SetBinding(ListView.RefreshCommandProperty, "RefreshCommand");
             operationsList.SetBinding(ListView.IsRefreshingProperty, "IsRefreshing");
 
-            var groupHeaderLoader = new GroupHeaderTemplateLoader { root = this };
-            var groupHeaderTemplate = new DataTemplate(groupHeaderLoader.LoadDataTemplate);
-            groupHeaderLoader.parentValues = new object[] { groupHeaderTemplate, operationsList, HistoryLayout, pageStack, mainGrid, relativeLayout, this };
-            operationsList.GroupHeaderTemplate = groupHeaderTemplate;
-
-            var operationLoader = new OperationTemplateLoader { root = this };
-            var operationTemplate = new DataTemplate(operationLoader.LoadDataTemplate);
-            operationLoader.parentValues = new object[] { operationTemplate, operationsList, HistoryLayout, pageStack, mainGrid, relativeLayout, this };
-            operationsList.ItemTemplate = operationTemplate;
+            operationsList.GroupHeaderTemplate = CreateNameCellTemplate();
+            operationsList.ItemTemplate = new DataTemplate(LoadContractCell);
 
             HistoryLayout.Children.Add(operationsList);
             pageStack.Children.Add(HistoryLayout);

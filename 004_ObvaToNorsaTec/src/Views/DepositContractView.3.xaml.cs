@@ -1,6 +1,3 @@
-using ObvaTo.NorsaTec.DependencyServices;
-using ObvaTo.NorsaTec.DomainTypes;
-using ObvaTo.NorsaTec.Effects;
 using ObvaTo.NorsaTec.Helpers;
 using ObvaTo.NorsaTec.ViewModels;
 using Microsoft.AspNetCore.SignalR.Client;

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ObvaTo.NorsaTec.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DepositContractView : ContentPage, IBaseViewModelPage
     {
         public DepositContractView()

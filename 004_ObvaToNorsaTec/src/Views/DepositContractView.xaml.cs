@@ -131,7 +131,7 @@ namespace ObvaTo.NorsaTec.Views
             ViewModel.RefreshOperations();
         }
 
-        private async void IsVisible_Toggled(object sender, ToggledEventArgs e)
+        private async void IsVisible_Toggled(object sender, EventArgs e)
         {
             if (ViewModel == null) return;
             // Returns when the switch already matches the stored state, which covers the echo when
@@ -252,28 +252,6 @@ namespace ObvaTo.NorsaTec.Views
             item.Alias = ViewModel.Alias;
             await Navigation.PushAsync(new ELAccountStatementView(item), false);
             ((ListView)sender).SelectedItem = null;
-        }
-
-        private async void IsVisible_Toggled(object sender, EventArgs e)
-        {
-            if (ViewModel == null) return;
-            if (ViewModel.IsVisible == ViewModel.ElData.IsVisible) return;
-
-            try
-            {
-                await BankClientService.SetContractVisibility(
-                    (long)ViewModel.ElData.Data.Id,
-                    ViewModel.ElData.IsVisible);
-                ViewModel.ElData.Data.Hidden = !ViewModel.IsVisible;
-                MessagingCenter.Send<Page>(this, "OnRefreshVisibleContracts");
-            }
-            catch (Exception ex)
-            {
-                ViewModel.IsVisible = ViewModel.ElData.IsVisible;
-
-                if (BankClientService.Session.HasAuth)
-                    await DisplayAlert(null, ex.GetBaseException().Message, "OK");
-            }
         }
 
         private async void SetSbpAccount_Toggled(object sender, EventArgs e)

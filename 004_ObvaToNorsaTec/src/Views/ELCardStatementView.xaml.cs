@@ -80,9 +80,9 @@ namespace ObvaTo.NorsaTec.Views
 
         async void Repeat_Clicked(object sender, System.EventArgs e)
         {
-            // Operation 0 with the found id as templateID opens a new payment prefilled from it.
+            // The operation found by the card operation's id is repeated: a new payment prefilled from it.
             var od = await ObvaTo.VelneLin.Services.BankClientService.GetOperationAsync(0, ViewModel.UniqueID);
-            await Navigation.PushAsync(new OperationView(operationID: 0, actionID: 0, templateID: od.OperationId, do_par: string.Empty, mark: od.BigImage), false);
+            await Navigation.PushAsync(new OperationView(0, 0, od.OperationId, string.Empty, od.BigImage, null), false);
         }
 
         async void SaveAsTemplate_Clicked(object sender, System.EventArgs e)

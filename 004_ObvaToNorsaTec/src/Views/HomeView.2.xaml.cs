@@ -1,5 +1,4 @@
 using ObvaTo.NorsaTec.ViewModels;
-using ObvaTo.NorsaTec.Views.Templates;
 using Xamarin.Forms;
 using iOSSpecific = Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
@@ -7,6 +6,10 @@ namespace ObvaTo.NorsaTec.Views
 {
     public partial class HomeView : ContentPage, IBaseViewModelPage
     {
+        private ImageButton Chat;
+        private ListView ContrList;
+        private CarouselView AdCarousel;
+
         /// <summary>
         /// Builds the page in code, registering named elements in the page name scope.
         /// </summary>
@@ -171,7 +174,7 @@ namespace ObvaTo.NorsaTec.Views
                 Spacing = 5
             };
             templatesList.SetBinding(StackLayoutList.ItemsProperty, "Templates");
-            templatesList.SetValue(StackLayoutList.ItemDataTemplateProperty, new DataTemplate(() => new GalbelixMainPageTemplate()));
+            templatesList.SetValue(StackLayoutList.ItemDataTemplateProperty, ActionButtonTemplate);
 
             var templatesScroll = new ScrollView
             {
@@ -232,7 +235,7 @@ namespace ObvaTo.NorsaTec.Views
                 HorizontalOptions = LayoutOptions.Fill,
                 HorizontalScrollBarVisibility = ScrollBarVisibility.Never,
                 ItemsLayout = adItemsLayout,
-                ItemTemplate = new DataTemplate(() => new GalbelixAdCarouselTemplate())
+                ItemTemplate = new DataTemplate(CreateProductTemplate)
             };
 
             var listFooter = new StackLayout
@@ -254,8 +257,8 @@ namespace ObvaTo.NorsaTec.Views
                 IsPullToRefreshEnabled = true,
                 SeparatorVisibility = SeparatorVisibility.None,
                 BackgroundColor = PlatformValue((Color)GetStaticResource("GalbelixWhite"), Color.Transparent),
-                GroupHeaderTemplate = new DataTemplate(() => new GalbelixGroupHeaderTemplate()),
-                ItemTemplate = new DataTemplate(() => new GalbelixContractTemplate()),
+                GroupHeaderTemplate = GroupHeaderTemplate,
+                ItemTemplate = new DataTemplate(CreateAccountCell),
                 Footer = listFooter
             };
             contractsList.SetBinding(ListView.ItemsSourceProperty, "VisibleContracts");

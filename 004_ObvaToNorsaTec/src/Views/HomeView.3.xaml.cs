@@ -8,14 +8,8 @@ using ObvaTo.NorsaTec.ViewModels;
 
 namespace ObvaTo.NorsaTec.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomeView : ContentPage, IBaseViewModelPage
     {
-        public HomeView ()
-        {
-            InitializeComponent ();
-        }
-
         #region -- Templates --
 
         /// <summary>

@@ -2,9 +2,6 @@ using ObvaTo.NorsaTec.ViewModels;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ObvaTo.NorsaTec.Models;
-using ObvaTo.NorsaTec.ViewModels.HomePage;
-using ObvaTo.NorsaTec.Fakes;
 using ObvaTo.NorsaTec.Views;
 using System.Net.Http;
 using Plugin.Media.Abstractions;
@@ -13,7 +10,6 @@ using Xamarin.Essentials;
 
 namespace ObvaTo.NorsaTec.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomeView : ContentPage, IBaseViewModelPage
     {
         /// <summary>

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ObvaTo.NorsaTec.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("Views\\HomeView.xaml")]
     public partial class HomeView : ContentPage, IBaseViewModelPage
     {

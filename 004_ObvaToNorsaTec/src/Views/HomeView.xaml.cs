@@ -198,16 +198,16 @@ namespace ObvaTo.NorsaTec.Views
 
             switch (item.Data.ContractType)
             {
-                case ContractsTypes.Current:
+                case ContractsTypes.CurrentAccount:
                     Navigation.PushAsync(new CurrentContractView(item), false);
                     break;
-                case ContractsTypes.Deposit:
+                case ContractsTypes.DepositAccounts:
                     Navigation.PushAsync(new DepositContractView(item), false);
                     break;
-                case ContractsTypes.Timed:
+                case ContractsTypes.TimeAccounts:
                     Navigation.PushAsync(new TimeContractView(item), false);
                     break;
-                case ContractsTypes.Card:
+                case ContractsTypes.CardAccount:
                     {
                         // A card contract with no card data opens the contract view; otherwise it
                         // opens the card view with a card view model built from it.
@@ -217,7 +217,7 @@ namespace ObvaTo.NorsaTec.Views
                             Navigation.PushAsync(new CardView(new ELCardViewModel(item.Card, item), item, null), false);
                     }
                     break;
-                case ContractsTypes.Credit:
+                case ContractsTypes.CreditAccount:
                     Navigation.PushAsync(new CreditContractView(item), false);
                     break;
                 // Contract types not listed here open nothing on tap.

@@ -156,12 +156,12 @@ namespace ObvaTo.NorsaTec.Views
                     BiometricIdStatus status = PlatformService.BiometricGetStatus();
                     switch (status)
                     {
-                        case BiometricIdStatus.NotEnrolled:
+                        case BiometricIdStatus.NoDeviceSecuirity:
                             await DisplayAlert(null, "Для использования биометрической авторизации необходимо настроить безопасность устройства.", "OK");
                             ViewModel.UseBiometricId = false;
                             break;
 
-                        case BiometricIdStatus.Available:
+                        case BiometricIdStatus.Active:
                             break;
 
                         default:

@@ -5,15 +5,11 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using ObvaTo.NorsaTec.Models;
 using ObvaTo.NorsaTec.ViewModels;
-using ObvaTo.NorsaTec.Services;
-using ObvaTo.NorsaTec.Helpers;
 using Xamarin.Essentials;
 
 namespace ObvaTo.NorsaTec.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LoginView : ContentPage, ICloseViewModelPage, IBaseViewModelPage
     {
         #region Свойства ICloseViewModelPage

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 using ObvaTo.NorsaTec.ViewModels;
 using ObvaTo.VelneLin.Services;
 using ObvaTo.VelneLin.Data;
-using ObvaTo.VelneLin.Models;
 
 namespace ObvaTo.NorsaTec.Views
 {

@@ -44,7 +44,7 @@ namespace ObvaTo.NorsaTec.Views
 
 		private async void Repeat_Clicked(object sender, EventArgs e)
 		{
-			var operation = new OperationView(0, 0, _operation.Id, string.Empty, _operation.BigImage);
+			var operation = new OperationView(0, 0, _operation.Id, string.Empty, _operation.BigImage, null);
 			await Navigation.PushAsync(operation, false);
 		}
 

@@ -152,7 +152,7 @@ namespace ObvaTo.NorsaTec.Views
 			if (item == null)
 				return;
 
-			await Navigation.PushAsync(new OperationView(0, 0, item.Data.Id, string.Empty, item.Data.BigImage, template: ""), false);
+			await Navigation.PushAsync(new OperationView(0, 0, item.Data.Id, string.Empty, item.Data.BigImage, null), false);
 		}
 
 		private void OnElementBindingContextChanged(object sender, EventArgs e)
@@ -180,7 +180,7 @@ namespace ObvaTo.NorsaTec.Views
 			if (cellContext == null)
 				return;
 
-			if (!cellContext.Data.IsRespondentActive || cellContext.Data.IsRespondentDirect || cellContext.Data.RequestState != RequestsStates.Complete)
+			if (!cellContext.Data.IsRespondentActive || cellContext.Data.IsRespondentDirect || cellContext.Data.RequestState != RequestsStates.Executed)
 			{
 				cell.ContextActions.Clear();
 				return;

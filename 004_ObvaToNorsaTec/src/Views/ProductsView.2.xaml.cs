@@ -6,9 +6,14 @@ using Xamarin.Forms.Xaml;
 
 namespace ObvaTo.NorsaTec.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProductsView : ContentPage
     {
+        private CarouselView Carousel;
+        private Label CarouselProgress;
+        private Frame CarouselProgressMoreContainer;
+        private Label CarouselProgressMoreText;
+        private StackLayoutList TermStackLayoutList;
+
         /// <summary>
         /// Builds the page in code; Resource casts throw when a resource key is missing or
         /// mistyped.
@@ -76,7 +81,7 @@ namespace ObvaTo.NorsaTec.Views
                 SnapPointsType = SnapPointsType.Mandatory,
                 SnapPointsAlignment = SnapPointsAlignment.Center
             };
-            Carousel.ItemTemplate = new DataTemplate(LoadProductTemplate);
+            Carousel.ItemTemplate = CreateProductImageTemplate();
             scrollContent.Children.Add(Carousel);
 
             var roundedTop = new BoxView
@@ -333,7 +338,7 @@ namespace ObvaTo.NorsaTec.Views
             TermStackLayoutList.Margin = new Thickness(0);
             TermStackLayoutList.Spacing = 15;
             TermStackLayoutList.SetBinding(StackLayoutList.ItemsProperty, "CurrencyDeposits");
-            TermStackLayoutList.SetValue(StackLayoutList.ItemDataTemplateProperty, new DataTemplate(LoadCurrencyDepositTemplate));
+            TermStackLayoutList.SetValue(StackLayoutList.ItemDataTemplateProperty, CreateTermTemplate());
             termListContainer.Children.Add(TermStackLayoutList);
             termLayout.Children.Add(termListContainer);
             termOuter.Children.Add(termLayout);

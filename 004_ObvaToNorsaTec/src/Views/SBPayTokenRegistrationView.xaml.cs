@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using ObvaTo.NorsaTec.ViewModels;
-using ObvaTo.NorsaTec.Models;
 
 namespace ObvaTo.NorsaTec.Views
 {

@@ -1,4 +1,3 @@
-using ObvaTo.VelneLin.Xamarin.Infrastructure;
 using ObvaTo.NorsaTec.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObvaTo.NorsaTec.ViewModels;
 using System.Collections.Generic;
-using ObvaTo.VelneLin.Services.BankClientService;
+using static ObvaTo.VelneLin.Services.BankClientService;
 
 namespace ObvaTo.NorsaTec.Views
 {

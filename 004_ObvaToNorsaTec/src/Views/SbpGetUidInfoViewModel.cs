@@ -1,4 +1,3 @@
-using ObvaTo.NorsaTec.Services;
 
 namespace ObvaTo.NorsaTec.Views
 {

@@ -1,7 +1,4 @@
 using System;
-using ObvaTo.NorsaTec.Delegates;
-using ObvaTo.NorsaTec.Entity.RestTypes;
-using ObvaTo.NorsaTec.Strings;
 using ObvaTo.NorsaTec.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -18,7 +18,7 @@ namespace ObvaTo.NorsaTec.Views
         /// <summary>
         /// Конструктор
         /// </summary>
-        public TemplateView(FsBasicPersBank.Data.OperationData od, List<ELKeyValueViewModel> details, String caption, FsBasicPersBank.Data.TemplateData td)
+        public TemplateView(ObvaTo.VelneLin.Data.OperationData od, List<ELKeyValueViewModel> details, String caption, ObvaTo.VelneLin.Data.TemplateData td = null)
         {
 
             InitializeComponent();

@@ -7,7 +7,6 @@ using Plugin.Media;
 using Plugin.Media.Abstractions;
 
 using ObvaTo.NorsaTec.ViewModels;
-using ObvaTo.NorsaTec.Extensions;
 
 namespace ObvaTo.NorsaTec.Views
 {

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using ObvaTo.GalbelixExchange;
 
 using ObvaTo.NorsaTec;
 using ObvaTo.NorsaTec.ViewModels;
@@ -13,7 +12,6 @@ using ExpensesAnalysisView = ObvaTo.NorsaTec.ExpensesAnalysis.ExpensesAnalysis;
 
 namespace ObvaTo.NorsaTec.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class TimeContractView : ContentPage, IBaseViewModelPage
 	{
 		/// <summary>
@@ -372,6 +370,17 @@ namespace ObvaTo.NorsaTec.Views
 			detailButton.OnClick += Detail_Clicked;
 			dataLayout.Children.Add (detailButton);
 
+			var forecastButton = new FrameButton
+			{
+				Padding = new Thickness (4, 4, 4, 0),
+				Margin = new Thickness (12, 0, 12, 6)
+			};
+			forecastButton.SetValue (FrameButton.CornerRadiusProperty, 10f);
+			forecastButton.SetValue (FrameButton.TitleProperty, "Прогноз доходности");
+			forecastButton.SetValue (FrameButton.ImageSourceProperty, "interest_rate.png");
+			forecastButton.OnClick += ContractForecast_Clicked;
+			dataLayout.Children.Add (forecastButton);
+
 			var closeButton = new FrameButton
 			{
 				Padding = new Thickness (4, 4, 4, 0),
@@ -490,7 +499,7 @@ namespace ObvaTo.NorsaTec.Views
 			// false, or the spinner keeps showing.
 			LV.SetBinding (ListView.RefreshCommandProperty, "RefreshCommand");
 			LV.SetBinding (ListView.IsRefreshingProperty, "IsRefreshing");
-			LV.GroupHeaderTemplate = new DataTemplate (LoadGroupHeaderTemplate);
+			LV.GroupHeaderTemplate = CreateNameItemTemplate ();
 			LV.ItemTemplate = new DataTemplate (LoadOperationTemplate);
 			HistoryLayout.Children.Add (LV);
 

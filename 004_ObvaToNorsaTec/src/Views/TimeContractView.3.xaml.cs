@@ -85,5 +85,80 @@ namespace ObvaTo.NorsaTec.Views
                 return cell;
             });
         }
+
+        /// <summary>
+        /// Строка операции: иконка, описание и сумма с валютой
+        /// </summary>
+        object LoadOperationTemplate()
+        {
+            var icon = new Image
+            {
+                Margin = new Thickness(0, 5, 0, 5),
+                WidthRequest = 40,
+                HeightRequest = 40,
+                MinimumHeightRequest = 40,
+                MinimumWidthRequest = 40,
+                VerticalOptions = LayoutOptions.Center,
+                HorizontalOptions = LayoutOptions.Start
+            };
+            icon.SetBinding(Image.SourceProperty, "Icon");
+
+            var description = new Label
+            {
+                FontFamily = "Raleway-Medium",
+                FontSize = 15,
+                Style = (Style)FindPageResource("GalbelixDataLabel"),
+                Margin = new Thickness(0),
+                HorizontalOptions = LayoutOptions.Start,
+                VerticalOptions = LayoutOptions.Center,
+                FontAttributes = FontAttributes.Bold
+            };
+            description.SetBinding(Label.TextProperty, "Description");
+
+            var sum = new SumLabel
+            {
+                MinimumWidthRequest = 200,
+                VerticalOptions = LayoutOptions.Center,
+                HorizontalOptions = LayoutOptions.End,
+                FontFamily = "Raleway-Medium"
+            };
+            sum.SetBinding(SumLabel.SumProperty, "SumSum");
+            sum.SetBinding(SumLabel.CurrencySymbolProperty, "CurrencySymbol");
+            sum.SetBinding(SumLabel.FontSizeProperty, "SumFontSize");
+
+            return new ViewCell
+            {
+                View = new Frame
+                {
+                    CornerRadius = 10,
+                    BackgroundColor = (Color)FindPageResource("GalbelixWhite"),
+                    Margin = new Thickness(16, 6, 16, 6),
+                    Padding = new Thickness(14, 20),
+                    Content = new StackLayout
+                    {
+                        Margin = new Thickness(0),
+                        Padding = new Thickness(0),
+                        Spacing = 14,
+                        Orientation = StackOrientation.Horizontal,
+                        HorizontalOptions = LayoutOptions.Fill,
+                        Children =
+                        {
+                            icon,
+                            new StackLayout
+                            {
+                                Orientation = StackOrientation.Vertical,
+                                Margin = new Thickness(0),
+                                Padding = new Thickness(0),
+                                Spacing = 0,
+                                HorizontalOptions = LayoutOptions.FillAndExpand,
+                                VerticalOptions = LayoutOptions.Center,
+                                Children = { description }
+                            },
+                            sum
+                        }
+                    }
+                }
+            };
+        }
     }
 }

@@ -1,4 +1,3 @@
-using ObvaTo.NorsaTec.Models;
 using System;
 
 using Xamarin.Forms;
