@@ -116,7 +116,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                 {
                     string[] sources = { "API", "АС", "Автоинформатор", "Мобильное приложение" };
                     string source = _data.Source >= 0 && _data.Source < sources.Length ? sources[_data.Source] : _data.Source.ToString();
-                    return string.IsNullOrWhiteSpace(_data.PlatformName) ? source : $"{source} ({_data.PlatformName} {_data.PlatformVersion})".Replace(" )", ")");
+                    return string.IsNullOrWhiteSpace(_data.PlatformName) ? source : $"{source} ({$"{_data.PlatformName} {_data.PlatformVersion}".Trim()})";
                 }
             }
         }

@@ -200,9 +200,9 @@ namespace ObvaTo.NorsaTec.ViewModels
                 IsViIndicator = true;
 
                 var data = await BankClientService.SetCardPinCodeOperationSendAsync(ELCard.Data.ReferenceId, string.Empty, NewPin, _operationId, null, ConfirmCode, _operationReferenceId);
-                if (data.RequestState != RequestsStates.Accept)
+                if (data.RequestState != RequestsStates.Executed)
                 {
-                    if (data.RequestState == RequestsStates.Refuse)
+                    if (data.RequestState == RequestsStates.Denied)
                     {
                         // On refusal the alert is not awaited and the page still closes, so the
                         // user has to start again.
@@ -282,10 +282,10 @@ namespace ObvaTo.NorsaTec.ViewModels
             IsEditable = true;
         }
         /// <summary>
-        /// The Local state is treated as active here, so the caption offers blocking; any other
+        /// An active card is offered blocking; any other
         /// state offers unblocking.
         /// </summary>
-        public string Caption => ELCard.Data.CardState == CardsStates.Local ? "Заблокировать карту" : "Разблокировать карту";
+        public string Caption => ELCard.Data.CardState == CardsStates.Active ? "Заблокировать карту" : "Разблокировать карту";
 
         public bool PrepareStep
         {
@@ -429,7 +429,7 @@ namespace ObvaTo.NorsaTec.ViewModels
             try
             {
                 IsViIndicator = true;
-                var operationData = await BankClientService.BlockUnblockCardPrepareOperationSendAsync(ELContract.Data.ReferenceId, ELCard.Data.ReferenceId, ELCard.Data.CardState == CardsStates.Local);
+                var operationData = await BankClientService.BlockUnblockCardPrepareOperationSendAsync(ELContract.Data.ReferenceId, ELCard.Data.ReferenceId, ELCard.Data.CardState == CardsStates.Active);
                 _operationId = operationData.OperationId;
 
                 if (operationData.NeedConfirm)
@@ -496,18 +496,18 @@ namespace ObvaTo.NorsaTec.ViewModels
                     throw new Exception("Неверный код подтверждения. Должно быть 4 цифры.");
 
                 IsViIndicator = true;
-                var data = await BankClientService.BlockUnblockCardExecuteOperationSendAsync(ELContract.Data.ReferenceId, ELCard.Data.ReferenceId, ELCard.Data.CardState == CardsStates.Local, _operationId, ConfirmCode);
-                if (data.RequestState != RequestsStates.Accept)
+                var data = await BankClientService.BlockUnblockCardExecuteOperationSendAsync(ELContract.Data.ReferenceId, ELCard.Data.ReferenceId, ELCard.Data.CardState == CardsStates.Active, _operationId, ConfirmCode);
+                if (data.RequestState != RequestsStates.Executed)
                 {
                     throw new Exception("Технические проблемы на сервере");
                 }
 
                 // The message is chosen from the state before the toggle below, which is why this
                 // line runs first.
-                _page?.DisplayAlert("Успешно", ELCard.Data.CardState == CardsStates.Local ? "Ваша карта заблокирована" : "Ваша карта разблокирована", "OK");
+                _page?.DisplayAlert("Успешно", ELCard.Data.CardState == CardsStates.Active ? "Ваша карта заблокирована" : "Ваша карта разблокирована", "OK");
                 // The local state is flipped without reloading from the server, so Caption and the
                 // next request follow the new state.
-                ELCard.Data.CardState = ELCard.Data.CardState == CardsStates.Local ? CardsStates.Issued : CardsStates.Local;
+                ELCard.Data.CardState = ELCard.Data.CardState == CardsStates.Active ? CardsStates.Issued : CardsStates.Active;
                 // Sent before the card objects are updated, so listeners may read the card before
                 // UpdateCardState runs.
                 MessagingCenter.Send(_page as Page, "OnRefreshContracts");

@@ -280,7 +280,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                     CreatedAt = DateTime.Now,
                     Id = Guid.NewGuid(),
                     IsBankMessage=false,
-                    Status = MessageStatus.New,
+                    Status = MessageStatus.InProgress,
                     Text = MessageText
                 });
                 // Added locally from the text alone after the hub call succeeds; the message Guid

@@ -11,8 +11,6 @@ namespace ObvaTo.NorsaTec.ViewModels
         public ELCatalogViewModel(CatalogData data)
         {
             Data = data;
-            Acnt = string.Empty;
-            BankName = string.Empty;
         }
 
         public CatalogData Data { get; }
@@ -44,17 +42,18 @@ namespace ObvaTo.NorsaTec.ViewModels
         public bool IsViDescription => !string.IsNullOrWhiteSpace(Data.Description);
 
         /// <summary>
-        /// Расчётный счёт получателя
+        /// Расчётный счёт и банк получателя: каталог их не передаёт (в CatalogData нет таких полей),
+        /// поэтому строка счёта не показывается
         /// </summary>
-        public string Acnt { get; set; }
+        public string Acnt => null;
 
-        public string BankName { get; set; }
+        public string BankName => null;
 
         public bool IsViAcnt => !string.IsNullOrWhiteSpace(Acnt);
 
         /// <summary>
-        /// Начальные значения полей операции получателя
+        /// Начальные значения полей операции получателя; без реквизитов их нет
         /// </summary>
-        public Dictionary<string, string> AdditionalInitData { get; set; }
+        public Dictionary<string, string> AdditionalInitData => null;
     }
 }

@@ -7,6 +7,7 @@ namespace ObvaTo.NorsaTec.ViewModels
     /// </summary>
     public class ELKeyValueViewModel : BaseViewModel
     {
+        private string _value;
         private bool _isSelected;
         private Color _backColor = Color.Transparent;
         private double _scale = 1;
@@ -20,13 +21,27 @@ namespace ObvaTo.NorsaTec.ViewModels
         public ELKeyValueViewModel(string key, string value, string image)
         {
             Key = key;
-            Value = value;
+            _value = value;
             Image = image;
         }
 
         public string Key { get; }
 
-        public string Value { get; }
+        /// <summary>
+        /// Показываемый текст; меняется и после создания (дни месяца в выборе даты)
+        /// </summary>
+        public string Value
+        {
+            get => _value;
+            set
+            {
+                if (_value != value)
+                {
+                    _value = value;
+                    OnPropertyChanged(nameof(Value));
+                }
+            }
+        }
 
         /// <summary>
         /// Картинка элемента; задаётся и после создания

@@ -365,8 +365,10 @@ namespace ObvaTo.NorsaTec.ViewModels
                 }.Source;
 
                 // Запрос счетов
+                // All already holds both states, so they are taken out before the chosen ones are
+                // added: closed contracts come only when they are to be shown.
                 List<ContractData> dataArray = await BankClientService.GetContractsAsync(
-                    ContractsFilters.All | (SettingService.ShowClosedContracts ? ContractsFilters.Opened | ContractsFilters.Closed : ContractsFilters.Opened),
+                    (ContractsFilters.All & ~ContractsFilters.StateAll) | (SettingService.ShowClosedContracts ? ContractsFilters.StateOpened | ContractsFilters.StateClosed : ContractsFilters.StateOpened),
                     false);
                 Contracts.Clear();
 
@@ -378,7 +380,7 @@ namespace ObvaTo.NorsaTec.ViewModels
 
                 // Счета и карты
                 groupSorted = contractsSorted
-                    .Where(c => (c.ContractType == ContractsTypes.CardAccount) || (c.ContractType == ContractsTypes.Account))
+                    .Where(c => (c.ContractType == ContractsTypes.CardAccount) || (c.ContractType == ContractsTypes.CurrentAccount))
                     .OrderByDescending(c => c.ContractType);
 
                 if ((groupSorted != null) && (groupSorted.Count() > 0))
@@ -435,7 +437,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                                 if (
                                     (cd.CardState == CardsStates.Blocked) ||
                                     (cd.CardState == CardsStates.Deleted) ||
-                                    (cd.CardState == CardsStates.REISSUE_FIN) ||
+                                    (cd.CardState == CardsStates.ReIssued) ||
                                     (cd.CardState == CardsStates.Closed)
                                     )
                                 {
@@ -466,7 +468,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                 }
 
                 // Кредиты
-                IEnumerable<ContractData> loans = contractsSorted.Where(c => c.ContractType == ContractsTypes.Loan);
+                IEnumerable<ContractData> loans = contractsSorted.Where(c => c.ContractType == ContractsTypes.CreditAccount);
                 if ((loans != null) && (loans.Count() > 0))
                 {
                     List<ELContractViewModel> elLoans = new List<ELContractViewModel>();
@@ -486,7 +488,7 @@ namespace ObvaTo.NorsaTec.ViewModels
 
                 // Вклады
                 IEnumerable<ELContractViewModel> deposits = contractsSorted
-                    .Where(c => (c.ContractType == ContractsTypes.Deposit) || (c.ContractType == ContractsTypes.DemandDeposit))
+                    .Where(c => (c.ContractType == ContractsTypes.TimeAccounts) || (c.ContractType == ContractsTypes.DepositAccounts))
                     .Select(c => new ELContractViewModel(c, null, false));
                 if ((deposits != null) && (deposits.Count() > 0))
                 {

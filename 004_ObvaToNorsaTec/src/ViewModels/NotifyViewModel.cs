@@ -99,9 +99,9 @@ namespace ObvaTo.NorsaTec.ViewModels
             try
             {
                 IsVisibleIndicator = true;
-                Fill(ListPushNotify, (await DbStorage.Database.GetAllPushAsync()).Select(p => new ELNotifyViewModel(p)));
                 if (BankClientService.Session.HasAuth)
                     Fill(ListNotify, (await BankClientService.GetNotifies()).Select(n => new ELNotifyViewModel(n)));
+                Fill(ListPushNotify, (await DbStorage.Database.GetAllPushAsync()).Select(p => new ELNotifyViewModel(p)));
             }
             catch (Exception exp)
             {

@@ -37,7 +37,7 @@ namespace ObvaTo.NorsaTec.ViewModels
             // Record fields are never shown here. ConfirmView -1 follows the field's own
             // visibility, 0 and 1 show it regardless, and any other value hides it. The list is
             // copied once, so later changes to the form's list are not seen.
-            Properties = new ObservableCollection<OperationPropertyViewModel>(OperationMainVM.Properties.Where(x => x.Declaration.Type != DeclarationPropertiesTypes.TYPE_RECORD && (x.ConfirmView == -1 && x.IsVisible || x.ConfirmView == 0 || x.ConfirmView == 1)));
+            Properties = new ObservableCollection<OperationPropertyViewModel>(OperationMainVM.Properties.Where(x => x.Declaration.Type != DeclarationPropertiesTypes.Action && (x.ConfirmView == -1 && x.IsVisible || x.ConfirmView == 0 || x.ConfirmView == 1)));
 
             IsVisibleIndicator = false;
 
@@ -243,7 +243,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                 CurrentOperationData = curOper;
 
                 // если операция принята на исполнение - сделаем чтобы все показывалось минимум 10 секунд для анимации
-                if (ordResp.RequestState == RequestsStates.RS_WAIT)
+                if (ordResp.RequestState == RequestsStates.Executing)
                 {
                     // Example: a response after 3,200 ms waits another 6,800 ms, so the waiting
                     // state is shown for at least 10 s; a response after more than 10 s does not
@@ -265,11 +265,11 @@ namespace ObvaTo.NorsaTec.ViewModels
                 if (CurrentOperationData == null)
 
                 {
-                    if (ordResp.RequestState == RequestsStates.RS_REFUSED)
+                    if (ordResp.RequestState == RequestsStates.Denied)
                         await _page?.DisplayAlert(null, "Отказано.", "OK");
-                    else if (ordResp.RequestState == RequestsStates.RS_ERROR)
+                    else if (ordResp.RequestState == RequestsStates.ExecuteError)
                         await _page?.DisplayAlert(null, "Ошибка исполнения.", "OK");
-                    else if (ordResp.RequestState == RequestsStates.RS_WAIT)
+                    else if (ordResp.RequestState == RequestsStates.Executing)
                         await _page?.DisplayAlert(null, "Принято на исполнение.", "OK");
                     else
 

@@ -147,13 +147,13 @@ namespace ObvaTo.NorsaTec.ViewModels
         /// <summary>
         /// Максимальная длина текста для ввода
         /// </summary>
-        public int MaxLength => (Declaration.Type == DeclarationPropertiesTypes.TYPE_STRING && !string.IsNullOrWhiteSpace(Mask)) ? int.MaxValue : Declaration.Size;
+        public int MaxLength => (Declaration.Type == DeclarationPropertiesTypes.String && !string.IsNullOrWhiteSpace(Mask)) ? int.MaxValue : Declaration.Size;
 
         /// <summary>
         /// Маска ввода
         /// </summary>
         public String Mask => string.IsNullOrWhiteSpace(Declaration.Mask)
-                              && Type == DeclarationPropertiesTypes.TYPE_STRING && Declaration.IsContactPhone ? "+7(999)999-99-99"
+                              && Type == DeclarationPropertiesTypes.String && Declaration.IsContactPhone ? "+7(999)999-99-99"
                                     : Declaration.Mask;
 
         /// <summary>
@@ -263,7 +263,7 @@ namespace ObvaTo.NorsaTec.ViewModels
         /// <summary>
         /// Признак, отображать ли Label с Caption или нет
         /// </summary>
-        public Boolean IsCaption => !(Declaration.Type == DeclarationPropertiesTypes.TYPE_RECORD || Declaration.Type == DeclarationPropertiesTypes.TYPE_BOOL);
+        public Boolean IsCaption => !(Declaration.Type == DeclarationPropertiesTypes.Action || Declaration.Type == DeclarationPropertiesTypes.Boolean);
         
 
         /// <summary>
@@ -287,21 +287,21 @@ namespace ObvaTo.NorsaTec.ViewModels
 
                 switch (Declaration.Type)
                 {
-                    case DeclarationPropertiesTypes.TYPE_RECORD:
+                    case DeclarationPropertiesTypes.Action:
                         return string.Empty;
-                    case DeclarationPropertiesTypes.TYPE_INT:
+                    case DeclarationPropertiesTypes.Int:
                         return TextValue;
-                    case DeclarationPropertiesTypes.TYPE_MON:
+                    case DeclarationPropertiesTypes.Decimal:
                         // Money is shown from the parsed number, so text that does not parse is
                         // shown as zero.
                         return ToDecimalValue.SumFormat(MaxLength, false);
-                    case DeclarationPropertiesTypes.TYPE_TIME:
+                    case DeclarationPropertiesTypes.DateTime:
                         // Dates are shown day first, while GetProperty sends them as
                         // year-month-day with time.
                         return DateTimeValue.HasValue ? DateTimeValue.Value.ToString("dd.MM.yyyy") : null;
-                    case DeclarationPropertiesTypes.TYPE_BOOL:
+                    case DeclarationPropertiesTypes.Boolean:
                         return BoolValue ? "Да" : "Нет";
-                    case DeclarationPropertiesTypes.TYPE_CONTRACT:
+                    case DeclarationPropertiesTypes.UserAccount:
                         return SelectedValue != null ? SelectedValue.Value : string.Empty;
                     default:
                         return TextValue;
@@ -319,7 +319,7 @@ namespace ObvaTo.NorsaTec.ViewModels
         {
             get
             {
-                if (Declaration.Type != DeclarationPropertiesTypes.TYPE_MON)
+                if (Declaration.Type != DeclarationPropertiesTypes.Decimal)
                     return decimal.Zero;
 
                 // A comma is accepted as the decimal separator. Only the point is allowed, so a
@@ -415,27 +415,27 @@ namespace ObvaTo.NorsaTec.ViewModels
             Values.Clear();
             try
             {
-                if (Declaration.Type == DeclarationPropertiesTypes.TYPE_CONTRACT)
+                if (Declaration.Type == DeclarationPropertiesTypes.UserAccount)
                 {
                     // The filter on the declaration is cast to the contracts filter. Contracts are
                     // taken without a forced reload.
                     var сContracts = await BankClientService.GetContractsAsync((ContractsFilters)Declaration.Filter, false); var sortContracts = new List<ContractData>(сContracts.Count);
                     // Hidden and invalid contracts are dropped. Newest first, and a contract with
                     // no opening date sorts as newest.
-                    var splitContracts = сContracts.Where(x => !x.Hidden && x.ContractType != ContractsTypes.CONT_TYPE_INVALID).OrderByDescending(c => c.DateOpen ?? DateTime.MaxValue);
+                    var splitContracts = сContracts.Where(x => !x.Hidden && x.ContractType != ContractsTypes.None).OrderByDescending(c => c.DateOpen ?? DateTime.MaxValue);
                     // сначало карты, потом вклады, потом счета
-                    sortContracts.AddRange(splitContracts.Where(c => c.ContractType == ContractsTypes.CONT_TYPE_CARD || c.ContractType == ContractsTypes.CONT_TYPE_DEPOSIT).OrderByDescending(x => x.ContractType));
+                    sortContracts.AddRange(splitContracts.Where(c => c.ContractType == ContractsTypes.CardAccount || c.ContractType == ContractsTypes.DepositAccounts).OrderByDescending(x => x.ContractType));
                     // Cards and deposits come first, ordered by type value in descending order;
                     // all other contracts follow in date order. OrderBy is stable, so date order
                     // is kept inside each type.
-                    sortContracts.AddRange(splitContracts.Where(c => c.ContractType != ContractsTypes.CONT_TYPE_CARD && c.ContractType != ContractsTypes.CONT_TYPE_DEPOSIT));
+                    sortContracts.AddRange(splitContracts.Where(c => c.ContractType != ContractsTypes.CardAccount && c.ContractType != ContractsTypes.DepositAccounts));
 
                     foreach (var contract in sortContracts)
                     {
                         // Without an alias, the account number is shortened to its first 5
                         // characters, "*" and characters 16 to 19, so the main account must be at
                         // least 20 characters long or Substring throws.
-                        Values.Add(new ELKeyValueViewModel(contract.ReferenceId, $"{(contract.ContractType == ContractsTypes.CONT_TYPE_INVALID || contract.ContractType == ContractsTypes.CONT_TYPE_ACCOUNT ? contract.DisposableLimit.SumFormat(2,false) : contract.DisposableLimit.SumFormat(2,false))} {contract.CurrencySymbol} - {(string.IsNullOrWhiteSpace(contract.Alias) ? contract.MainAccount.Substring(0, 5) + "*" + contract.MainAccount.Substring(16, 4) : contract.Alias)}"));
+                        Values.Add(new ELKeyValueViewModel(contract.ReferenceId, $"{(contract.ContractType == ContractsTypes.None || contract.ContractType == ContractsTypes.CurrentAccount ? contract.DisposableLimit.SumFormat(2,false) : contract.DisposableLimit.SumFormat(2,false))} {contract.CurrencySymbol} - {(string.IsNullOrWhiteSpace(contract.Alias) ? contract.MainAccount.Substring(0, 5) + "*" + contract.MainAccount.Substring(16, 4) : contract.Alias)}"));
                     }
                 }
                 else if (!string.IsNullOrWhiteSpace(Declaration.ListType))
@@ -482,7 +482,7 @@ namespace ObvaTo.NorsaTec.ViewModels
         {
             // Only editable, non-record fields are checked; a failure is reported by throwing with
             // the caption and the text for the user.
-            if (Declaration.View != DeclarationPropertiesViews.PV_EDITABLE || Declaration.Type == DeclarationPropertiesTypes.TYPE_RECORD)
+            if (Declaration.View != DeclarationPropertiesViews.Editable || Declaration.Type == DeclarationPropertiesTypes.Action)
                 return;
 
             var propValue = GetProperty();
@@ -495,7 +495,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                     else
                         throw new Exception($"{Declaration.Caption} - обязательно:  {Declaration.CheckMsg}");
                 }
-                else if (Declaration.Type == DeclarationPropertiesTypes.TYPE_MON && ToDecimalValue <= 0)
+                else if (Declaration.Type == DeclarationPropertiesTypes.Decimal && ToDecimalValue <= 0)
                 {
                     throw new Exception($"{Declaration.Caption} - должно быть больше 0");
                 }
@@ -503,7 +503,7 @@ namespace ObvaTo.NorsaTec.ViewModels
 
             // The pattern is applied only to non-empty string fields; an empty optional field
             // always passes. The pattern comes from the server and is compiled on every call.
-            if (Declaration.Type == DeclarationPropertiesTypes.TYPE_STRING && !string.IsNullOrWhiteSpace(Declaration.Check) && !string.IsNullOrWhiteSpace(propValue))
+            if (Declaration.Type == DeclarationPropertiesTypes.String && !string.IsNullOrWhiteSpace(Declaration.Check) && !string.IsNullOrWhiteSpace(propValue))
             {
                 var regExpr = new Regex(Declaration.Check);
                 if (!regExpr.IsMatch(propValue))
@@ -531,18 +531,18 @@ namespace ObvaTo.NorsaTec.ViewModels
 
             switch (Declaration.Type)
             {
-                case DeclarationPropertiesTypes.TYPE_INT:
+                case DeclarationPropertiesTypes.Int:
                     return TextValue;
-                case DeclarationPropertiesTypes.TYPE_MON:
+                case DeclarationPropertiesTypes.Decimal:
                     return string.IsNullOrWhiteSpace(TextValue) ? string.Empty : TextValue.Replace(',', '.');
-                case DeclarationPropertiesTypes.TYPE_TIME:
+                case DeclarationPropertiesTypes.DateTime:
                     // The format uses the current culture's date separators and calendar, since no
                     // culture is given.
                     return DateTimeValue.HasValue ? DateTimeValue.Value.ToString("yyyy-MM-dd HH:mm:ss") : null;
-                case DeclarationPropertiesTypes.TYPE_BOOL:
+                case DeclarationPropertiesTypes.Boolean:
                     // Sends "True" or "False"; SetProperty reads these back case-insensitively.
                     return BoolValue.ToString();
-                case DeclarationPropertiesTypes.TYPE_CONTRACT:
+                case DeclarationPropertiesTypes.UserAccount:
                     return SelectedValue != null ? SelectedValue.Key : string.Empty;
                 default:
                     return TextValue;
@@ -563,13 +563,13 @@ namespace ObvaTo.NorsaTec.ViewModels
             {
                 switch (Declaration.Type)
                 {
-                    case DeclarationPropertiesTypes.TYPE_INT:
+                    case DeclarationPropertiesTypes.Int:
                         TextValue = sValue;
                         break;
-                    case DeclarationPropertiesTypes.TYPE_MON:
+                    case DeclarationPropertiesTypes.Decimal:
                         TextValue = string.IsNullOrWhiteSpace(sValue) ? string.Empty : sValue.Replace(',', '.');
                         break;
-                    case DeclarationPropertiesTypes.TYPE_TIME:
+                    case DeclarationPropertiesTypes.DateTime:
                         // Text that cannot be parsed as a date falls back to the current time, so
                         // the field is never left empty this way.
                         if (!DateTime.TryParse(sValue, out DateTime dtValue))
@@ -577,16 +577,16 @@ namespace ObvaTo.NorsaTec.ViewModels
 
                         DateTimeValue = dtValue;
                         break;
-                    case DeclarationPropertiesTypes.TYPE_BOOL:
+                    case DeclarationPropertiesTypes.Boolean:
                         string lsValue = sValue?.ToLowerInvariant();
                         // Only "1" or "true" in any case gives true; anything else, including
                         // null, gives false.
                         BoolValue = !string.IsNullOrWhiteSpace(lsValue) && (lsValue == "1" || lsValue == "true");
                         break;
-                    case DeclarationPropertiesTypes.TYPE_CONTRACT:
+                    case DeclarationPropertiesTypes.UserAccount:
                         SetSelectedValue(sValue);
                         break;
-                    case DeclarationPropertiesTypes.TYPE_RECORD:
+                    case DeclarationPropertiesTypes.Action:
                         TextValue = string.Empty;
                         break;
                     default:
@@ -605,7 +605,7 @@ namespace ObvaTo.NorsaTec.ViewModels
             {
                 // Only fields marked Assign, and all record fields, tell the form to recalculate.
                 // async void, so errors must be caught here and shown as alerts.
-                if (Declaration.Assign || Declaration.Type == DeclarationPropertiesTypes.TYPE_RECORD)
+                if (Declaration.Assign || Declaration.Type == DeclarationPropertiesTypes.Action)
                     await _form.Assign(Declaration.Name);
             }
             catch (Exception e)

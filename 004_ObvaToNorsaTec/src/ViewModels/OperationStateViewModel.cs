@@ -151,8 +151,8 @@ namespace ObvaTo.NorsaTec.ViewModels
 				switch(Data.RequestState)
 				{
 					case RequestsStates.Executed: state = "Исполнено"; break;
-					case RequestsStates.Execute: state = "На исполнении"; break;
-					case RequestsStates.NonExecuted: state = "Ошибка"; break;
+					case RequestsStates.Executing: state = "На исполнении"; break;
+					case RequestsStates.ExecuteError: state = "Ошибка"; break;
 					case RequestsStates.Denied: state = "Отказано"; break;
 				}
 				
@@ -172,9 +172,9 @@ namespace ObvaTo.NorsaTec.ViewModels
 					case RequestsStates.Executed: color = (Color)resources["GalbelixGreen"]; break;
 					// Execute has no resource colour and uses a fixed yellow; states not listed
 					// stay gray.
-					case RequestsStates.Execute: color = Color.FromRgb(241, 196, 15); break;
+					case RequestsStates.Executing: color = Color.FromRgb(241, 196, 15); break;
 					case RequestsStates.Denied: 
-					case RequestsStates.NonExecuted: color = (Color)resources["GalbelixRed"]; break;
+					case RequestsStates.ExecuteError: color = (Color)resources["GalbelixRed"]; break;
 				}
 				
 				return color;
@@ -190,9 +190,9 @@ namespace ObvaTo.NorsaTec.ViewModels
 				switch(Data.RequestState)
 				{
 					case RequestsStates.Executed: state = "success_big.png"; break;
-					case RequestsStates.Execute: state = "wait_big.png"; break;
+					case RequestsStates.Executing: state = "wait_big.png"; break;
 					case RequestsStates.Denied: 
-					case RequestsStates.NonExecuted: state = "error_big.png"; break;
+					case RequestsStates.ExecuteError: state = "error_big.png"; break;
 				}
 				
 				return state;

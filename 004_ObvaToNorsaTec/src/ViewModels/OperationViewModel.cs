@@ -244,7 +244,7 @@ namespace ObvaTo.NorsaTec.ViewModels
 						}
 						// A contracts list named "contract" with no default gets its first account
 						// preselected.
-						if(String.IsNullOrWhiteSpace(prop.Default) && prop.Type == DeclarationPropertiesTypes.ContractsList && pvm.Values.Count > 0 && prop.Name.ToLower() == "contract")
+						if(String.IsNullOrWhiteSpace(prop.Default) && prop.Type == DeclarationPropertiesTypes.UserAccount && pvm.Values.Count > 0 && prop.Name.ToLower() == "contract")
 						{
 							prop.Default = pvm.Values[0].Key;
 						}

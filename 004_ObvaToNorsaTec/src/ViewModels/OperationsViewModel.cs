@@ -198,7 +198,7 @@ namespace ObvaTo.NorsaTec.ViewModels
             // user's cards are loaded.
             if (Cards.Count == 0)
             {
-                List<ContractData> contracts = await BankClientService.GetContractsAsync(ContractsFilters.Dbo | ContractsFilters.Credits | ContractsFilters.Accounts, false);
+                List<ContractData> contracts = await BankClientService.GetContractsAsync(ContractsFilters.StateOpened | ContractsFilters.TypeCredit | ContractsFilters.TypeCurrent | ContractsFilters.TypeCard, false);
                 foreach (ContractData contract in contracts)
                 {
                     // Contracts without cards are skipped; each card becomes a pair of its Id as
@@ -266,16 +266,15 @@ namespace ObvaTo.NorsaTec.ViewModels
                         List<ELCardStatementOperationViewModel> cardOperations = new List<ELCardStatementOperationViewModel>(cardStatementDate.Operations.Count);
                         foreach (CardStatementOperationData operationData in cardStatementDate.Operations)
                         {
-                            // Statement rows come from a card and never an account, so the
-                            // contract, currency and title fields stay empty.
+                            // Only the card's alias is known here: the number comes from the
+                            // operation, and the expiry and card image stay empty.
                             cardOperations.Add(new ELCardStatementOperationViewModel(
-                                operationData: operationData,
+                                data: operationData,
                                 currencySymbol: cardStatementDate.CurrencySymbol,
-                                cardNumber: SelectedCard.Value,
-                                contractNumber: string.Empty,
-                                currency: string.Empty,
-                                title: string.Empty,
-                                isAccount: false));
+                                cardAlias: SelectedCard.Value,
+                                cardNumber: string.Empty,
+                                cardExpDate: string.Empty,
+                                codeCardImage: string.Empty));
                         }
                         foreach (var group in cardOperations.GroupBy(p => p.DateCaption).Select(g => new Grouping<string, ELCardStatementOperationViewModel>(g.Key, g)))
                         {

@@ -55,11 +55,11 @@ namespace ObvaTo.NorsaTec.ViewModels
             {
                 switch (CurrentDeposit.TermKind)
                 {
-                    case ProductTermTypes.Days:
+                    case ProductTermTypes.Day:
                         return "Срок вклада (дни)";
-                    case ProductTermTypes.Months:
+                    case ProductTermTypes.Month:
                         return "Срок вклада (мес.)";
-                    case ProductTermTypes.Years:
+                    case ProductTermTypes.Year:
                         return "Срок вклада (год)";
                     default:
                         return "Срок вклада";

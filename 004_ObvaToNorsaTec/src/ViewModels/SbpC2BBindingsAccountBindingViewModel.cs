@@ -174,8 +174,8 @@ namespace ObvaTo.NorsaTec.ViewModels
             }
             catch (Exception ex)
             {
-                // A failed request turns the final page into the Error state even when the caller
-                // asked for success.
+                // A failed request turns the final page into the Declined state even when the
+                // caller asked for success.
                 success = false;
                 if (BankClientService.Session.HasAuth)
                     await Page.DisplayAlert(null, ex.GetBaseException().Message, "OK");
@@ -185,7 +185,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                 IsVisibleIndicator = false;
             }
             // The final page is shown on both success and failure, after the indicator is cleared.
-            var page = new SbpC2BBindingsFinalView(redirectUrl, MerchantName, MerchantName, MerchantInfo, success ? SbpC2BBindingsFinalView.State.Success : SbpC2BBindingsFinalView.State.Error);
+            var page = new SbpC2BBindingsFinalView(redirectUrl, MerchantName, MerchantName, MerchantInfo, success ? SbpC2BBindingsFinalView.State.Accepted : SbpC2BBindingsFinalView.State.Declined);
             await Page.Navigation.PushAsync(page, false);
             await page.Waiting.Task;
         }

@@ -65,6 +65,11 @@ namespace ObvaTo.NorsaTec.ViewModels
         private DateTime _dtPrepare;
 
         /// <summary>
+        /// Счёт для получения переводов СБП.
+        /// </summary>
+        private string _selectedContractAlias;
+
+        /// <summary>
         /// Команда "Ввести".
         /// </summary>
         public ICommand EnterCommand
@@ -105,6 +110,26 @@ namespace ObvaTo.NorsaTec.ViewModels
             this.IsViEnter = true;
             this.IsViConfirm = false;
             this.IsViState = false;
+        }
+
+        /// <summary>
+        /// Счёт для получения переводов СБП (счёт входящих переводов по умолчанию).
+        /// </summary>
+        public string SelectedContractAlias
+        {
+            get
+            {
+                return _selectedContractAlias;
+            }
+
+            private set
+            {
+                if (_selectedContractAlias != value)
+                {
+                    _selectedContractAlias = value;
+                    this.OnPropertyChanged(nameof(this.SelectedContractAlias));
+                }
+            }
         }
 
         /// <summary>
@@ -306,6 +331,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                     throw new Exception("СБП: Ошибка на сервере");
                 }
                 _dtPrepare = DateTime.Now;
+                this.SelectedContractAlias = await SetDefaultAccountViewModel.GetDefaultAccountCaption((await BankClientService.GetPersonInfoAsync()).DefaultInAccount, true);
 
                 // лаг на раскрутку таймера кода подтверждения
                 await Task.Delay(1000);
@@ -375,7 +401,7 @@ namespace ObvaTo.NorsaTec.ViewModels
 
                 // A declined answer ends the whole operation and closes the page rather than
                 // allowing a retry.
-                if (result.RequestState == RequestsStates.Declined)
+                if (result.RequestState == RequestsStates.Denied)
                 {
                     var reason = string.IsNullOrWhiteSpace(result.Description) ? "Отказ." : result.Description;
                     await _page?.DisplayAlert("Отказано", reason, "OK");

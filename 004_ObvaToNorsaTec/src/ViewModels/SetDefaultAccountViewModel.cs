@@ -149,9 +149,10 @@ namespace ObvaTo.NorsaTec.ViewModels
         /// </summary>
         public static async Task<List<ContractData>> GetAvailableContracts(bool credit)
         {
-            // Incoming payments may go to deposit and credit accounts plus credit and prepaid
-            // cards; outgoing ones to deposit and credit accounts plus debit and prepaid cards.
-            return await BankClientService.GetContractsAsync(credit ? ContractsFilters.DepositsAndCreditAccounts | ContractsFilters.CreditAndPrepaidCardContracts : ContractsFilters.DepositsAndCreditAccounts | ContractsFilters.DebitCardContracts | ContractsFilters.PrepaidCardContracts, false);
+            // Incoming and outgoing payments go to open deposit, current, credit and card accounts,
+            // never to time deposits. The contract filter has no bits for card kinds, so both
+            // directions ask for the same accounts.
+            return await BankClientService.GetContractsAsync(ContractsFilters.StateOpened | ContractsFilters.TypeDeposit | ContractsFilters.TypeCurrent | ContractsFilters.TypeCredit | ContractsFilters.TypeCard, false);
         }
 
         /// <summary>

@@ -86,7 +86,6 @@ namespace ObvaTo.NorsaTec.ViewModels
                 {
                     _isViTemplatesNull = value; 
                     OnPropertyChanged(nameof(IsViTemplatesNull));
-                    OnPropertyChanged(nameof(IsViTemplatesNotNull));
                 }
             }
         }
