@@ -10,6 +10,8 @@ using Application = Android.App.Application;
 using Uri = Android.Net.Uri;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ObvaTo.FsBasicPersonalBank.Droid.ApplicationsServiceAndroid))]
+
 namespace ObvaTo.FsBasicPersonalBank.Droid
 {
     public class ApplicationsServiceAndroid : IApplicationsService

@@ -5,6 +5,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Application = Android.App.Application;
 
+[assembly: ExportRenderer(typeof(ObvaTo.VelneLin.Controls.CopyLabel), typeof(ObvaTo.FsBasicPersonalBank.Droid.CopyLabelRenderer))]
+
 namespace ObvaTo.FsBasicPersonalBank.Droid
 {
     /// <summary>
@@ -35,7 +37,7 @@ namespace ObvaTo.FsBasicPersonalBank.Droid
                 Control.Click -= PressDoubleTapCopy;
             }
 
-            if (e.NewElement is FsBasicPersBank.Controls.CopyLabel) 
+            if (e.NewElement is ObvaTo.VelneLin.Controls.CopyLabel) 
             {
                 Control.LongClick += PressLongCopy;
                 Control.Click += PressDoubleTapCopy;
@@ -44,7 +46,7 @@ namespace ObvaTo.FsBasicPersonalBank.Droid
 
         private void PressLongCopy(object sender, global::Android.Views.View.LongClickEventArgs e)
         {
-            (Element as FsBasicPersBank.Controls.CopyLabel)?.CopyToClipboard();
+            (Element as ObvaTo.VelneLin.Controls.CopyLabel)?.CopyToClipboard();
         }
 
         private void PressDoubleTapCopy(object sender, EventArgs e)
@@ -55,7 +57,7 @@ namespace ObvaTo.FsBasicPersonalBank.Droid
             // after the previous one does.
             if (tm.TotalMilliseconds < 500)
             {
-                (Element as FsBasicPersBank.Controls.CopyLabel)?.CopyToClipboard();
+                (Element as ObvaTo.VelneLin.Controls.CopyLabel)?.CopyToClipboard();
             }
 
             // Every tap resets the reference, so a third quick tap copies again.

@@ -9,6 +9,8 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Application = Android.App.Application;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ObvaTo.FsBasicPersonalBank.Droid.PlatformServiceAndroid))]
+
 namespace ObvaTo.FsBasicPersonalBank.Droid
 {
     /// <summary>
@@ -91,7 +93,7 @@ namespace ObvaTo.FsBasicPersonalBank.Droid
         public BiometricTypes BiometricGetTypes()
         {
             // По умолчанию пока отдаю только отпечаток пальца, которые поддерживают все устройства
-            return BiometricTypes.FingerprintOnly;
+            return BiometricTypes.TouchId;
         }
 
         /// <summary>

@@ -3,6 +3,8 @@ using System.Threading.Tasks;
 using Android.App;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ObvaTo.FsBasicPersonalBank.Droid.PostNotificationPermissionService))]
+
 namespace ObvaTo.FsBasicPersonalBank.Droid
 {
     /// <summary>

@@ -6,6 +6,8 @@ using Xamarin.Forms.Platform.Android;
 using Build = Android.OS.Build;
 using Debug = Android.Util.Log;
 
+[assembly: ExportRenderer(typeof(ObvaTo.VelneLin.TextWebView), typeof(ObvaTo.FsBasicPersonalBank.Droid.TextWebViewRenderer))]
+
 namespace ObvaTo.FsBasicPersonalBank.Droid
 {
     public class TextWebViewRenderer : WebViewRenderer
@@ -24,7 +26,7 @@ namespace ObvaTo.FsBasicPersonalBank.Droid
             if (Control == null || e.NewElement == null)
                 return;
 
-            var tv = e.NewElement as FsBasicPersBank.TextWebView;
+            var tv = e.NewElement as ObvaTo.VelneLin.TextWebView;
             if (tv == null)
                 return;
 

@@ -34,5 +34,9 @@ namespace ObvaTo.VelneLin.Services
     /// </summary>
     public class BarCodeResult
     {
+        /// <summary>
+        /// Текст, прочитанный из кода
+        /// </summary>
+        public string Text { get; set; }
     }
 }

@@ -47,26 +47,26 @@ namespace ObvaTo.FsBasicPersonalBank.Droid.BiometricId
             {
                 if (!_fmc.IsHardwareDetected)
                 {
-                    return BiometricIdStatus.FingerIdNotSupportedOnDevice;
+                    return BiometricIdStatus.None;
                 }
 
                 // проверяем записи отпечатков пальца
                 if (!_fmc.HasEnrolledFingerprints)
                 {
-                    return BiometricIdStatus.FingerIdNotLinkedOnDevice;
+                    return BiometricIdStatus.NoDeviceSecuirity;
                 }
             }
             else
             {
                 if (!_fm.IsHardwareDetected)
                 {
-                    return BiometricIdStatus.FingerIdNotSupportedOnDevice;
+                    return BiometricIdStatus.None;
                 }
 
                 // проверяем записи отпечатков пальца
                 if (!_fm.HasEnrolledFingerprints)
                 {
-                    return BiometricIdStatus.FingerIdNotLinkedOnDevice;
+                    return BiometricIdStatus.NoDeviceSecuirity;
                 }
             }
 
@@ -78,7 +78,7 @@ namespace ObvaTo.FsBasicPersonalBank.Droid.BiometricId
             if (!keyGuardManager.IsKeyguardSecure)
             {
                 // экран блокировки не защищен
-                return BiometricIdStatus.FingerIdNotLinkedOnDevice;
+                return BiometricIdStatus.NoDeviceSecuirity;
             }
 
 
@@ -90,10 +90,10 @@ namespace ObvaTo.FsBasicPersonalBank.Droid.BiometricId
             if (permissionResult != Permission.Granted && permissionResult2 != Permission.Granted)
             {
                 // нет разрашения на работу с идентификацией по отпечатками пальцев
-                return BiometricIdStatus.FingerIdNotIssueOnDevice;
+                return BiometricIdStatus.NoPermission;
             }
 
-            return BiometricIdStatus.Ok;
+            return BiometricIdStatus.Active;
         }
 
         /// <summary>
@@ -103,9 +103,9 @@ namespace ObvaTo.FsBasicPersonalBank.Droid.BiometricId
         /// <param name="onFailed">Действие в случае не успешной аутентификации</param>
         public static void StartAuthenticate(Action onSucces, Action onFailed)
         {
-            // A missing success action or a status other than Ok ends the call silently, and
+            // A missing success action or a status other than Active ends the call silently, and
             // neither callback is invoked.
-            if (onSucces == null || GetStatus() != BiometricIdStatus.Ok)
+            if (onSucces == null || GetStatus() != BiometricIdStatus.Active)
             {
                 // обязательный аргумент не заполнен или не выполнены условия возможности использования детектора
                 return;
