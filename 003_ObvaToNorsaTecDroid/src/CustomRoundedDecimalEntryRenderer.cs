@@ -7,6 +7,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AndroidEntry = Xamarin.Forms.Platform.Android.EntryRenderer;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ObvaTo.VelneLin.Controls.DecimalEntry), typeof(ObvaTo.NorsaTec.Droid.CustomRoundedDecimalEntryRenderer))]
+
 namespace ObvaTo.NorsaTec.Droid
 {
     /// <summary>

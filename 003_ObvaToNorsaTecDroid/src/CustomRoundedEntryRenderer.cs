@@ -7,6 +7,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AndroidEntry = Xamarin.Forms.Platform.Android.EntryRenderer;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ObvaTo.VelneLin.Controls.MaskedEntry), typeof(ObvaTo.NorsaTec.Droid.CustomRoundedEntryRenderer))]
+
 namespace ObvaTo.NorsaTec.Droid
 {
     /// <summary>

@@ -11,6 +11,8 @@ using Color = Xamarin.Forms.Color;
 using Xamarin.Forms.Platform.Android;
 using TDatePicker = Xamarin.Forms.Platform.Android.DatePickerRenderer;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ObvaTo.NorsaTec.CysalinDatePicker), typeof(ObvaTo.NorsaTec.Droid.CysalinDatePickerRenderer))]
+
 namespace ObvaTo.NorsaTec.Droid
 {
     /// <summary>

@@ -12,6 +12,8 @@ using Color = Xamarin.Forms.Color;
 using Xamarin.Forms.Platform.Android;
 using TPicker = Xamarin.Forms.Platform.Android.PickerRenderer;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ObvaTo.NorsaTec.CysalinPicker), typeof(ObvaTo.NorsaTec.Droid.CysalinPickerRenderer))]
+
 namespace ObvaTo.NorsaTec.Droid
 {
     /// <summary>

@@ -12,6 +12,8 @@ using Xamarin.Forms.Platform.Android;
 using TEntryRenderer = Xamarin.Forms.Platform.Android.EntryRenderer;
 
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Entry), typeof(ObvaTo.NorsaTec.Droid.FsEntryRenderer))]
+
 namespace ObvaTo.NorsaTec.Droid
 {
     /// <summary>

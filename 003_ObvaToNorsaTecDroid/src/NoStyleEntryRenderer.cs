@@ -8,6 +8,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AndroidEntry = Xamarin.Forms.Platform.Android.EntryRenderer;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ObvaTo.NorsaTec.NoStyleEntry), typeof(ObvaTo.NorsaTec.Droid.NoStyleEntryRenderer))]
+
 namespace ObvaTo.NorsaTec.Droid
 {
     /// <summary>

@@ -8,4 +8,8 @@ public enum CatalogsTypes
     Folder,
     Operation,
     ExtOperation,
+    /// <summary>
+    /// Сводный (итоговый) раздел каталога; в разделы платежей не попадает
+    /// </summary>
+    Summary,
 }

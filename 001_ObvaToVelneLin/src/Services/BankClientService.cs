@@ -62,8 +62,10 @@ namespace ObvaTo.VelneLin.Services
         /// </summary>
         public static void Init()
         {
-            Session = new SessionData();
+            Session = new SessionData { BaseURI = Session?.BaseURI };
             ApiState = new ApiData();
+            ApiStateFailed = false;
+            ClearCaches();
         }
 
         /// <summary>
@@ -78,11 +80,16 @@ namespace ObvaTo.VelneLin.Services
         }
 
         /// <summary>
-        /// Отправка JSON на сервер; ответ с "Error" становится ServerException с текстом сервера
+        /// Отправка JSON на сервер; ответ с "Error" становится ServerException с текстом сервера.
+        /// Когда сервер снял авторизацию (удалил куки), сессия завершается через OnLogout.
         /// </summary>
         internal static async Task<JObject> PostAsync(string partURL, JObject data)
         {
+            var hadAuth = Session.HasAuth;
             var text = await Session.SendDataAsync(partURL, false, data.ToString(Formatting.None));
+            if (hadAuth && !Session.HasAuth)
+                OnLogout();
+
             var result = JObject.Parse(text);
             var error = result.GetOrDefault("Error", string.Empty);
             if (!string.IsNullOrEmpty(error))

@@ -139,7 +139,7 @@ namespace ObvaTo.NorsaTec.ViewModels
         /// <summary>
         /// Признак доступности сохранения
         /// </summary>
-        public bool IsViSave => BankClientService.GetUserMode() == UserEnvironment.Type.IssuedUser;
+        public bool IsViSave => BankClientService.GetUserMode() == UserModes.FedorOnline;
 
         public string ShortInfo
         {
