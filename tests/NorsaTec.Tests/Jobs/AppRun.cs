@@ -1,0 +1,142 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Android.StandIn;
+using AndroidDevice;
+using ObvaTo.NorsaTec.Droid;
+using ObvaTo.NorsaTec.Views;
+using ObvaTo.VelneLin.Services;
+using Stubs.Bank;
+using Xamarin.Forms;
+
+namespace NorsaTec.Tests.Jobs
+{
+    /// <summary>
+    /// One run of the app as a user has it: the bank server replacement in-process on a free port, the
+    /// phone stand-in pointed at it through BANK_BASE_URL, and MainActivity launched on the phone.
+    /// The helpers act on the screen the way a user does: type into fields, tap buttons and rows,
+    /// answer alerts. Runs share the phone, so the job tests are in the "Device" collection.
+    /// </summary>
+    internal sealed class AppRun : IAsyncDisposable
+    {
+        public const string Login = "ivanov";
+        public const string Password = "Ivanov2024";
+
+        private MainActivity _activity;
+        private int _dialogsBefore;
+
+        public BankServer Server { get; private set; }
+
+        public Handset Phone { get; private set; }
+
+        /// <summary>
+        /// Starts the server (changed first by prepare, if given) and the app, freshly installed unless
+        /// keepData; the app opens LoginView.
+        /// </summary>
+        public static async Task<AppRun> StartAsync(Action<BankServer> prepare = null, bool keepData = false)
+        {
+            var run = new AppRun { Server = await BankServer.StartAsync() };
+            prepare?.Invoke(run.Server);
+            Environment.SetEnvironmentVariable("BANK_BASE_URL", run.Server.BaseUrl);
+            run.Phone = Handset.Start(Path.Combine(Path.GetTempPath(), "norsatec-device-" + Guid.NewGuid().ToString("N")));
+            run.Phone.Output = TextWriter.Null;
+            run._dialogsBefore = run.Phone.ShownDialogs.Count;
+            // A freshly installed app has no saved settings.
+            if (!keepData)
+                File.Delete(Path.Combine(Android.StandIn.Phone.AppDataDirectory, "PropertyStore.forms"));
+            run._activity = await run.Phone.Launch<MainActivity>();
+            await run.WaitPage<LoginView>();
+            return run;
+        }
+
+        /// <summary>Starts the app and signs in with the password; returns on MainView.</summary>
+        public static async Task<AppRun> SignedInAsync(Action<BankServer> prepare = null)
+        {
+            var run = await StartAsync(prepare);
+            var login = await run.WaitPage<LoginView>();
+            await run.Type(login.FindByName<Entry>("eLogin"), Login);
+            await run.Type(login.FindByName<Entry>("ePassw"), Password);
+            await run.Tap(login.FindByName<Button>("ConfirmButton"));
+            await run.WaitPage<MainView>(TimeSpan.FromSeconds(20));
+            return run;
+        }
+
+        /// <summary>Waits until the page on top is a T and returns it.</summary>
+        public async Task<T> WaitPage<T>(TimeSpan? timeout = null) where T : Page
+        {
+            await Phone.WaitUntil(() => Phone.TopPage is T, timeout);
+            return (T)await Phone.RunAsync(() => Phone.TopPage);
+        }
+
+        public Task Until(Func<bool> condition, TimeSpan? timeout = null) => Phone.WaitUntil(condition, timeout);
+
+        public Task<T> Run<T>(Func<T> func) => Phone.RunAsync(func);
+
+        public Task Run(Action action) => Phone.RunAsync(action);
+
+        public Task Type(Entry entry, string text) => Phone.RunAsync(() =>
+        {
+            entry.Text = text;
+            entry.SendCompleted();
+        });
+
+        public Task Tap(Button button) => Phone.RunAsync(() => ((IButtonController)button).SendClicked());
+
+        /// <summary>Taps a view through its tap gestures.</summary>
+        public Task Tap(View view) => Phone.RunAsync(() =>
+        {
+            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                tap.SendTapped(view);
+        });
+
+        public Task Execute(ICommand command, object parameter = null) => Phone.RunAsync(() => command.Execute(parameter));
+
+        /// <summary>Taps the item's row in the list, as a user does.</summary>
+        public Task TapItem(ListView list, object item) => Phone.RunAsync(() =>
+        {
+            var groups = list.IsGroupingEnabled ? list.ItemsSource.Cast<System.Collections.IEnumerable>().ToList() : new System.Collections.Generic.List<System.Collections.IEnumerable> { list.ItemsSource };
+            for (var g = 0; g < groups.Count; g++)
+            {
+                var index = groups[g].Cast<object>().ToList().IndexOf(item);
+                if (index < 0)
+                    continue;
+                if (list.IsGroupingEnabled)
+                    list.NotifyRowTapped(g, index, null);
+                else
+                    list.NotifyRowTapped(index, null);
+                return;
+            }
+            throw new InvalidOperationException("Нет такой строки в списке");
+        });
+
+        /// <summary>Waits for an alert whose message contains the text and answers it with its button.</summary>
+        public async Task<PhoneDialog> Alert(string containing, string button = null)
+        {
+            var dialog = await Phone.WaitForDialog(d => (d.Message ?? string.Empty).Contains(containing) || (d.Title ?? string.Empty).Contains(containing));
+            dialog.Choose(button ?? dialog.Buttons.Last());
+            return dialog;
+        }
+
+        /// <summary>The alerts this run has shown so far, answered or not.</summary>
+        public string[] Alerts => Phone.ShownDialogs.Skip(_dialogsBefore).Where(d => d.Kind == "alert").Select(d => d.Message).ToArray();
+
+        public string Screen() => Phone.RunAsync(Phone.DescribeScreen).Result;
+
+        public async ValueTask DisposeAsync()
+        {
+            await Phone.RunAsync(() =>
+            {
+                BankClientService.StopWorkServerCommands();
+                _activity.Finish();
+            });
+            lock (Android.StandIn.Phone.Dialogs)
+                foreach (var open in Android.StandIn.Phone.Dialogs.Where(d => !d.IsAnswered).ToList())
+                    open.Choose(open.Buttons.LastOrDefault());
+            Phone.Answer = null;
+            Environment.SetEnvironmentVariable("BANK_BASE_URL", null);
+            await Server.DisposeAsync();
+        }
+    }
+}
