@@ -118,8 +118,9 @@ namespace ObvaTo.NorsaTec
                 }
                 else
                 {
-                    // For money, the decimal precision comes from the view model's MaxLength.
-                    prop.EntryElement.SetBinding(DecimalEntry.PrecisionProperty, new Binding("MaxLength"));
+                    // For money, the decimal precision comes from the view model's MaxLength; bound to
+                    // it directly, so the precision is there before a preset value reaches the entry.
+                    prop.EntryElement.SetBinding(DecimalEntry.PrecisionProperty, new Binding("MaxLength", source: _opvm));
                 }
 
                 prop.EntryElement.Unfocused += Entry_Unfocused;

@@ -45,8 +45,8 @@ internal sealed class AuthApi : IApiModule
         app.Post(state, "api/auth/alias", true, c =>
         {
             var alias = c.Str("Alias")?.Trim() ?? string.Empty;
-            if (!Regex.IsMatch(alias, "^[A-Za-z0-9]{6,}$"))
-                throw new BankError("Логин должен содержать не менее 6 латинских букв или цифр.");
+            if (!Regex.IsMatch(alias, "^[A-Za-z0-9_-]{3,}$"))
+                throw new BankError("Логин должен содержать не менее 3 символов: латинские буквы, цифры, дефис и нижнее подчеркивание.");
             var owner = c.State.FindPerson(alias);
             if (owner != null && owner != c.Person)
                 throw new BankError("Этот логин уже занят.");

@@ -55,6 +55,9 @@ public partial class BankState
             o.Date = today.AddDays(-o.DaysAgo).AddHours(12);
         foreach (var a in state.Persons.SelectMany(p => p.Authorizations).Where(a => a.Time == default))
             a.Time = today.AddDays(-a.DaysAgo).AddHours(9);
+        // Условия работы и тарифы, на которые ссылаются RulesFile и TarifsFile в api/state
+        state.Files["rules.pdf"] = Pdf.FromLines(new[] { "Условия работы в мобильном приложении" });
+        state.Files["tarifs.pdf"] = Pdf.FromLines(new[] { "Тарифы на обслуживание в мобильном приложении" });
         return state;
     }
 
@@ -104,11 +107,11 @@ public partial class BankState
     }
 
     /// <summary>
-    /// Новый случайный код подтверждения, отправленный на телефон; живёт VerificationCodeTimeLife минут
+    /// Новый случайный код подтверждения (digits цифр), отправленный на телефон; живёт VerificationCodeTimeLife минут
     /// </summary>
-    public Confirmation SendCode(string phone, string purpose)
+    public Confirmation SendCode(string phone, string purpose, int digits = 4)
     {
-        var code = RandomNumberGenerator.GetInt32(10000).ToString("D4");
+        var code = RandomNumberGenerator.GetInt32((int)Math.Pow(10, digits)).ToString("D" + digits);
         var minutes = ApiState.SelectToken("ServiceSettings.VerificationCodeTimeLife")?.Value<int>() ?? 5;
         SendSms(phone, $"Код {code} для {purpose}. Никому его не сообщайте.", code);
         return new Confirmation { Phone = phone, Code = code, Expires = DateTime.Now.AddMinutes(minutes) };

@@ -105,15 +105,16 @@ public class Contract
 }
 
 /// <summary>
-/// Карта; State — номер CardsStates приложения
+/// Карта; State — номер CardsStates приложения. Заблокированную клиентом карту приложение считает
+/// Issued (0): её оно и разблокирует (CardsStates.Blocked у него — блокировка банком)
 /// </summary>
 public class Card
 {
-    public const int Active = 1, Blocked = 2;
+    public const int Active = 1, Blocked = 0;
 
     public int Id;
     public int State = Active;
-    public string Alias, ReferenceId, PlasticType, Number, ExpDate, EmbossedName, CustomFields;
+    public string Alias, ReferenceId, PlasticType, Number, ExpDate, EmbossedName, TariffName, TariffUrl, CustomFields;
     public bool Hidden, IsVirtualCard;
     [JsonIgnore] public string Pin;
 }

@@ -165,11 +165,11 @@ namespace ObvaTo.VelneLin.Services
         }
 
         /// <summary>
-        /// Регистрация в приложении по карте и телефону (или по одному телефону в cardOrPhone, когда
-        /// phone пуст); в ответе "login", пароль приходит в SMS
+        /// Регистрация в приложении по карте и телефону (или по одному телефону, когда карта не
+        /// указана); в ответе "login", пароль приходит в SMS
         /// </summary>
         public static Task<OperationRequestData> RegisterOperationSendAsync(string surname, string name, string patronymic, string documentSN,
-            string birthDate, string email, string cardOrPhone, string codeWord, string phone)
+            string birthDate, string email, string card, string codeWord, string phone)
         {
             return SendOperationAsync(ApiState.OperationCodeOfRegistration, "execute", new Dictionary<string, string>
             {
@@ -179,7 +179,7 @@ namespace ObvaTo.VelneLin.Services
                 ["documentSN"] = documentSN,
                 ["birthDate"] = birthDate,
                 ["email"] = email,
-                ["card"] = cardOrPhone,
+                ["card"] = card,
                 ["codeWord"] = codeWord,
                 ["phone"] = phone,
             });

@@ -55,7 +55,7 @@ namespace ObvaTo.VelneLin.Services
         }
 
         /// <summary>
-        /// Сообщения банка, пришедшие без подключения к чату; сервер отмечает их прочитанными
+        /// Переписка с банком при подключении к чату; сервер отмечает сообщения банка прочитанными
         /// </summary>
         public static async Task<List<ChatData>> GetMessageHistory()
         {

@@ -51,7 +51,7 @@ namespace ObvaTo.NorsaTec.ViewModels
             IsConnected = false;
 
             _connection = new HubConnectionBuilder()
-                .WithUrl("/chat", options =>
+                .WithUrl(BankClientService.PrepareHttpLink("chat"), options =>
                  {
                      // Uses the session handler's cookie container so the hub is called with the
                      // same authenticated cookies as the other bank requests.
@@ -67,12 +67,14 @@ namespace ObvaTo.NorsaTec.ViewModels
                  })
                 .WithAutomaticReconnect() 
                 .Build();
-            // Raised only once the automatic reconnect gives up or the connection stops;
-            // IsConnected is reset first so Connect does not return early, then it retries after 5
-            // seconds.
+            // Raised once the automatic reconnect gives up or the connection stops; IsConnected is
+            // reset first so Connect does not return early, then a lost connection (not one closed
+            // by Disconnect) is retried after 5 seconds.
             _connection.Closed += async (error) =>
             {
                 IsConnected = false;
+                if (error == null)
+                    return;
                 await Task.Delay(5000);
                 await Connect();
             };
@@ -263,6 +265,7 @@ namespace ObvaTo.NorsaTec.ViewModels
         }
         public async Task SendMessage()
         {
+            ELChatViewModel sent = null;
             try
             {
                 if (!BankClientService.HasInternetConnection)
@@ -275,22 +278,25 @@ namespace ObvaTo.NorsaTec.ViewModels
                 }
                 if (string.IsNullOrWhiteSpace(MessageText))
                     return;
-                await _connection.InvokeAsync("SendMessage", new ChatData()
+                var message = new ChatData()
                 {
                     CreatedAt = DateTime.Now,
                     Id = Guid.NewGuid(),
                     IsBankMessage=false,
                     Status = MessageStatus.InProgress,
                     Text = MessageText
-                });
-                // Added locally from the text alone after the hub call succeeds; the message Guid
-                // sent to the hub is not stored, so this entry has no link to it.
-                Messages.Add(new ELChatViewModel(new ChatData(MessageText)));
+                };
+                // Added before the hub call, so the hub's status for this Id (ReceiveStatus) marks
+                // this entry instead of adding the message a second time.
+                Messages.Add(sent = new ELChatViewModel(message));
                 OnPropertyChanged(nameof(IsViHasMessages));
                 MessageText = String.Empty;
+                await _connection.InvokeAsync("SendMessage", message);
             }
             catch (Exception ex)
             {
+                if (sent != null)
+                    sent.Status = MessageStatus.Failed;
                 if (BankClientService.Session.HasAuth)
                     await _page?.DisplayAlert(null, ex.GetBaseException().Message, "OK");
             }

@@ -7,7 +7,7 @@ using Xamarin.Forms;
 namespace ObvaTo.NorsaTec.ViewModels
 {
     /// <summary>
-    /// Вкладка "Ещё": аватар клиента
+    /// Вкладка "Ещё": аватар клиента и чат с банком
     /// </summary>
     public class ExtraViewModel : BaseViewModel
     {
@@ -23,6 +23,11 @@ namespace ObvaTo.NorsaTec.ViewModels
             }
         }
 
+        /// <summary>
+        /// Чат с банком предлагается, когда сервер его включил
+        /// </summary>
+        public bool IsViChat => BankClientService.ApiState.ChatEnable;
+
         public async void RefreshVoid()
         {
             await Refresh();
@@ -35,6 +40,7 @@ namespace ObvaTo.NorsaTec.ViewModels
         {
             if (!BankClientService.Session.HasAuth)
                 return;
+            OnPropertyChanged(nameof(IsViChat));
             try
             {
                 string avatar = (await BankClientService.GetPersonInfoAsync()).Avatar;

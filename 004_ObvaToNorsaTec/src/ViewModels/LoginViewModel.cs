@@ -641,7 +641,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                 var Phne = NormalizePhone(Phone);
 
                 await BankClientService.RegisterOperationSendAsync(Surname, Name, Patronymic, DocumentSN,
-                    string.Empty, string.Empty, Phne, CodeWord, null);
+                    string.Empty, string.Empty, null, CodeWord, Phne);
 
                 Login = Phne;
                 IsAccept = false;

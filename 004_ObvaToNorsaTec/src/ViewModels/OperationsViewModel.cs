@@ -124,7 +124,7 @@ namespace ObvaTo.NorsaTec.ViewModels
             }
         }
 
-        public bool IsNotDbo { get => !_isDbo; }
+        public bool IsNotDbo { get => !_isDbo; set => IsDbo = !value; }
 
         public ELKeyValueViewModel SelectedCard
         {

@@ -168,8 +168,11 @@ namespace ObvaTo.NorsaTec.ViewModels
                     // the binding.
                     BankClientService.PersonInfoCacheReset();
                     var personInfo = await BankClientService.GetPersonInfoAsync();
-                    InfoViewModel.Current.IsSbpEnableIn = personInfo.EnableSbpIn;
-                    InfoViewModel.Current.IsSbpEnableOut = personInfo.EnableSbpOut;
+                    if (InfoViewModel.Current != null)
+                    {
+                        InfoViewModel.Current.IsSbpEnableIn = personInfo.EnableSbpIn;
+                        InfoViewModel.Current.IsSbpEnableOut = personInfo.EnableSbpOut;
+                    }
                 }
             }
             catch (Exception ex)

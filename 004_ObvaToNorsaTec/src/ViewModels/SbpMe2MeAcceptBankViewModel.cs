@@ -94,9 +94,9 @@ namespace ObvaTo.NorsaTec.ViewModels
                     var personInfo = await BankClientService.GetPersonInfoAsync();
                     DebitAccount = DebitAccounts.FirstOrDefault(x => x.Key == personInfo.DefaultOutAccount);
 
-                    // After an accepted draft the flags come from InfoViewModel.Current rather
-                    // than person info, which throws if Current is null.
-                    if (isAfterAcceptedDraft)
+                    // After an accepted draft the flags come from InfoViewModel.Current (set by
+                    // the draft) rather than person info, when the profile has been opened.
+                    if (isAfterAcceptedDraft && InfoViewModel.Current != null)
                     {
                         BankClientService.PersonInfoCacheReset();
                         SbpEnabling.Update(InfoViewModel.Current.IsSbpEnableIn, InfoViewModel.Current.IsSbpEnableOut);

@@ -161,20 +161,11 @@ namespace ObvaTo.NorsaTec.Views
 
 		private async void SetSbpAccount_Toggled(object sender, EventArgs e)
 		{
-
-			if (sender is GalbelixSwitch sw)
-			{
-				// The switch is disabled after the first toggle so the default-account request is
-				// not sent twice.
-				sw.IsEnabled = false;
-			}
-
-			ViewModel.IsDefaultAccount = true;
-
-			await BankClientService.SetDefaultAccountAsync(ViewModel.ReferenceId, true);
-
-			ViewModel.LoadPersonInfo();
-
+			// The account is set with an SMS code on its own page; on leaving it, person info is
+			// reloaded so that the default-account flag reflects the server state.
+			var page = new SbpSetContractView(ViewModel.ReferenceId, ViewModel.Alias, (await BankClientService.GetPersonInfoAsync()).MobileTel);
+			page.Disappearing += (s, a) => ViewModel.LoadPersonInfo();
+			await Navigation.PushAsync(page, false);
 		}
 
 		private void LV_OnScrolled(object sender, ScrolledEventArgs e)

@@ -77,14 +77,14 @@ namespace ObvaTo.NorsaTec.Views
                 return;
             }
             Dictionary<string, string> paymentVariables = new Dictionary<string, string>();
-            paymentVariables.Add("contractTo", ViewModel.ELContract.Data.MainAccount);
+            paymentVariables.Add("contractTo", ViewModel.ELContract.Data.ReferenceId);
             await Navigation.PushAsync(new OperationView(operationCodeOfToContract, 0, 0, "Пополнить счёт", string.Empty, paymentVariables, ""), false);
         }
 
         async void Catalog_Clicked(object sender, EventArgs e)
         {
             Dictionary<string, string> paymentVariables = new Dictionary<string, string>();
-            paymentVariables.Add("contract", ViewModel.ELContract.Data.MainAccount);
+            paymentVariables.Add("contract", ViewModel.ELContract.Data.ReferenceId);
             await Navigation.PushAsync(new PaymentsView(true, paymentVariables), false);
         }
 

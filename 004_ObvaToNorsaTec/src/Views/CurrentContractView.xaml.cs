@@ -363,17 +363,11 @@ namespace ObvaTo.NorsaTec.Views
 
         private async void SetSbpAccount_Toggled(object sender, EventArgs e)
         {
-            if (sender is GalbelixSwitch @switch)
-            {
-                // The switch is disabled at once so that it cannot be toggled again while the
-                // request is running. This action only ever makes the account the default.
-                @switch.IsEnabled = false;
-            }
-
-            ViewModel.IsDefaultAccount = true;
-            await BankClientService.SetDefaultAccountAsync(ViewModel.ReferenceId, true);
-            // Person info is reloaded so that the default-account flag reflects the server state.
-            ViewModel.LoadPersonInfo();
+            // The account is set with an SMS code on its own page; on leaving it, person info is
+            // reloaded so that the default-account flag reflects the server state.
+            var page = new SbpSetContractView(ViewModel.ReferenceId, ViewModel.Alias, (await BankClientService.GetPersonInfoAsync()).MobileTel);
+            page.Disappearing += (s, a) => ViewModel.LoadPersonInfo();
+            await Navigation.PushAsync(page, false);
         }
     }
 }

@@ -256,17 +256,11 @@ namespace ObvaTo.NorsaTec.Views
 
         private async void SetSbpAccount_Toggled(object sender, EventArgs e)
         {
-            // The switch is disabled after the first toggle, so the default account for fast
-            // payments can be set but not unset from here.
-            var switcher = sender as GalbelixSwitch;
-            if (switcher != null)
-                switcher.IsEnabled = false;
-
-            // The view model is marked as the default before the server call; if the call throws,
-            // the flag stays set and LoadPersonInfo is not reached.
-            ViewModel.IsDefaultAccount = true;
-            await BankClientService.SetDefaultAccountAsync(ViewModel.ReferenceId, true);
-            ViewModel.LoadPersonInfo();
+            // The account for fast payments is set with an SMS code on its own page; on leaving
+            // it, person info is reloaded, which disables the switch once the account is default.
+            var page = new SbpSetContractView(ViewModel.ReferenceId, ViewModel.Alias, (await BankClientService.GetPersonInfoAsync()).MobileTel);
+            page.Disappearing += (s, a) => ViewModel.LoadPersonInfo();
+            await Navigation.PushAsync(page, false);
         }
     }
 }

@@ -65,6 +65,11 @@ namespace ObvaTo.NorsaTec.Views
             PhoneDialer.Open("88000000000");
         }
 
+        private async void Chat_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new ChatView(), false);
+        }
+
         private async void About_Clicked(object sender, EventArgs e)
         {
             await Navigation.PushAsync(new AboutView(), false);

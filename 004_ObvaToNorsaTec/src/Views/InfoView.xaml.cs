@@ -84,17 +84,13 @@ namespace ObvaTo.NorsaTec.Views
             base.OnAppearing();
 
             // Re-raises UsePinCode on return from PinCodeView so the switch reflects the value
-            // that page may have set. The guard flag, still raised from the push, absorbs the
-            // resulting Toggled. When PIN is off, no event will consume the flag, so it is cleared
-            // here.
+            // that page may have set. The switch raises Toggled only for a tap, never for this
+            // re-raise, so the guard flag still raised from the push is cleared here either way.
             if(ViewModel.UsePinCode)
             {
                 ViewModel.OnPropertyChanged(nameof(ViewModel.UsePinCode));
             }
-            else
-            {
-                _blockShowSetPinCodeForm = false;
-            }
+            _blockShowSetPinCodeForm = false;
         }
 
         private void ShowClosedContracts_Toggled(object sender, EventArgs e)

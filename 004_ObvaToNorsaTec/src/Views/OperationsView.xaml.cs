@@ -23,6 +23,12 @@ namespace ObvaTo.NorsaTec.Views
 
 			ViewModel = new OperationsViewModel(this);
 			BindingContext = ViewModel;
+			// Переключение на операции по картам и выбор карты загружают список заново
+			ViewModel.PropertyChanged += (s, e) =>
+			{
+				if (e.PropertyName == nameof(ViewModel.IsDbo) || e.PropertyName == nameof(ViewModel.SelectedCard))
+					ViewModel.Refresh();
+			};
 
 			Subscribe();
 

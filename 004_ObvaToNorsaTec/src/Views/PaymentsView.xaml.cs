@@ -58,7 +58,22 @@ namespace ObvaTo.NorsaTec.Views
         {
             if (!int.TryParse(BankClientService.ApiState.OperationCodeOfBarcode, out int catalogId))
                 return;
-            await Navigation.PushAsync(new OperationView(catalogId, 0, 0, "Оплата по QR-коду", string.Empty, _initData), false);
+            BarCodeResult scan;
+            try
+            {
+                scan = await PlatformService.ScanAsync();
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert(null, ex.Message, "OK");
+                return;
+            }
+            if (string.IsNullOrWhiteSpace(scan?.Text))
+                return;
+            // Прочитанный код уходит в поле "barcode" формы оплаты, сервер заполняет по нему реквизиты
+            var initData = _initData == null ? new Dictionary<string, string>() : new Dictionary<string, string>(_initData);
+            initData["barcode"] = scan.Text;
+            await Navigation.PushAsync(new OperationView(catalogId, 0, 0, "Оплата по QR-коду", string.Empty, initData), false);
         }
 
         async void Templates_Clicked(object sender, EventArgs e)

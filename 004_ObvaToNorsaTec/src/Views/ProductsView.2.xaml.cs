@@ -134,7 +134,7 @@ namespace ObvaTo.NorsaTec.Views
             };
 
             CarouselProgress = new Label();
-            CarouselProgress.Style = Resource<Style>("DataLabel");
+            CarouselProgress.Style = Resource<Style>("GalbelixDataLabel");
             CarouselProgress.CharacterSpacing = 10;
             CarouselProgress.TextColor = Resource<Color>("GalbelixBlue");
             CarouselProgress.HorizontalTextAlignment = TextAlignment.Center;
@@ -156,7 +156,7 @@ namespace ObvaTo.NorsaTec.Views
 
             CarouselProgressMoreText = new Label();
             CarouselProgressMoreText.Margin = OnPlatform(new Thickness(0, -15, 0, 0), new Thickness(0, -5, 0, 0));
-            CarouselProgressMoreText.Style = Resource<Style>("DataLabel");
+            CarouselProgressMoreText.Style = Resource<Style>("GalbelixDataLabel");
             CarouselProgressMoreText.HorizontalOptions = LayoutOptions.Center;
             CarouselProgressMoreText.TextColor = Resource<Color>("GalbelixBlue");
             CarouselProgressMoreText.Text = "+";

@@ -121,6 +121,8 @@ namespace Android.StandIn
         public static List<string> Toasts { get; } = new List<string>();
         public static List<PhoneDialog> Dialogs { get; } = new List<PhoneDialog>();
         public static string ClipboardText { get; set; }
+        /// <summary>What the app handed to the share sheet: a file's path, or a text.</summary>
+        public static List<string> Shared { get; } = new List<string>();
         public static bool TorchOn { get; set; }
         public static Exception CrashError { get; private set; }
 

@@ -1,5 +1,6 @@
 // Stand-in for the Android build of Xamarin.Essentials: the members the app calls, working on the device
-// (Android.StandIn.Phone). Launcher and PhoneDialer hand their intents to the phone, which keeps them.
+// (Android.StandIn.Phone). Launcher and PhoneDialer hand their intents to the phone, which keeps them; Share
+// hands it the file or the text, which it keeps in Shared.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -162,6 +163,55 @@ namespace Xamarin.Essentials
         public static string CacheDirectory => Directory.CreateDirectory(Phone.CacheDirectory).FullName;
 
         public static string AppDataDirectory => Directory.CreateDirectory(Phone.AppDataDirectory).FullName;
+    }
+
+    public class FileBase
+    {
+        public FileBase(string fullPath)
+        {
+            FullPath = fullPath;
+        }
+
+        public string FullPath { get; }
+    }
+
+    public class ShareFile : FileBase
+    {
+        public ShareFile(string fullPath)
+            : base(fullPath)
+        {
+        }
+    }
+
+    public abstract class ShareRequestBase
+    {
+        public string Title { get; set; }
+    }
+
+    public class ShareFileRequest : ShareRequestBase
+    {
+        public ShareFile File { get; set; }
+    }
+
+    public class ShareTextRequest : ShareRequestBase
+    {
+        public string Text { get; set; }
+    }
+
+    /// <summary>The share sheet: the phone keeps what is shared.</summary>
+    public static class Share
+    {
+        public static Task RequestAsync(ShareFileRequest request) => Hand(request.Title, request.File.FullPath);
+
+        public static Task RequestAsync(ShareTextRequest request) => Hand(request.Title, request.Text);
+
+        private static Task Hand(string title, string shared)
+        {
+            lock (Phone.Shared)
+                Phone.Shared.Add(shared);
+            Phone.Tell($"Отправить «{title}»: {shared}");
+            return Task.CompletedTask;
+        }
     }
 
     public static class Clipboard

@@ -18,8 +18,8 @@ public sealed class SetClientDeviceInfo : OperationHandler
 }
 
 /// <summary>
-/// Регистрация клиента банка в приложении: по карте и телефону (или по одному телефону, когда он
-/// пришёл в поле card); логином становится телефон, одноразовый пароль уходит в SMS
+/// Регистрация клиента банка в приложении: по карте и телефону (или по одному телефону, без карты);
+/// логином становится телефон, одноразовый пароль уходит в SMS
 /// </summary>
 public sealed class Registration : OperationHandler
 {
@@ -27,8 +27,8 @@ public sealed class Registration : OperationHandler
 
     public override void Execute(OperationContext c)
     {
-        var byPhoneOnly = string.IsNullOrWhiteSpace(c["phone"]);
-        var phone = byPhoneOnly ? c["card"] : c["phone"];
+        var byPhoneOnly = string.IsNullOrWhiteSpace(c["card"]);
+        var phone = c["phone"];
         var person = c.State.Persons.Find(p => BankState.SamePhone(p.MobileTel, phone)
             && (byPhoneOnly || c.State.ContractsOf(p).SelectMany(k => k.Cards).Any(k => k.Number == c["card"]))
             && (string.IsNullOrWhiteSpace(c["surname"]) || string.Equals(p.Surname, c["surname"].Trim(), StringComparison.OrdinalIgnoreCase)))

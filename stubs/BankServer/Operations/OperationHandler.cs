@@ -17,6 +17,9 @@ public abstract class OperationHandler
     /// <summary>Нужен ли код из SMS перед исполнением</summary>
     public virtual bool NeedConfirm(OperationContext c) => false;
 
+    /// <summary>Цифр в коде из SMS (коды СБП — шесть)</summary>
+    public virtual int CodeDigits => 4;
+
     /// <summary>Проверка реквизитов до исполнения; отказ — BankError</summary>
     public virtual void Prepare(OperationContext c)
     {
@@ -103,7 +106,7 @@ internal sealed class OperationsApi : IApiModule
             if (operationId == 0)
                 call.State.Operations.Add(operation);
             if (handler.NeedConfirm(c))
-                operation.Confirmation = call.State.SendCode(c.Person.MobileTel, "подтверждения операции");
+                operation.Confirmation = call.State.SendCode(c.Person.MobileTel, "подтверждения операции", handler.CodeDigits);
             if (step == "prepare" || operation.Confirmation != null)
                 return Answer(c, Prepared);
         }

@@ -33,6 +33,8 @@ public sealed class CatalogOperation : OperationHandler
         if (IsAssign(c))
             return;
         var item = Item(c);
+        if (item.Kind == "C2B" && !c.Person.EnableSbpOut)
+            throw new BankError("Необходимо разрешить исходящие переводы по Системе быстрых платежей.");
         var errors = Check(c, item, c.Operation.Properties);
         Answer(c, item);
         if (errors.Count > 0)
@@ -134,6 +136,8 @@ public sealed class CatalogOperation : OperationHandler
         c.SystemProperties["Caption"] = item.Caption;
         c.SystemProperties["Picture"] = item.Picture;
         c.SystemProperties["BigImage"] = item.BigImage;
+        // Перед подтверждением клиент видит заполненную форму
+        c.SystemProperties["OperationInfoExt"] = true;
         c.SystemChildren ??= new JObject();
         c.SystemChildren["VerificationData"] = Details(c.State, c.Person, item, c.Operation);
     }

@@ -77,9 +77,9 @@ internal sealed class PaymentsApi : IApiModule
 
         app.Post(state, "api/chat/messages", true, c =>
         {
-            var unread = c.State.Chat.Where(m => m.PersonId == c.Person.Id && m.IsBankMessage && m.Status < 3).OrderBy(m => m.CreatedAt).ToList();
-            var items = new JArray(unread.Select(JObject.FromObject));
-            unread.ForEach(m => m.Status = 3);
+            var messages = c.State.Chat.Where(m => m.PersonId == c.Person.Id).OrderBy(m => m.CreatedAt).ToList();
+            var items = new JArray(messages.Select(JObject.FromObject));
+            messages.Where(m => m.IsBankMessage).ToList().ForEach(m => m.Status = 3);
             return new JObject { ["Items"] = items };
         });
     }
@@ -111,7 +111,11 @@ internal sealed class PaymentsApi : IApiModule
     {
         var item = c.State.FindRespondent(operation.Name);
         var system = new JObject { ["Caption"] = item?.Caption ?? operation.RequestName, ["Picture"] = operation.Picture, ["BigImage"] = operation.BigImage };
-        var answer = Api.Envelope(operation.Name, operation.Id, operation.RequestState, system, JObject.FromObject(operation.Properties), null,
+        // The statement's operation page reads from the values whether the operation can be repeated.
+        var values = JObject.FromObject(operation.Properties);
+        values["IsRespondentActive"] = (item != null).ToString();
+        values["IsRespondentDirect"] = operation.IsRespondentDirect.ToString();
+        var answer = Api.Envelope(operation.Name, operation.Id, operation.RequestState, system, values, null,
             new JObject { ["VerificationData"] = CatalogOperation.Details(c.State, c.Person, item, operation) });
         ((JObject)answer["Data"]["InnerData"]["Data"])["OperationData"] = Api.Node(OperationJson(c.State, operation));
         return answer;

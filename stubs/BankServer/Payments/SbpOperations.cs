@@ -56,6 +56,8 @@ public sealed class SetSbpDefaultBank : OperationHandler
 {
     public override bool NeedConfirm(OperationContext c) => true;
 
+    public override int CodeDigits => 6;
+
     public override void Prepare(OperationContext c)
     {
         if (!BankState.SamePhone(c["phone"], c.Person.MobileTel))
@@ -74,6 +76,8 @@ public sealed class SetSbpDefaultBank : OperationHandler
 public sealed class SetSbpContract : OperationHandler
 {
     public override bool NeedConfirm(OperationContext c) => true;
+
+    public override int CodeDigits => 6;
 
     public override void Prepare(OperationContext c) => c.State.FindContract(c.Person, c["contract"]);
 

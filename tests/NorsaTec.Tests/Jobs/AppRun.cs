@@ -51,15 +51,19 @@ namespace NorsaTec.Tests.Jobs
             return run;
         }
 
-        /// <summary>Starts the app and signs in with the password; returns on MainView.</summary>
-        public static async Task<AppRun> SignedInAsync(Action<BankServer> prepare = null)
+        /// <summary>
+        /// Starts the app and signs in with the password, answering the offer to set up the sign-in
+        /// options (declined unless told); returns on MainView's home tab.
+        /// </summary>
+        public static async Task<AppRun> SignedInAsync(Action<BankServer> prepare = null, string offer = "Не согласен")
         {
             var run = await StartAsync(prepare);
             var login = await run.WaitPage<LoginView>();
             await run.Type(login.FindByName<Entry>("eLogin"), Login);
             await run.Type(login.FindByName<Entry>("ePassw"), Password);
             await run.Tap(login.FindByName<Button>("ConfirmButton"));
-            await run.WaitPage<MainView>(TimeSpan.FromSeconds(20));
+            await run.WaitPage<HomeView>(TimeSpan.FromSeconds(20));
+            await run.Alert("предлагаем установить логин", offer);
             return run;
         }
 
@@ -114,13 +118,29 @@ namespace NorsaTec.Tests.Jobs
         /// <summary>Waits for an alert whose message contains the text and answers it with its button.</summary>
         public async Task<PhoneDialog> Alert(string containing, string button = null)
         {
-            var dialog = await Phone.WaitForDialog(d => (d.Message ?? string.Empty).Contains(containing) || (d.Title ?? string.Empty).Contains(containing));
+            // Only this run's dialogs count: an earlier run's app may still show one.
+            var dialog = await Phone.WaitForDialog(d => Phone.ShownDialogs.Skip(_dialogsBefore).Contains(d)
+                && ((d.Message ?? string.Empty).Contains(containing) || (d.Title ?? string.Empty).Contains(containing)));
             dialog.Choose(button ?? dialog.Buttons.Last());
             return dialog;
         }
 
         /// <summary>The alerts this run has shown so far, answered or not.</summary>
         public string[] Alerts => Phone.ShownDialogs.Skip(_dialogsBefore).Where(d => d.Kind == "alert").Select(d => d.Message).ToArray();
+
+        /// <summary>The first element under root, in the order the screen lists them, that is a T and matches.</summary>
+        public static T Find<T>(Element root, Func<T, bool> match = null) where T : Element
+        {
+            foreach (var child in ((IElementController)root).LogicalChildren)
+            {
+                if (child is T found && (match == null || match(found)))
+                    return found;
+                var inner = Find(child, match);
+                if (inner != null)
+                    return inner;
+            }
+            return null;
+        }
 
         public string Screen() => Phone.RunAsync(Phone.DescribeScreen).Result;
 
@@ -131,6 +151,10 @@ namespace NorsaTec.Tests.Jobs
                 BankClientService.StopWorkServerCommands();
                 _activity.Finish();
             });
+            // The app goes to sleep and saves its settings while the activity closes; wait for that, so
+            // the next run starts clean.
+            await Phone.WaitUntil(() => !Android.StandIn.Phone.Activities.Contains(_activity));
+            await Phone.RunAsync(() => { });
             lock (Android.StandIn.Phone.Dialogs)
                 foreach (var open in Android.StandIn.Phone.Dialogs.Where(d => !d.IsAnswered).ToList())
                     open.Choose(open.Buttons.LastOrDefault());

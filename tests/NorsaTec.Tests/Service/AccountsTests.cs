@@ -102,7 +102,7 @@ namespace NorsaTec.Tests.Service
 
             var done = await BankClientService.BlockUnblockCardExecuteOperationSendAsync("C-1005", "K-501", true, prepared.OperationId, _server.LastCode);
             Assert.Equal(RequestsStates.Executed, done.RequestState);
-            Assert.Equal(CardsStates.Blocked, (await CardAsync(501)).CardState);
+            Assert.Equal(CardsStates.Issued, (await CardAsync(501)).CardState);
             error = await Assert.ThrowsAsync<ServerException>(() => BankClientService.BlockUnblockCardPrepareOperationSendAsync("C-1005", "K-501", true));
             Assert.Equal("Карта уже заблокирована.", error.Message);
 
