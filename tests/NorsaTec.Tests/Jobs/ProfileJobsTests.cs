@@ -232,7 +232,7 @@ namespace NorsaTec.Tests.Jobs
         {
             // A sign-in 40 days ago: outside the current month that the page shows first, inside the quarter.
             await using var run = await AppRun.SignedInAsync(s => s.State.Persons[0].Authorizations.Add(
-                new Stubs.Bank.Authorization { Time = DateTime.Now.AddDays(-40), Ip = "10.0.0.16", Success = true, PlatformName = "Android", PlatformVersion = "1.0" }));
+                new Stubs.Bank.Authorization { Time = DateTime.Now.AddDays(-40), Ip = "198.51.100.16", Success = true, PlatformName = "Android", PlatformVersion = "1.0" }));
             var info = await OpenProfileAsync(run, settings: true);
 
             await run.Tap(Find<FrameButton>(info, b => b.Title == "История входов"));
@@ -245,7 +245,7 @@ namespace NorsaTec.Tests.Jobs
             var items = await run.Run(() => page.ViewModel.AuthorizationsHistory.SelectMany(g => g).ToList());
             Assert.Equal("127.0.0.1", items[0].Ip);
             Assert.Equal("succes_small.png", items[0].Icon);
-            Assert.Equal("10.0.0.16", items[4].Ip);
+            Assert.Equal("198.51.100.16", items[4].Ip);
             Assert.Equal("Мобильное приложение (Android 1.0)", items[4].Source);
             Assert.Single(items, i => i.Icon == "error_small.png");
         }
