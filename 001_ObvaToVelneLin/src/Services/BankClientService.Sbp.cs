@@ -88,9 +88,15 @@ namespace ObvaTo.VelneLin.Services
             });
         }
 
-        private static Task<OperationRequestData> SendConfirmedAsync(string respondentCode, int operationId, string code, IDictionary<string, string> properties)
+        /// <summary>
+        /// Исполненная операция меняет настройки клиента, поэтому кеш профиля сбрасывается
+        /// </summary>
+        private static async Task<OperationRequestData> SendConfirmedAsync(string respondentCode, int operationId, string code, IDictionary<string, string> properties)
         {
-            return SendOperationAsync(respondentCode, operationId == 0 ? "prepare" : "execute", properties, operationId, code);
+            var result = await SendOperationAsync(respondentCode, operationId == 0 ? "prepare" : "execute", properties, operationId, code);
+            if (operationId != 0)
+                PersonInfoCacheReset();
+            return result;
         }
 
         private static string ToFlag(bool value)

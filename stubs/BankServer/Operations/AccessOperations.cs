@@ -1,5 +1,6 @@
 // Replacement of the bank's server (stubs/BankServer): operations made before sign-in: the device's
 // details, registration in the app and recovery of access.
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 
 namespace Stubs.Bank;
@@ -18,8 +19,9 @@ public sealed class SetClientDeviceInfo : OperationHandler
 }
 
 /// <summary>
-/// Регистрация клиента банка в приложении: по карте и телефону (или по одному телефону, без карты);
-/// логином становится телефон, одноразовый пароль уходит в SMS
+/// Регистрация клиента банка в приложении: по карте и телефону (или по одному телефону, без карты),
+/// а также по заполненным в форме ФИО и паспорту; логином становится телефон, одноразовый пароль
+/// уходит в SMS
 /// </summary>
 public sealed class Registration : OperationHandler
 {
@@ -31,7 +33,8 @@ public sealed class Registration : OperationHandler
         var phone = c["phone"];
         var person = c.State.Persons.Find(p => BankState.SamePhone(p.MobileTel, phone)
             && (byPhoneOnly || c.State.ContractsOf(p).SelectMany(k => k.Cards).Any(k => k.Number == c["card"]))
-            && (string.IsNullOrWhiteSpace(c["surname"]) || string.Equals(p.Surname, c["surname"].Trim(), StringComparison.OrdinalIgnoreCase)))
+            && Matches(c["surname"], p.Surname) && Matches(c["name"], p.Name) && Matches(c["patronymic"], p.SecondName)
+            && Matches(c["documentSN"], p.MainDocNumber))
             ?? throw new BankError("Клиент с указанными данными не найден. Обратитесь в отделение банка.");
         if (!string.IsNullOrEmpty(person.Login))
             throw new BankError("Вы уже зарегистрированы. Войдите со своим логином или восстановите доступ.");
@@ -41,6 +44,10 @@ public sealed class Registration : OperationHandler
         c.State.IssueOneTimePassword(person);
         c.Result["login"] = person.Login;
     }
+
+    /// <summary>Поле формы не заполнено или совпадает с данными клиента без учёта регистра и пробелов</summary>
+    private static bool Matches(string given, string known) => string.IsNullOrWhiteSpace(given)
+        || string.Equals(Regex.Replace(given, @"\s", string.Empty), Regex.Replace(known ?? string.Empty, @"\s", string.Empty), StringComparison.OrdinalIgnoreCase);
 }
 
 /// <summary>

@@ -1,6 +1,6 @@
 // Replacement of the bank's server (stubs/BankServer): the chat's SignalR hub at /chat. The client
 // signed in by the .ASPXAUTH cookie sends SendMessage(message); the hub confirms its delivery
-// (ReceiveStatus) and the bank answers (ReceiveMessage).
+// (ReceiveStatus), the bank answers (ReceiveMessage) and the message it answers is read (ReceiveStatus).
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR;
 
@@ -58,16 +58,20 @@ public sealed class ChatHub : Hub
     public async Task SendMessage(ChatMessageDto message)
     {
         ChatMessage received, answer;
+        ChatMessageDto delivered;
         lock (_state)
         {
             var person = Person() ?? throw new HubException("Сессия завершена. Выполните вход заново.");
             received = new ChatMessage { Id = message.Id == Guid.Empty ? Guid.NewGuid() : message.Id, PersonId = person.Id, CreatedAt = DateTime.Now, Text = message.Text?.Trim(), Status = 2 };
+            delivered = ChatMessageDto.From(received);
+            received.Status = 3;
             answer = new ChatMessage { PersonId = person.Id, CreatedAt = DateTime.Now, IsBankMessage = true, Text = Answer, Status = 3 };
             _state.Chat.Add(received);
             _state.Chat.Add(answer);
         }
-        await Clients.Caller.SendAsync("ReceiveStatus", ChatMessageDto.From(received));
+        await Clients.Caller.SendAsync("ReceiveStatus", delivered);
         await Clients.Caller.SendAsync("ReceiveMessage", ChatMessageDto.From(answer));
+        await Clients.Caller.SendAsync("ReceiveStatus", ChatMessageDto.From(received));
     }
 
     private Person Person()

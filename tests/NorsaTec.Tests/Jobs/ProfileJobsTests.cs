@@ -268,7 +268,7 @@ namespace NorsaTec.Tests.Jobs
             await run.Run(() => ((IButtonController)Find<ImageButton>(chat, b => (b.Source as FileImageSource)?.File == "arrowdr.png")).SendClicked());
             await run.Until(() => chat.ViewModel.Messages.Count == 5);
             Assert.Equal("Где получить карту?", chat.ViewModel.Messages[3].Text);
-            await run.Until(() => chat.ViewModel.Messages[3].Status == MessageStatus.Delivered);
+            await run.Until(() => chat.ViewModel.Messages[3].Status == MessageStatus.Read);
             Assert.True(chat.ViewModel.Messages[4].FromBank);
             Assert.Equal(Stubs.Bank.ChatHub.Answer, chat.ViewModel.Messages[4].Text);
             Assert.Contains(run.Server.State.Chat, m => m.Text == "Где получить карту?" && !m.IsBankMessage);

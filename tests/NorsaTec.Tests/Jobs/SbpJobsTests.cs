@@ -36,6 +36,11 @@ namespace NorsaTec.Tests.Jobs
             await run.WaitPage<InfoView>();
             Assert.True(run.Server.State.FindPerson(AppRun.Login).EnableSbpIn);
             Assert.True(info.ViewModel.IsViSbp);
+
+            await run.Phone.Back();
+            await Click(run, Find<ImageButton>(await run.WaitPage<HomeView>(), b => b.Source is not FileImageSource f || f.File != "arrow_back.png"));
+            var reopened = await run.WaitPage<InfoView>();
+            await run.Until(() => Find<FrameButton>(reopened, b => b.Title == "Установка банка в СБП по умолчанию").IsVisible);
         }
 
         [Fact]

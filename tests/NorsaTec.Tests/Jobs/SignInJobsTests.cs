@@ -165,7 +165,7 @@ namespace NorsaTec.Tests.Jobs
             await run.Tap(FindButton(login, "Регистрация"));
             var form = (Layout)login.FindByName<Entry>("ePan").Parent;
             var entries = await run.Run(() => All<Entry>(form));
-            var values = new[] { "Петров", "Пётр", "Петрович", "4511 654321", "+7(900)444-55-66", "Сирень" };
+            var values = new[] { "Петров", "Пётр", "Петрович", "4511 654320", "+7(900)444-55-66", "Сирень" };
             for (var i = 0; i < values.Length; i++)
                 await run.Type(entries[i], values[i]);
 
@@ -175,6 +175,9 @@ namespace NorsaTec.Tests.Jobs
             await run.Tap(login.FindByName<Button>("ConfirmButton"));
             await run.Alert("Необходимо ознакомиться и согласиться с условиями работы в ДБО");
             await run.Run(() => Find<CheckBox>(form).IsChecked = true);
+            await run.Tap(login.FindByName<Button>("ConfirmButton"));
+            await run.Alert("Клиент с указанными данными не найден.");
+            await run.Type(entries[3], "4511 654321");
             await run.Tap(login.FindByName<Button>("ConfirmButton"));
 
             await run.Alert("Ваш логин: +79004445566");
