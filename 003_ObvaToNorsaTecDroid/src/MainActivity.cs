@@ -26,6 +26,17 @@ namespace ObvaTo.NorsaTec.Droid
 		, LaunchMode = Android.Content.PM.LaunchMode.SingleTop
         , ResizeableActivity = false
 		)]
+	// SBP links that App.OnAppLinkRequestReceived handles: payment and subscription QR links, and the
+	// bank's own scheme (Me2Me pull confirmation, SBPay token intent).
+	[IntentFilter( new[] { Intent.ActionView }
+		, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }
+		, DataScheme = "https", DataHost = "qr.nspk.ru" )]
+	[IntentFilter( new[] { Intent.ActionView }
+		, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }
+		, DataScheme = "https", DataHost = "sub.nspk.ru" )]
+	[IntentFilter( new[] { Intent.ActionView }
+		, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }
+		, DataScheme = App.SbpCustomUrlScheme )]
 
 
     public class MainActivity : FormsAppCompatActivity

@@ -27,6 +27,7 @@ namespace AndroidDevice
         private readonly List<PhoneDialog> _shownDialogs = new List<PhoneDialog>();
         private string _lastScreen;
         private Exception _answerError;
+        private System.Reflection.Assembly _app;
 
         private Handset()
         {
@@ -159,11 +160,36 @@ namespace AndroidDevice
 
         // Driving the phone.
 
-        public Task<TActivity> Launch<TActivity>(Bundle bundle = null) where TActivity : Activity =>
-            RunAsync(() => (TActivity)Phone.Launch(new Intent(Phone.AppContext, typeof(TActivity)), bundle: bundle));
+        public Task<TActivity> Launch<TActivity>(Bundle bundle = null) where TActivity : Activity
+        {
+            _app = typeof(TActivity).Assembly;
+            return RunAsync(() => (TActivity)Phone.Launch(new Intent(Phone.AppContext, typeof(TActivity)), bundle: bundle));
+        }
 
-        public Task<Activity> Launch(Type activityType) =>
-            RunAsync(() => Phone.Launch(new Intent(Phone.AppContext, activityType)));
+        public Task<Activity> Launch(Type activityType)
+        {
+            _app = activityType.Assembly;
+            return RunAsync(() => Phone.Launch(new Intent(Phone.AppContext, activityType)));
+        }
+
+        /// <summary>
+        /// A link opened on the phone (from a browser or a message): the app's activity whose intent filter
+        /// takes it is started or brought with it, else the app that opens its scheme gets it.
+        /// </summary>
+        public Task Open(string url) => RunAsync(() =>
+        {
+            var link = new Uri(url);
+            var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url)).AddCategory(Intent.CategoryDefault).AddCategory(Intent.CategoryBrowsable);
+            var activity = _app?.GetTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t)
+                && t.GetCustomAttributes(typeof(IntentFilterAttribute), false).Cast<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)
+                    && intent.Categories.All(c => f.Categories?.Contains(c) == true)
+                    && string.Equals(f.DataScheme, link.Scheme, StringComparison.OrdinalIgnoreCase)
+                    && (f.DataHost == null || string.Equals(f.DataHost, link.Host, StringComparison.OrdinalIgnoreCase))));
+            if (activity == null)
+                Phone.StartActivity(Phone.AppContext, intent, -1);
+            else
+                Phone.Launch(new Intent(Phone.AppContext, activity) { Action = intent.Action, Data = intent.Data });
+        });
 
         /// <summary>Runs the action on the main looper and waits for it.</summary>
         public Task RunAsync(Action action) => RunAsync(() =>

@@ -37,7 +37,7 @@ namespace AndroidDevice
 
             var handset = Handset.Start();
             handset.Launch(launcher).Wait();
-            Console.WriteLine("Ввод: номер кнопки — ответ на диалог; back, sleep, resume, finger, finger-other, screen, quit");
+            Console.WriteLine("Ввод: номер кнопки — ответ на диалог; back, sleep, resume, finger, finger-other, open URL, screen, quit");
             string line;
             while ((line = Console.ReadLine()?.Trim()) != null && line != "quit")
             {
@@ -50,6 +50,18 @@ namespace AndroidDevice
                         dialog.Choose(dialog.Buttons[number - 1]);
                     else
                         Console.WriteLine("Нет такой кнопки");
+                    continue;
+                }
+                if (line.StartsWith("open "))
+                {
+                    try
+                    {
+                        handset.Open(line.Substring("open ".Length).Trim()).Wait();
+                    }
+                    catch (AggregateException ex)
+                    {
+                        Console.WriteLine("Не открыть: " + ex.InnerException.Message);
+                    }
                     continue;
                 }
                 switch (line)

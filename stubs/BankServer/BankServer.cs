@@ -59,7 +59,7 @@ public sealed class BankServer : IAsyncDisposable
     }
 
     /// <summary>
-    /// Программа: порт из --urls или из первого аргумента (число или адрес), иначе 5080
+    /// Программа: порт из --urls или из первого аргумента (число или адрес), иначе 5080; команды с консоли
     /// </summary>
     public static async Task RunAsync(string[] args)
     {
@@ -69,6 +69,7 @@ public sealed class BankServer : IAsyncDisposable
             port = new Uri(value.Split(';')[0].Replace("*", "127.0.0.1").Replace("+", "127.0.0.1")).Port;
 
         await using var server = await StartAsync(port);
+        _ = Task.Run(() => server.ReadCommandsAsync(Console.In));
         await server._app.WaitForShutdownAsync();
     }
 

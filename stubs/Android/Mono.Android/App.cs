@@ -93,6 +93,8 @@ namespace Android.Content
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionView = "android.intent.action.VIEW";
+        public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
+        public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryHome = "android.intent.category.HOME";
 
         public Intent()
@@ -298,6 +300,24 @@ namespace Android.App
         public LaunchMode LaunchMode { get; set; }
     }
 
+    /// <summary>The links and actions an activity takes (the manifest's intent-filter).</summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class IntentFilterAttribute : Attribute
+    {
+        public IntentFilterAttribute(string[] actions)
+        {
+            Actions = actions;
+        }
+
+        public string[] Actions { get; }
+
+        public string[] Categories { get; set; }
+
+        public string DataScheme { get; set; }
+
+        public string DataHost { get; set; }
+    }
+
     public class Application : ContextWrapper
     {
         /// <summary>The context of the app's process.</summary>
@@ -387,6 +407,10 @@ namespace Android.App
         {
         }
 
+        protected virtual void OnNewIntent(Intent intent)
+        {
+        }
+
         internal void PerformCreate(Bundle bundle) => OnCreate(bundle);
 
         internal void PerformStart() => OnStart();
@@ -400,6 +424,8 @@ namespace Android.App
         internal void PerformStop() => OnStop();
 
         internal void PerformDestroy() => OnDestroy();
+
+        internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
 
         internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
     }

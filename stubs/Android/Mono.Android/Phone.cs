@@ -218,9 +218,28 @@ namespace Android.StandIn
 
         public static InstalledApp FindApp(string packageName) => Apps.FirstOrDefault(a => a.Package == packageName);
 
-        /// <summary>Creates the activity and runs it up to resumed, over the one on top (main looper only).</summary>
+        /// <summary>
+        /// Creates the activity and runs it up to resumed, over the one on top; a single-top activity that is
+        /// on top gets the intent instead, brought to the front if need be (main looper only).
+        /// </summary>
         public static Activity Launch(Intent intent, Activity caller = null, int requestCode = -1, Bundle bundle = null)
         {
+            var top = TopActivity;
+            if (top?.GetType() == intent.Component && intent.Component.GetCustomAttribute<ActivityAttribute>()?.LaunchMode == LaunchMode.SingleTop)
+            {
+                if (InForeground)
+                    top.PerformPause();
+                else
+                {
+                    top.PerformRestart();
+                    top.PerformStart();
+                }
+                InForeground = true;
+                top.PerformNewIntent(intent);
+                top.PerformResume();
+                OnScreenChanged();
+                return top;
+            }
             var activity = (Activity)Activator.CreateInstance(intent.Component, true);
             activity.Intent = intent;
             activity.Caller = caller;

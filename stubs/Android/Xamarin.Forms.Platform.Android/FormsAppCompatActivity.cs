@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity: LoadApplication shows the app's pages
 // (each page shown is platform-enabled, so its alerts are delivered, and gets Appearing/Disappearing), the
-// activity's lifecycle becomes the app's start, sleep and resume, and the back key goes to the pages first.
+// activity's lifecycle becomes the app's start, sleep and resume, the back key goes to the pages first, and a
+// link the activity is started or brought with (a VIEW intent) goes to the app's OnAppLinkRequestReceived.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -47,6 +48,20 @@ namespace Xamarin.Forms.Platform.Android
             application.ModalPushed += (s, e) => PostUpdate();
             application.ModalPopped += (s, e) => PostUpdate();
             PostUpdate();
+            CheckForAppLink(Intent);
+        }
+
+        protected override void OnNewIntent(global::Android.Content.Intent intent)
+        {
+            base.OnNewIntent(intent);
+            CheckForAppLink(intent);
+        }
+
+        private void CheckForAppLink(global::Android.Content.Intent intent)
+        {
+            var link = intent?.Data?.ToString();
+            if (intent?.Action == global::Android.Content.Intent.ActionView && !string.IsNullOrWhiteSpace(link))
+                _application?.SendOnAppLinkRequestReceived(new System.Uri(link));
         }
 
         public override void OnBackPressed()

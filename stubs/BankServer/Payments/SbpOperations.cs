@@ -299,6 +299,41 @@ public static class ServerCommands
         }
     }
 
+    /// <summary>
+    /// Консоль работающего сервера: "me2me LOGIN BANKID SUM" поднимает запрос Me2Me pull и печатает ответ приложения, когда он придёт
+    /// </summary>
+    public static async Task ReadCommandsAsync(this BankServer server, TextReader input)
+    {
+        string line;
+        while ((line = await input.ReadLineAsync()) != null)
+        {
+            var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+                continue;
+            if (words.Length != 4 || words[0] != "me2me" || !decimal.TryParse(words[3], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var sum))
+            {
+                Console.WriteLine("Команда: me2me LOGIN BANKID SUM");
+                continue;
+            }
+            try
+            {
+                var command = server.RaiseMe2MeAcceptDraft(words[1], words[2], sum);
+                Console.WriteLine($"Запрос Me2Me {command.Id} ждёт ответа клиента {words[1]}");
+                _ = Task.Run(async () =>
+                {
+                    string response;
+                    while ((response = server.ResponseOf(command.Id)) == null)
+                        await Task.Delay(500);
+                    Console.WriteLine($"Ответ на запрос Me2Me {command.Id}: {(response.Length == 0 ? "(пусто)" : response)}");
+                });
+            }
+            catch (ArgumentException ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+        }
+    }
+
     /// <summary>Ответ приложения на команду (null — ответа ещё нет)</summary>
     public static string ResponseOf(this BankServer server, int commandId)
     {

@@ -348,8 +348,8 @@ namespace NorsaTec.Tests.Jobs
             return run;
         }
 
-        /// <summary>A link opened on the phone: Android hands it to the app's OnAppLinkRequestReceived.</summary>
-        private static Task AppLink(AppRun run, string link) => run.Run(() => Application.Current.SendOnAppLinkRequestReceived(new Uri(link)));
+        /// <summary>A link opened on the phone: Android brings MainActivity with it, and the app gets it.</summary>
+        private static Task AppLink(AppRun run, string link) => run.Phone.Open(link);
 
         private static Task Click(AppRun run, ImageButton button) => run.Run(() => ((IButtonController)button).SendClicked());
 
