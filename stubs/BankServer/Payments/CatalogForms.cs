@@ -100,6 +100,8 @@ public static class CatalogForms
                 value = AliasOf(state.ContractsOf(person).FirstOrDefault(c => c.ReferenceId == value)) ?? value;
             else if (field.Type == "decimal" && TryMoney(value, out var money))
                 value = money.ToString("#,0.00", Ru) + " RUR";
+            else if (field.Type == "datetime" && DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
+                value = date.ToString("dd.MM.yyyy");
             else if (field.Type == "boolean")
                 value = value.Equals("true", StringComparison.OrdinalIgnoreCase) || value == "1" ? "Да" : "Нет";
             else if (field.Values.TryGetValue(value, out var caption))

@@ -123,7 +123,7 @@ public sealed class CatalogOperation : OperationHandler
         operation.BigImage = item.BigImage;
         Apply(c, item, operation);
         Answer(c, item);
-        c.Rows = new JObject { ["OperationData"] = Api.Node(operation.ToJson()) };
+        c.Rows = new JObject { ["OperationData"] = Api.Node(PaymentsApi.OperationJson(c.State, operation)) };
     }
 
     /// <summary>
@@ -325,12 +325,13 @@ public sealed class CatalogOperation : OperationHandler
     }
 
     /// <summary>
-    /// Списание со счёта from и зачисление на счёт to (нет to — деньги уходят из банка) с проводками
+    /// Списание со счёта from и зачисление на счёт to (нет to — деньги уходят из банка) с проводками;
+    /// списание с карточного счёта попадает и в выписку его основной (первой) карты
     /// </summary>
     public static void Move(BankState state, Operation operation, CatalogItem item, Contract from, Contract to, decimal sum, string description)
     {
         from.Rest -= sum;
-        state.Statement.Add(new StatementEntry { ContractId = from.Id, CatalogId = item?.Id ?? 0, Date = DateTime.Now, Sum = -sum, Description = description, Reference = operation.ReferenceId, IsSbp = item?.Kind is "Me2Me" or "C2B" });
+        state.Statement.Add(new StatementEntry { ContractId = from.Id, CardId = from.Cards.FirstOrDefault()?.Id ?? 0, CatalogId = item?.Id ?? 0, Date = DateTime.Now, Sum = -sum, Description = description, Reference = operation.ReferenceId, IsSbp = item?.Kind is "Me2Me" or "C2B" });
         if (to == null)
             return;
         to.Rest += sum;

@@ -97,7 +97,8 @@ internal sealed class PaymentsApi : IApiModule
     private static IEnumerable<Operation> History(Call c) =>
         c.State.Operations.Where(o => o.PersonId == c.Person.Id && o.Description != null);
 
-    private static JObject OperationJson(BankState state, Operation operation)
+    /// <summary>Операция для OperationData истории и ответа исполнения: с признаком, что её можно повторить</summary>
+    internal static JObject OperationJson(BankState state, Operation operation)
     {
         var json = operation.ToJson();
         json["IsRespondentActive"] = state.FindRespondent(operation.Name) != null;

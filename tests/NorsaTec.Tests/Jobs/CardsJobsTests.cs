@@ -227,34 +227,34 @@ namespace NorsaTec.Tests.Jobs
         [Fact]
         public async Task CategoryOperationOpensItsReceiptRepeatAndTemplate()
         {
-            // The card's latest purchase is the online bank's payment OP-000002.
-            await using var run = await AppRun.SignedInAsync(s => s.State.Statement.Single(e => e.Reference == "R1005-000-501").Reference = "OP-000002");
+            // Today's payment for the phone, made in the app from the card's account, is OP-000003.
+            await using var run = await AppRun.SignedInAsync();
             var card = await OpenCard(run);
             await run.Tap(await Button(run, card, "История"));
             await run.Until(() => card.ViewModel.Categories.Count > 0 && !card.ViewModel.IsViIndicator);
 
-            await run.Tap(await Find<StackLayout>(run, card, l => l.GestureRecognizers.Count > 0 && l.Children.OfType<Label>().Any(t => t.Text == "Кафе и рестораны")));
+            await run.Tap(await Find<StackLayout>(run, card, l => l.GestureRecognizers.Count > 0 && l.Children.OfType<Label>().Any(t => t.Text == "Мобильная связь")));
             var operations = await run.WaitPage<CardOperationsView>();
-            Assert.Contains("Кафе и рестораны", run.Screen());
-            var item = operations.ViewModel.Operations.SelectMany(g => g).Single(o => o.UniqueID == "OP-000002");
+            Assert.Contains("Мобильная связь", run.Screen());
+            var item = operations.ViewModel.Operations.SelectMany(g => g).Single(o => o.UniqueID == "OP-000003");
             await run.TapItem(await Find<ListView>(run, operations, l => true), item);
 
             var details = await run.WaitPage<ELCardStatementView>();
             await run.Until(() => item.IsDboOperation && item.OperationData != null);
             await run.Tap(await Find<VButton>(run, details, b => ((string)b.Text).StartsWith("Получить")));
             var receipt = await run.WaitPage<OperationReceiptView>();
-            await run.Until(() => receipt.Text?.Contains("OP-000002") == true);
+            await run.Until(() => receipt.Text?.Contains("OP-000003") == true);
             await run.Phone.Back();
 
             await run.Tap(await Find<VButton>(run, await run.WaitPage<ELCardStatementView>(), b => (string)b.Text == "Повторить"));
             var repeat = await run.WaitPage<OperationView>();
             await run.Until(() => repeat.ViewModel.InitComplete);
-            Assert.Equal("2500.00", await run.Run(() => repeat.ViewModel.Properties.Single(p => p.Declaration.Name == "sum").GetProperty()));
+            Assert.Equal("300.00", await run.Run(() => repeat.ViewModel.Properties.Single(p => p.Declaration.Name == "sum").GetProperty()));
             await run.Phone.Back();
 
             await run.Tap(await Find<VButton>(run, await run.WaitPage<ELCardStatementView>(), b => ((string)b.Text).StartsWith("Сохранить")));
             await run.WaitPage<TemplateView>();
-            Assert.Contains("Кофейня «Зерно»", run.Screen());
+            Assert.Contains("Оплата мобильной связи +79001112233", run.Screen());
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace NorsaTec.Tests.Jobs
         }
 
         [Fact]
-        public async Task QrButtonScansReceiptFromGalleryAndOpensBarcodePayment()
+        public async Task QrButtonScansReceiptFromGalleryAndPaysItForAPeriod()
         {
             await using var run = await AppRun.SignedInAsync();
             Phone.GrantedPermissions.Add(Android.Manifest.Permission.Camera);
@@ -50,6 +50,12 @@ namespace NorsaTec.Tests.Jobs
             Assert.Equal("ООО Ромашка", Value(form, "receiverName"));
             Assert.Equal("40702810900000000001", Value(form, "receiverAccount"));
             Assert.Equal("1500.00", Value(form, "sum"));
+
+            var period = DateTime.Today.AddMonths(-1);
+            await run.Run(() => Find<CysalinDatePicker>(Field(form, "paymPeriod")).Date = period);
+            await run.Tap(Find<Button>(form, b => b.Text == "Выполнить"));
+            var state = await Confirm(run);
+            Assert.Contains(state.ViewModel.Details, d => d.Key == "Период оплаты" && d.Value == period.ToString("dd.MM.yyyy"));
         }
 
         [Fact]
@@ -90,7 +96,7 @@ namespace NorsaTec.Tests.Jobs
         }
 
         [Fact]
-        public async Task TransferBetweenOwnAccountsConfirmedBySmsCodeMovesMoney()
+        public async Task TransferBetweenOwnAccountsConfirmedBySmsCodeMovesMoneyAndIsRepeatedOrSavedAsTemplate()
         {
             await using var run = await AppRun.SignedInAsync();
             var form = await Operation(run, "Между своими счетами");
@@ -113,6 +119,12 @@ namespace NorsaTec.Tests.Jobs
             Assert.Equal("Исполнено", state.ViewModel.StateOperation);
             Assert.Equal(84000m, run.Server.State.Contracts.Single(c => c.ReferenceId == "C-1001").Rest);
             Assert.Equal(151000m, run.Server.State.Contracts.Single(c => c.ReferenceId == "C-1002").Rest);
+
+            await run.Tap(Find<VButton>(state, b => (string)b.Text == "Повторить" && b.IsVisible));
+            Assert.Equal("C-1002", Value(await Form(run), "contractTo"));
+            await run.Phone.Back();
+            await run.Tap(Find<VButton>(await run.WaitPage<OperationStateView>(), b => ((string)b.Text).StartsWith("Сохранить") && b.IsVisible));
+            await run.WaitPage<TemplateView>();
         }
 
         [Fact]
@@ -176,10 +188,10 @@ namespace NorsaTec.Tests.Jobs
 
             await run.Tap(Find<Button>(history, b => b.Text == "Операции"));
             await run.Run(() => history.FindByName<CysalinDatePicker>("DP_Begin").Date = DateTime.Today.AddDays(-90));
-            await run.Until(() => history.ViewModel.Operations.Count == 2);
-            var transfer = history.ViewModel.Operations[0].Single();
+            await run.Until(() => history.ViewModel.Operations.Count == 3);
+            var transfer = history.ViewModel.Operations[1].Single();
             Assert.Equal("Перевод между своими счетами", transfer.Description);
-            Assert.Equal("Оплата мобильной связи +79001112233", history.ViewModel.Operations[1].Single().Description);
+            Assert.Equal("Оплата мобильной связи +79001112233", history.ViewModel.Operations[2].Single().Description);
             await run.TapItem(history.FindByName<ListView>("LV"), transfer);
             var state = await run.WaitPage<OperationStateView>();
             await run.Until(() => state.ViewModel.IsEnData);
@@ -312,12 +324,12 @@ namespace NorsaTec.Tests.Jobs
             return state;
         }
 
-        /// <summary>Opens the transfer of five days ago from the History tab.</summary>
+        /// <summary>Opens the transfer of five days ago from the History tab (after today's payment from the card).</summary>
         private static async Task<OperationStateView> HistoryOperation(AppRun run)
         {
             var history = await Tab<OperationsView>(run, 2);
-            await run.Until(() => history.ViewModel.Operations.Count == 1);
-            await run.TapItem(history.FindByName<ListView>("LV"), history.ViewModel.Operations[0].Single());
+            await run.Until(() => history.ViewModel.Operations.Count == 2);
+            await run.TapItem(history.FindByName<ListView>("LV"), history.ViewModel.Operations[1].Single());
             var state = await run.WaitPage<OperationStateView>();
             await run.Until(() => state.ViewModel.IsEnData);
             return state;
