@@ -12,9 +12,9 @@ internal sealed class ContractsApi : IApiModule
 
     public void Map(WebApplication app, BankState state)
     {
-        app.Post(state, "api/contracts", true, c => new JObject { ["Items"] = new JArray(c.State.ContractsOf(c.Person).Select(k => k.ToJson())) });
+        app.Post(state, "api/contracts", true, c => new JObject { ["Items"] = new JArray(c.State.ContractsOf(c.Person).Select(k => k.ToJson(c.State))) });
 
-        app.Post(state, "api/contract", true, c => c.State.FindContract(c.Person, c.Int("Id")).ToJson());
+        app.Post(state, "api/contract", true, c => c.State.FindContract(c.Person, c.Int("Id")).ToJson(c.State));
 
         app.Post(state, "api/contract/alias", true, c =>
         {
@@ -81,6 +81,7 @@ internal sealed class ContractsApi : IApiModule
                 ["PercSum"] = r.Percents,
                 ["TotalSum"] = r.Total,
                 ["State"] = r.Paid ? 1 : 0,
+                ["FullRepaymentDate"] = r.Paid ? r.Date : null,
             }));
             var properties = new JObject { ["OverpaymentSum"] = schedule.Sum(r => r.Percents), ["currencyCharCode"] = contract.CurrencyCharCode };
             return Api.Envelope("CreditSchedule", 0, 2, null, properties, Api.Rows(rows));
@@ -164,7 +165,7 @@ internal sealed class ContractsApi : IApiModule
             ["beginRest"] = -beginRest,
             ["endRest"] = -endRest,
         };
-        var rows = period.Skip(c.Int("Skip")).Take(c.Int("Take")).Select(e => Api.Node(new JObject
+        var rows = period.Skip(c.Int("Skip")).Take(c.Int("Take") > 0 ? c.Int("Take") : period.Count).Select(e => Api.Node(new JObject
         {
             ["RegDate"] = e.Date,
             ["CommitDate"] = e.Status == 1 ? e.Date : null,
@@ -266,7 +267,7 @@ internal sealed class ContractsApi : IApiModule
 }
 
 /// <summary>
-/// Аннуитетный график кредита: сумма DepositSum, ставка PercentRate, ежемесячно от DateOpen до DateEnd
+/// Аннуитетный график кредита: сумма Loan, ставка PercentRate, ежемесячно от DateOpen до DateEnd
 /// </summary>
 public record CreditSchedule(DateTime Date, decimal MainRest, decimal Main, decimal Percents, bool Paid)
 {
@@ -275,14 +276,14 @@ public record CreditSchedule(DateTime Date, decimal MainRest, decimal Main, deci
     public static List<CreditSchedule> Of(Contract credit)
     {
         var result = new List<CreditSchedule>();
-        if (credit.DateOpen == null || credit.DateEnd == null || credit.DepositSum <= 0)
+        if (credit.DateOpen == null || credit.DateEnd == null || credit.Loan <= 0)
             return result;
 
         var open = credit.DateOpen.Value;
         var months = (credit.DateEnd.Value.Year - open.Year) * 12 + credit.DateEnd.Value.Month - open.Month;
         var rate = (double)credit.PercentRate / 1200;
-        var payment = rate == 0 ? credit.DepositSum / months : Math.Round(credit.DepositSum * (decimal)(rate / (1 - Math.Pow(1 + rate, -months))), 2);
-        var rest = credit.DepositSum;
+        var payment = rate == 0 ? credit.Loan / months : Math.Round(credit.Loan * (decimal)(rate / (1 - Math.Pow(1 + rate, -months))), 2);
+        var rest = credit.Loan;
         for (var i = 1; i <= months; i++)
         {
             var percents = Math.Round(rest * (decimal)rate, 2);

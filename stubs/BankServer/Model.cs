@@ -74,23 +74,28 @@ public class Contract
     public int ContractType;
     public DateTime? DateOpen, DateEnd, DateClose;
     public decimal Rest, PercentRate, FullLimit, UnusedLimit, DepositSum, MinDepositRest;
+    /// <summary>Сумма кредита: по ней одной строится график (CreditSchedule); приложению не уходит</summary>
+    public decimal Loan;
     public bool CanDeposit, CanWithdraw, Capitalization, CanEarlyRepay, Hidden;
     public List<Card> Cards = new();
 
     /// <summary>
-    /// The contract as ContractData reads it: the spendable sums follow the rest, and a credit's
-    /// debt and next payment follow its schedule.
+    /// The contract as ContractData reads it: the spendable sums follow the rest (a deposit's are the
+    /// money on it), a credit's debt (its Rest too) and next payment follow its schedule, and its
+    /// DepositSum is the balance of its linked account.
     /// </summary>
-    public JObject ToJson()
+    public JObject ToJson(BankState state)
     {
         var json = JObject.FromObject(this);
-        json["DisposableLimit"] = json["DisposableLimitProc"] = CanWithdraw ? Math.Max(Rest, 0) + UnusedLimit : 0;
+        json.Remove("Loan");
+        json["DisposableLimit"] = json["DisposableLimitProc"] = CanWithdraw || ContractType is Deposit or Time ? Math.Max(Rest, 0) + UnusedLimit : 0;
         if (ContractType == Credit)
         {
             var schedule = CreditSchedule.Of(this);
             var next = schedule.FirstOrDefault(r => !r.Paid);
-            var debt = schedule.LastOrDefault(r => r.Paid)?.MainRest ?? DepositSum;
-            json["OutstandingSumMain"] = json["OutstandingSum"] = debt;
+            var debt = schedule.LastOrDefault(r => r.Paid)?.MainRest ?? Loan;
+            json["Rest"] = json["OutstandingSumMain"] = json["OutstandingSum"] = debt;
+            json["DepositSum"] = state.Contracts.FirstOrDefault(k => k.MainAccount == LinkedDepositAccountNum)?.Rest ?? 0;
             json["OutstandingSumPrc"] = 0;
             if (next != null)
             {

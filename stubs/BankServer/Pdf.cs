@@ -57,7 +57,7 @@ public static class Pdf
             if (i >= 0)
                 result.Append(char.IsUpper(ch) && Latin[i].Length > 0 ? char.ToUpperInvariant(Latin[i][0]) + Latin[i][1..] : Latin[i]);
             else
-                result.Append(ch < 128 ? ch : ch == '«' || ch == '»' ? '"' : ch == '№' ? '#' : '?');
+                result.Append(ch < 128 ? ch : char.IsWhiteSpace(ch) ? ' ' : ch == '«' || ch == '»' ? '"' : ch == '№' ? '#' : '?');
         }
         return result.ToString();
     }

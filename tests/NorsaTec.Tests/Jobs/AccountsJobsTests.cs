@@ -176,7 +176,9 @@ namespace NorsaTec.Tests.Jobs
         public async Task TimeDepositScreenItsInfoAndYieldForecast()
         {
             await using var run = await AppRun.SignedInAsync();
-            var time = await Open<TimeContractView>(run, await Home(run), "Вклад «Доходный»");
+            var home = await Home(run);
+            Assert.Equal("300 000,00 ₽", await HomeSum(run, home, "Вклад «Доходный»"));
+            var time = await Open<TimeContractView>(run, home, "Вклад «Доходный»");
 
             await run.Tap(Find<FrameButton>(time, b => b.Title == "Информация"));
             await run.WaitPage<TimeContractInfoView>();
@@ -200,6 +202,9 @@ namespace NorsaTec.Tests.Jobs
             await run.WaitPage<CreditContractInfoView>();
             Assert.Contains(("Ставка по кредиту", "14,90 %"), Infos(run));
             Assert.Contains(("Связанный счёт для погашения", "40817810000000001001"), Infos(run));
+            var debt = CreditSchedule.Of(Contract(run, 1004)).Last(r => r.Paid).MainRest;
+            Assert.Contains(("Остаток кредита", Plain(debt.ToString("#,0.00", new System.Globalization.CultureInfo("ru-RU"))) + " ₽"), Infos(run));
+            Assert.Contains(("Остаток на связанном счете для погашения", "85 000,00 ₽"), Infos(run));
             await run.Phone.Back();
 
             await run.Tap(Find<FrameButton>(await run.WaitPage<CreditContractView>(), b => b.Title == "График платежей"));
@@ -210,6 +215,7 @@ namespace NorsaTec.Tests.Jobs
             var entry = await run.WaitPage<CreditScheduleDetailView>();
             Assert.Same(first, entry.ViewModel);
             Assert.Contains(first.Date.ToString("dd.MM.yyyy"), run.Screen());
+            Assert.Contains("Статус платежа\n  Погашен", run.Screen());
         }
 
         [Fact]
@@ -230,6 +236,8 @@ namespace NorsaTec.Tests.Jobs
             var file = Phone.Shared.Last();
             Assert.Equal("Statement.pdf", Path.GetFileName(file));
             Assert.StartsWith("%PDF", File.ReadAllText(file));
+            var operation = statement.ViewModel.Operations.SelectMany(g => g).First();
+            Assert.Contains($"({operation.RegDate:dd.MM.yyyy}  {operation.SumSum,12:0.00}  ", File.ReadAllText(file));
         }
 
         [Fact]
@@ -413,13 +421,24 @@ namespace NorsaTec.Tests.Jobs
                 if (e is VisualElement v && !v.IsVisible)
                     return;
                 if (e is InfoWithTitle info)
-                    rows.Add((info.Title, info.Text?.Replace('\u00A0', ' ').Replace('\u202F', ' ')));
+                    rows.Add((info.Title, Plain(info.Text)));
                 foreach (var child in ((IElementController)e).LogicalChildren)
                     Walk(child);
             }
             Walk(run.Phone.TopPage);
             return rows.ToArray();
         }).Result;
+
+        /// <summary>The text with the no-break spaces of sums as plain spaces.</summary>
+        private static string Plain(string text) => text?.Replace('\u00A0', ' ').Replace('\u202F', ' ');
+
+        /// <summary>The sum that the account's row on the home tab shows (its shown sum label).</summary>
+        private static Task<string> HomeSum(AppRun run, HomeView home, string alias) => run.Run(() =>
+        {
+            bool Shown(Element e) => e == null || (!(e is VisualElement v) || v.IsVisible) && Shown(e.Parent);
+            var row = Row(Find<ListView>(home), home.ViewModel.VisibleContracts.SelectMany(g => g).First(c => c.IsContract && c.Alias == alias));
+            return Plain(Find<SumLabel>(row, Shown).Label.FormattedText.ToString());
+        });
 
         /// <summary>The home tab once its accounts are loaded.</summary>
         private static async Task<HomeView> Home(AppRun run)

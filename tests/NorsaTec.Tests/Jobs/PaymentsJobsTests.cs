@@ -205,6 +205,7 @@ namespace NorsaTec.Tests.Jobs
             await run.Until(() => Phone.Shared.Any(f => f.EndsWith("Receipt.pdf")));
             var pdf = System.IO.File.ReadAllText(Phone.Shared.Last(f => f.EndsWith("Receipt.pdf")));
             Assert.StartsWith("%PDF", pdf);
+            Assert.Contains("10 000,00 RUR", pdf);
         }
 
         [Fact]

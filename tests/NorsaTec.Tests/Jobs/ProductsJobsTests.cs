@@ -66,6 +66,16 @@ namespace NorsaTec.Tests.Jobs
             Assert.Equal(15000, opened.Rest);
             Assert.Equal(8.0m, opened.PercentRate);
             Assert.Equal(70000, run.Server.State.Contracts.Single(k => k.Id == 1001).Rest);
+            for (var page = 0; page < 4; page++)
+                await run.Phone.Back();
+            var home = await run.WaitPage<HomeView>();
+            ObvaTo.NorsaTec.ViewModels.ELContractViewModel row = null;
+            await run.Until(() => (row = home.ViewModel.VisibleContracts.SelectMany(g => g).FirstOrDefault(c => c.IsContract && c.Data.Id == opened.Id)) != null);
+            await run.TapItem(home.FindByName<ListView>("ContrList"), row);
+            await run.WaitPage<TimeContractView>();
+            var deposit = run.Screen().Replace('\u00A0', ' ').Replace('\u202F', ' ');
+            Assert.Contains("15 000,00 ₽", deposit);
+            Assert.Contains("Прогноз доходности", deposit);
         }
 
         [Fact]
