@@ -1,13 +1,12 @@
 // Stand-in of Android starting the app: the device launches the app's main activity (the one marked
 // MainLauncher in NorsaTec.Droid.dll beside it, or in the assembly named on the command line), prints the
-// screen and takes the user's answers and keys at stdin.
+// screen and takes the user's commands at stdin (Handset.Run).
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 using Android.App;
-using Android.StandIn;
 
 namespace AndroidDevice
 {
@@ -37,45 +36,7 @@ namespace AndroidDevice
 
             var handset = Handset.Start();
             handset.Launch(launcher).Wait();
-            Console.WriteLine("Ввод: номер кнопки — ответ на диалог; back, sleep, resume, finger, finger-other, screen, quit");
-            string line;
-            while ((line = Console.ReadLine()?.Trim()) != null && line != "quit")
-            {
-                if (int.TryParse(line, out var number))
-                {
-                    PhoneDialog dialog;
-                    lock (Phone.Dialogs)
-                        dialog = Phone.Dialogs.FirstOrDefault();
-                    if (dialog != null && number >= 1 && number <= dialog.Buttons.Count)
-                        dialog.Choose(dialog.Buttons[number - 1]);
-                    else
-                        Console.WriteLine("Нет такой кнопки");
-                    continue;
-                }
-                switch (line)
-                {
-                    case "back":
-                        handset.Back().Wait();
-                        break;
-                    case "sleep":
-                        handset.Sleep().Wait();
-                        break;
-                    case "resume":
-                        handset.Resume().Wait();
-                        break;
-                    case "finger":
-                    case "finger-other":
-                        if (!handset.TouchFingerprint(line == "finger"))
-                            Console.WriteLine("Сканер отпечатков ничего не ждёт");
-                        break;
-                    case "screen":
-                        Console.WriteLine(handset.RunAsync(handset.DescribeScreen).Result);
-                        break;
-                    default:
-                        Console.WriteLine("Не понял: " + line);
-                        break;
-                }
-            }
+            handset.Run(Console.In).Wait();
             return 0;
         }
     }

@@ -1,6 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity: LoadApplication shows the app's pages
 // (each page shown is platform-enabled, so its alerts are delivered, and gets Appearing/Disappearing), the
 // activity's lifecycle becomes the app's start, sleep and resume, and the back key goes to the pages first.
+// As the Android CarouselView renderer does, each carousel the pages hold keeps Position and CurrentItem
+// together: setting one (an arrow button, a swipe) moves the other.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -138,7 +140,13 @@ namespace Xamarin.Forms.Platform.Android
             var main = _application?.MainPage;
             if (main == null)
                 return;
-            foreach (var page in new[] { main }.Concat(main.Navigation.ModalStack).SelectMany(Pages))
+            var pages = new[] { main }.Concat(main.Navigation.ModalStack).SelectMany(Pages).ToList();
+            foreach (var carousel in pages.SelectMany(Elements).OfType<CarouselView>())
+            {
+                carousel.PropertyChanged -= OnCarouselPropertyChanged;
+                carousel.PropertyChanged += OnCarouselPropertyChanged;
+            }
+            foreach (var page in pages)
             {
                 if (page.IsPlatformEnabled)
                     continue;
@@ -167,6 +175,25 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (e.PropertyName == "CurrentPage" || e.PropertyName == "Detail")
                 PostUpdate();
+        }
+
+        private static void OnCarouselPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            var carousel = (CarouselView)sender;
+            var items = carousel.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+            if (e.PropertyName == nameof(CarouselView.Position) && carousel.Position >= 0 && carousel.Position < items.Count)
+                ((IElementController)carousel).SetValueFromRenderer(CarouselView.CurrentItemProperty, items[carousel.Position]);
+            else if (e.PropertyName == nameof(CarouselView.CurrentItem) && items.Contains(carousel.CurrentItem))
+                ((IElementController)carousel).SetValueFromRenderer(CarouselView.PositionProperty, items.IndexOf(carousel.CurrentItem));
+        }
+
+        /// <summary>The page's elements, with its lists' headers and footers.</summary>
+        private static IEnumerable<Element> Elements(Element element)
+        {
+            var children = ((IElementController)element).LogicalChildren.Where(c => !(c is Page));
+            if (element is ListView list)
+                children = children.Append(list.HeaderElement).Append(list.FooterElement).Where(c => c != null);
+            return children.SelectMany(Elements).Prepend(element);
         }
 
         private static IEnumerable<Page> Pages(Page page)

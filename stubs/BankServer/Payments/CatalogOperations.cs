@@ -303,7 +303,7 @@ public sealed class CatalogOperation : OperationHandler
                     Id = cardId,
                     ReferenceId = "C" + cardId,
                     Number = number,
-                    ExpDate = DateTime.Today.AddYears(3).ToString("MM/yy"),
+                    ExpDate = DateTime.Today.AddYears(3).ToString("MM/yy", CultureInfo.InvariantCulture),
                     EmbossedName = values["embossedName"].ToUpperInvariant(),
                     PlasticType = "МИР Виртуальная",
                     IsVirtualCard = true,

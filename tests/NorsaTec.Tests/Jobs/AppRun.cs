@@ -80,40 +80,15 @@ namespace NorsaTec.Tests.Jobs
 
         public Task Run(Action action) => Phone.RunAsync(action);
 
-        public Task Type(Entry entry, string text) => Phone.RunAsync(() =>
-        {
-            entry.Text = text;
-            entry.SendCompleted();
-        });
+        public Task Type(Entry entry, string text) => Phone.Type(entry, text);
 
-        public Task Tap(Button button) => Phone.RunAsync(() => ((IButtonController)button).SendClicked());
-
-        /// <summary>Taps a view through its tap gestures.</summary>
-        public Task Tap(View view) => Phone.RunAsync(() =>
-        {
-            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
-                tap.SendTapped(view);
-        });
+        /// <summary>Taps a button, or a view through its tap gestures.</summary>
+        public Task Tap(View view) => Phone.Tap(view);
 
         public Task Execute(ICommand command, object parameter = null) => Phone.RunAsync(() => command.Execute(parameter));
 
         /// <summary>Taps the item's row in the list, as a user does.</summary>
-        public Task TapItem(ListView list, object item) => Phone.RunAsync(() =>
-        {
-            var groups = list.IsGroupingEnabled ? list.ItemsSource.Cast<System.Collections.IEnumerable>().ToList() : new System.Collections.Generic.List<System.Collections.IEnumerable> { list.ItemsSource };
-            for (var g = 0; g < groups.Count; g++)
-            {
-                var index = groups[g].Cast<object>().ToList().IndexOf(item);
-                if (index < 0)
-                    continue;
-                if (list.IsGroupingEnabled)
-                    list.NotifyRowTapped(g, index, null);
-                else
-                    list.NotifyRowTapped(index, null);
-                return;
-            }
-            throw new InvalidOperationException("Нет такой строки в списке");
-        });
+        public Task TapItem(ListView list, object item) => Phone.TapItem(list, item);
 
         /// <summary>Waits for an alert whose message contains the text and answers it with its button.</summary>
         public async Task<PhoneDialog> Alert(string containing, string button = null)

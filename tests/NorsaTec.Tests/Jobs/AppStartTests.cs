@@ -1,3 +1,4 @@
+using System.IO;
 using System.Threading.Tasks;
 using ObvaTo.NorsaTec.Views;
 using ObvaTo.VelneLin.Services;
@@ -7,7 +8,7 @@ namespace NorsaTec.Tests.Jobs
 {
     /// <summary>
     /// The start: MainActivity on the phone opens LoginView, checks the server's API state and sends
-    /// the device's details.
+    /// the device's details; a person at the phone's input signs in from there (the README's session).
     /// </summary>
     [Collection("Device")]
     public class AppStartTests
@@ -23,6 +24,25 @@ namespace NorsaTec.Tests.Jobs
             Assert.Equal("Android", (string)device["os"]);
             Assert.IsType<LoginView>(run.Phone.TopPage);
             Assert.Empty(run.Alerts);
+        }
+
+        [Fact]
+        public async Task ReadmeSessionSignsInAndOpensAccountFromHome()
+        {
+            await using var run = await AppRun.StartAsync();
+            var printed = new StringWriter();
+            run.Phone.Output = printed;
+
+            // The README's start section, as typed at the phone.
+            await run.Phone.Run(new StringReader(
+                "type Логин = ivanov\ntype Пароль = wrong\ntap Продолжить\n1\ntype Пароль = Ivanov2024\ntap Продолжить\n2\ntap Текущий счёт\n"));
+
+            await run.WaitPage<CurrentContractView>();
+            var screen = printed.ToString();
+            Assert.Contains("┌ alert: Неверный логин или пароль.", screen);
+            Assert.Contains("=== HomeView «Главная» ===", screen);
+            Assert.Contains("  › Карточный счёт\n  › 42\u00a0350,75 ₽", screen);
+            Assert.Contains("  › Текущий счёт\n  › 85\u00a0000,00 ₽", screen);
         }
 
         [Theory]

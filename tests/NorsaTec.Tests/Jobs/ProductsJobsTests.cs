@@ -31,9 +31,9 @@ namespace NorsaTec.Tests.Jobs
             var deposits = await run.WaitPage<ProductsView>();
             Assert.Equal(2, deposits.ViewModel.Products.Count);
             await Swipe(run, Find<CarouselView>(deposits), 1);
-            Assert.Contains("○●\n  Пополняемый", run.Screen());
+            Assert.Contains("○●\n  [arrow_back.png ↻180°]\n  Пополняемый", run.Screen());
             await Swipe(run, Find<CarouselView>(deposits), 0);
-            Assert.Contains("●○\n  Надёжный", run.Screen());
+            Assert.Contains("●○\n  [arrow_back.png ↻180°]\n  Надёжный", run.Screen());
             var term12 = deposits.ViewModel.CurrencyDeposits.Single(k => k.Term == "12");
             await run.Tap(Find<Frame>(deposits, f => f.BindingContext == term12 && f.GestureRecognizers.Count > 0));
             Assert.Contains("Процентная ставка 8.0%", run.Screen());
