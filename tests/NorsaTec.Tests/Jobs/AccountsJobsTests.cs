@@ -369,26 +369,6 @@ namespace NorsaTec.Tests.Jobs
             return form;
         }
 
-        private static string Value(OperationView form, string name) =>
-            form.ViewModel.Properties.Single(p => p.Declaration.Name == name).GetProperty();
-
-        /// <summary>Types into the form's field, or picks the list item with this key, and waits for the form.</summary>
-        private static async Task Fill(AppRun run, OperationView form, string name, string value)
-        {
-            await run.Run(() =>
-            {
-                var field = Find<ViewOperationProperty>(form, v => v.BindingContext is OperationPropertyViewModel p && p.Declaration.Name == name);
-                if (Find<Picker>(field) is Picker picker)
-                    picker.SelectedItem = picker.ItemsSource.Cast<ELKeyValueViewModel>().Single(v => v.Key == value);
-                else
-                {
-                    var entry = Find<Entry>(field);
-                    entry.Text = value;
-                    entry.SendCompleted();
-                }
-            });
-            await run.Until(() => !form.ViewModel.IsVisibleIndicator);
-        }
 
         /// <summary>Executes the form, confirms it with the SMS code and waits for the executed state.</summary>
         private static async Task Execute(AppRun run, OperationView form)

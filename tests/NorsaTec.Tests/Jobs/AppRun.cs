@@ -5,7 +5,9 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Android.StandIn;
 using AndroidDevice;
+using ObvaTo.NorsaTec;
 using ObvaTo.NorsaTec.Droid;
+using ObvaTo.NorsaTec.ViewModels;
 using ObvaTo.NorsaTec.Views;
 using ObvaTo.VelneLin.Services;
 using Stubs.Bank;
@@ -115,6 +117,30 @@ namespace NorsaTec.Tests.Jobs
                     return inner;
             }
             return null;
+        }
+
+        public static ViewOperationProperty Field(OperationView form, string name) =>
+            Find<ViewOperationProperty>(form, v => v.BindingContext is OperationPropertyViewModel p && p.Declaration.Name == name);
+
+        public static string Value(OperationView form, string name) =>
+            form.ViewModel.Properties.Single(p => p.Declaration.Name == name).GetProperty();
+
+        /// <summary>Types into the form's field, or picks the list item with this key, and waits for the form.</summary>
+        public static async Task Fill(AppRun run, OperationView form, string name, string value)
+        {
+            await run.Run(() =>
+            {
+                var field = Field(form, name);
+                if (Find<Picker>(field) is Picker picker)
+                    picker.SelectedItem = picker.ItemsSource.Cast<ELKeyValueViewModel>().Single(v => v.Key == value);
+                else
+                {
+                    var entry = Find<Entry>(field);
+                    entry.Text = value;
+                    entry.SendCompleted();
+                }
+            });
+            await run.Until(() => !form.ViewModel.IsVisibleIndicator);
         }
 
         public string Screen() => Phone.RunAsync(Phone.DescribeScreen).Result;

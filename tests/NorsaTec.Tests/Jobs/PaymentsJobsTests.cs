@@ -186,8 +186,9 @@ namespace NorsaTec.Tests.Jobs
             await run.WaitPage<ELCardStatementView>();
             await run.Phone.Back();
 
-            await run.Tap(Find<Button>(history, b => b.Text == "Операции"));
+            // The period first: each change starts a load of its own, and the last to answer would win.
             await run.Run(() => history.FindByName<CysalinDatePicker>("DP_Begin").Date = DateTime.Today.AddDays(-90));
+            await run.Tap(Find<Button>(history, b => b.Text == "Операции"));
             await run.Until(() => history.ViewModel.Operations.Count == 3);
             var transfer = history.ViewModel.Operations[1].Single();
             Assert.Equal("Перевод между своими счетами", transfer.Description);
@@ -357,28 +358,5 @@ namespace NorsaTec.Tests.Jobs
             return form;
         }
 
-        private static ViewOperationProperty Field(OperationView form, string name) =>
-            Find<ViewOperationProperty>(form, v => v.BindingContext is OperationPropertyViewModel p && p.Declaration.Name == name);
-
-        private static string Value(OperationView form, string name) =>
-            form.ViewModel.Properties.Single(p => p.Declaration.Name == name).GetProperty();
-
-        /// <summary>Types into the form's field, or picks the list item with this key, and waits for the form.</summary>
-        private static async Task Fill(AppRun run, OperationView form, string name, string value)
-        {
-            await run.Run(() =>
-            {
-                var field = Field(form, name);
-                if (Find<Picker>(field) is Picker picker)
-                    picker.SelectedItem = picker.ItemsSource.Cast<ELKeyValueViewModel>().Single(v => v.Key == value);
-                else
-                {
-                    var entry = Find<Entry>(field);
-                    entry.Text = value;
-                    entry.SendCompleted();
-                }
-            });
-            await run.Until(() => !form.ViewModel.IsVisibleIndicator);
-        }
     }
 }

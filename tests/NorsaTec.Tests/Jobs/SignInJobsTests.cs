@@ -8,6 +8,7 @@ using ObvaTo.VelneLin.Controls;
 using ObvaTo.VelneLin.Services;
 using Xamarin.Forms;
 using Xunit;
+using static NorsaTec.Tests.Jobs.AppRun;
 
 namespace NorsaTec.Tests.Jobs
 {
@@ -306,19 +307,5 @@ namespace NorsaTec.Tests.Jobs
         }
 
         internal static Button FindButton(Element root, string text) => Find<Button>(root, b => b.Text == text);
-
-        /// <summary>The first element of type T under root (in the page's tree) that matches.</summary>
-        internal static T Find<T>(Element root, Func<T, bool> match = null) where T : Element
-        {
-            foreach (var child in ((IElementController)root).LogicalChildren)
-            {
-                if (child is T found && (match == null || match(found)))
-                    return found;
-                var inner = Find(child, match);
-                if (inner != null)
-                    return inner;
-            }
-            return null;
-        }
     }
 }
