@@ -5,7 +5,7 @@ using Xamarin.Forms;
 namespace ObvaTo.VelneLin.Converters
 {
     /// <summary>
-    /// ToLower uses the current culture; a null value throws.
+    /// ToLower uses the current culture; a null value yields null.
     /// </summary>
     public class ToLowerStringConverter : IValueConverter
     {
@@ -13,7 +13,7 @@ namespace ObvaTo.VelneLin.Converters
         {
             var text = (string)value;
 
-            return text.ToLower();
+            return text?.ToLower();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
