@@ -57,7 +57,10 @@ namespace ObvaTo.VelneLin.Data
 
             // Each child of Data.InnerData.Data becomes one operation; a child that is not an
             // object is passed as null and yields an empty operation.
-            foreach (var operationJson in src.SelectObject("Data.InnerData.Data"))
+            var operationsJson = src.SelectObject("Data.InnerData.Data");
+            if (operationsJson == null)
+                return;
+            foreach (var operationJson in operationsJson)
                 Operations.Add(new AccountStatementOperationData(operationJson.Value as JObject));
         }
     }
