@@ -158,14 +158,11 @@ namespace ObvaTo.VelneLin.Data
             // details come from the custom fields parsed just above; the order matters.
             if (DateOpen == null && ContractType == ContractsTypes.CreditAccount)
                 CreditRequestData = new CreditRequestData(CustomFields);
-            // When the Cards node is absent the constructor returns here, so Calc never runs and
-            // the Calc fields stay zero while DisposableLimit and UnusedLimit keep their raw
-            // server values.
+            // When the Cards node is absent no cards are added, but Calc still runs.
             var jcards = src.SelectObjects("$.Cards");
-            if (jcards is null)
-                return;
-            foreach(var jcard in jcards)
-                Cards.Add(new CardData(jcard));
+            if (jcards != null)
+                foreach(var jcard in jcards)
+                    Cards.Add(new CardData(jcard));
             Calc();
         }
 
