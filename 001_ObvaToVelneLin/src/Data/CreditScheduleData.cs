@@ -32,9 +32,10 @@ namespace ObvaTo.VelneLin.Data
             // missing.
             CurrencyCharCode = propsObj != null ? propsObj.GetOrDefault("currencyCharCode", string.Empty) : null;
 
-            // If Data.InnerData.Data is missing, opsObj is null and the loop throws.
-            foreach (var j in opsObj)
-                this.Operations.Add(new CreditOperationScheduleData((j.Value as JObject).SelectObject("Properties"), CurrencyCharCode));
+            // If Data.InnerData.Data is missing, opsObj is null and no rows are added.
+            if (opsObj != null)
+                foreach (var j in opsObj)
+                    this.Operations.Add(new CreditOperationScheduleData((j.Value as JObject).SelectObject("Properties"), CurrencyCharCode));
         }
     }
 }
