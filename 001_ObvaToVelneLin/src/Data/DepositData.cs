@@ -47,8 +47,8 @@ namespace ObvaTo.VelneLin.Data
                     if (i < groupKeys.Length - 1)
                         sb.Append("|");
                 }
-                // Two products with the same key make Add throw.
-                this.DepositKinds.Add(sb.ToString(), data);
+                // A later product with the same key replaces the earlier one.
+                this.DepositKinds[sb.ToString()] = data;
             }
         }
     }
