@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace ObvaTo.VelneLin.Data
 {
@@ -66,10 +67,10 @@ namespace ObvaTo.VelneLin.Data
             this.DepositID = props.GetOrDefault("depositID", string.Empty);
             this.Priority = props.GetOrDefault<int?>("priority");
             this.Term = props.GetOrDefault("term", string.Empty);
-            // Rate stays 0 when the rate text fails to parse; the parse uses the current culture,
-            // so "7.5" may fail where a comma is the decimal separator. RateStr keeps the raw
+            // Rate stays 0 when the rate text fails to parse; the parse uses the invariant culture,
+            // so a dot is the decimal separator. RateStr keeps the raw
             // text.
-            this.RateStr = props.GetOrDefault("rate", string.Empty); decimal.TryParse(this.RateStr, out this.Rate);
+            this.RateStr = props.GetOrDefault("rate", string.Empty); decimal.TryParse(this.RateStr, NumberStyles.Number, CultureInfo.InvariantCulture, out this.Rate);
             this.MinSum = props.GetOrDefault<decimal?>("minSum");
             this.MaxSum = props.GetOrDefault<decimal?>("maxSum");
             this.MinGuaranteedRate = props.GetOrDefault("minGuaranteedRate", string.Empty);
@@ -89,9 +90,9 @@ namespace ObvaTo.VelneLin.Data
             // enum values.
             this.TermKind = (ProductTermTypes)props.GetOrDefault("termKind", 0);
 
-            // If initData.Properties is missing, initDataObj is null and ToString throws.
+            // If initData.Properties is missing, initDataObj is null and InitData is left empty.
             var initDataObj = src.SelectObject("$.InnerData.Data.initData.Properties");
-            this.InitData = JsonConvert.DeserializeObject<Dictionary<string, string>>(initDataObj.ToString());
+            this.InitData = initDataObj == null ? new Dictionary<string, string>() : JsonConvert.DeserializeObject<Dictionary<string, string>>(initDataObj.ToString());
         }
     }
 }

@@ -34,6 +34,8 @@ namespace NorsaTec.Tests.Jobs
             Assert.Contains("○●\n  [arrow_back.png ↻180°]\n  Пополняемый", run.Screen());
             await Swipe(run, Find<CarouselView>(deposits), 0);
             Assert.Contains("●○\n  [arrow_back.png ↻180°]\n  Надёжный", run.Screen());
+            // The term with the highest rate is shown first; the rates arrive as "7.5" and "8.0".
+            Assert.Contains("Процентная ставка 8.0%", run.Screen());
             var term12 = deposits.ViewModel.CurrencyDeposits.Single(k => k.Term == "12");
             await run.Tap(Find<Frame>(deposits, f => f.BindingContext == term12 && f.GestureRecognizers.Count > 0));
             Assert.Contains("Процентная ставка 8.0%", run.Screen());
