@@ -266,10 +266,12 @@ namespace ObvaTo.VelneLin.Data
                 return;
             }
             int n = Keys.IndexOf (key);
+            while (Types.Count < Keys.Count)
+                Types.Add ("String");
             if (n >= 0) {
                 Values [n] = value;
-                // Indexing Types by n assumes Types is as long as Keys, which does not hold for
-                // keys loaded from JSON.
+                // Types is padded above to the length of Keys, so keys loaded from JSON are
+                // indexed safely.
                 Types[n] = PropertyTypeToString(type);
             }
             else {
