@@ -59,8 +59,9 @@ namespace ObvaTo.VelneLin.Data
                         Image = "catalog_operation.png"; 
                     else
                         Image = BankClientService.PrepareHttpLink(depImg);
-                    // A missing childs node makes depSrc null and this loop throw; each child
-                    // value is cast to JObject, so non-object children throw too.
+                    // A missing childs node leaves DepositList empty; each child
+                    // value is cast to JObject, so non-object children throw.
+                    if (depSrc != null)
                     foreach (var c in depSrc) {
                         DepositList.Add (new DepositData ((JObject)c.Value));
                     }
@@ -87,6 +88,7 @@ namespace ObvaTo.VelneLin.Data
                         Image = "catalog_operation.png"; 
                     else
                         Image = BankClientService.PrepareHttpLink(cImg);
+                    if (crSrc != null)
                     foreach (var c in crSrc) {
                         CreditList.Add (new CreditData ((JObject)c.Value));
                     }
