@@ -261,7 +261,16 @@ namespace ObvaTo.FsBasicPersonalBank.Droid.BarCode
                 Android.Net.Uri uri = data.Data;
                 // The picked image is decoded in full and scanned with rotation 0; an unreadable
                 // code goes through ShowException and ends the scan as cancelled.
-                var result = await QrCodeAnalyzer.ExtractText(InputImage.FromBitmap(MediaStore.Images.Media.GetBitmap(ContentResolver, uri), 0));
+                BarCodeResult result;
+                try
+                {
+                    result = await QrCodeAnalyzer.ExtractText(InputImage.FromBitmap(MediaStore.Images.Media.GetBitmap(ContentResolver, uri), 0));
+                }
+                catch (System.Exception ex)
+                {
+                    ShowException(ex);
+                    return;
+                }
                 if (result == null)
                     ShowException(new System.Exception("Ошибка сканирования.\nНе удалось распознать QR-код."));
                 else
