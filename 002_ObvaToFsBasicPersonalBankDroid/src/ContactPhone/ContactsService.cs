@@ -302,7 +302,8 @@ namespace ObvaTo.FsBasicPersonalBank.Droid.ContactPhone
                             {
                                 using (var outputFile = System.IO.File.Create(contactImageInfo.PathToFile))
                                 {
-                                    inputStream.Seek(0, System.IO.SeekOrigin.Begin);
+                                    if (inputStream.CanSeek)
+                                        inputStream.Seek(0, System.IO.SeekOrigin.Begin);
                                     inputStream.CopyTo(outputFile);
                                 }
                             }
@@ -338,7 +339,8 @@ namespace ObvaTo.FsBasicPersonalBank.Droid.ContactPhone
                     {
                         using (var outputFile = System.IO.File.Create(pathToImage))
                         {
-                            inputStream.Seek(0, System.IO.SeekOrigin.Begin);
+                            if (inputStream.CanSeek)
+                                inputStream.Seek(0, System.IO.SeekOrigin.Begin);
                             inputStream.CopyTo(outputFile);
                         }
                     }
