@@ -13,9 +13,9 @@ namespace ObvaTo.FsBasicPersonalBank.Droid
     public class TextWebViewRenderer : WebViewRenderer
     {
         /// <summary>
-        /// Built on the application context rather than the passed activity context.
+        /// Built on the passed activity context.
         /// </summary>
-        public TextWebViewRenderer(Context context) : base(context.ApplicationContext)
+        public TextWebViewRenderer(Context context) : base(context)
         {
         }
 
