@@ -69,11 +69,10 @@ namespace ObvaTo.NorsaTec
             }
             else if (e.CurrentPosition < topOffset - 1)
             {
-                // With a minimum of day 5 (topOffset 5), a position below 4 is moved to index 3,
-                // which is day 4, one row above the earliest allowed day. The top clamp therefore
-                // sits one index lower than the bottom clamp.
-                DayCarousel.Position = topOffset - 2;
-                DayCarousel.ScrollTo(topOffset - 2, position: ScrollToPosition.Start, animate: false);
+                // With a minimum of day 5 (topOffset 5), a position below 4 is moved to index 4,
+                // which is day 5, the earliest allowed day.
+                DayCarousel.Position = topOffset - 1;
+                DayCarousel.ScrollTo(topOffset - 1, position: ScrollToPosition.Start, animate: false);
             }
         }
 
@@ -266,17 +265,17 @@ namespace ObvaTo.NorsaTec
 
 
             // A day that left the visible range is moved back into it. Below the range it goes to
-            // the first visible day. Above the range it goes to end, the first blank cell, and the
-            // position-change handler then pulls the carousel back by one.
+            // the first visible day. Above the range it goes to the day before end, the last
+            // visible day.
             if (!set)
             {
                 if (daySelected < middle)
                 {
                     daySelected = middle;
                 }
-                else if (daySelected > end)
+                else if (daySelected >= end)
                 {
-                    daySelected = end;
+                    daySelected = end - 1;
                 }
             }
 
