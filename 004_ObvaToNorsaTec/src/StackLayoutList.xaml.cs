@@ -53,12 +53,11 @@ namespace ObvaTo.NorsaTec
             // Clearing before the type check means a null value leaves no stale views behind.
             layout.Children.Clear();
 
-            if (!(newValue is INotifyCollectionChanged newvalue))
-                return;
+            if (newValue is INotifyCollectionChanged newvalue)
+                newvalue.CollectionChanged += layout.CollectionChanged;
 
-            newvalue.CollectionChanged += layout.CollectionChanged;
-
-            layout.CreateItems();
+            if (newValue != null)
+                layout.CreateItems();
         }
 
         void CreateItems()
