@@ -547,6 +547,14 @@ namespace ObvaTo.NorsaTec.ViewModels
             OnPropertyChanged("BoolIsArrestSum");
             OnPropertyChanged("SumMinDepositRest");
             OnPropertyChanged("BoolIsMinDepositRest");
+            OnPropertyChanged("Rest");
+            OnPropertyChanged("DisposableLimit");
+            OnPropertyChanged("LockedSum");
+            OnPropertyChanged("IsCloseDepositVisible");
+            OnPropertyChanged("IsViDetails");
+            IsApplication = !ElData.Data.DateOpen.HasValue;
+            IsNotApplication = !IsApplication;
+            IsVisible = !ElData.Data.Hidden;
             OnPropertyChanged("IsVisible");
             ElData.UpdateView();
         }
