@@ -199,6 +199,7 @@ namespace ObvaTo.NorsaTec.ViewModels
 
             if (!BankClientService.Session.HasAuth)
             {
+                _oldSearchText = null;
                 return;
             }
 
@@ -254,6 +255,7 @@ namespace ObvaTo.NorsaTec.ViewModels
             }
             catch (Exception ex)
             {
+                _oldSearchText = null;
                 if (BankClientService.Session.HasAuth)
                 {
                     await _page?.DisplayAlert(null, ex.GetBaseException().Message, "OK");
