@@ -20,7 +20,7 @@ namespace ObvaTo.NorsaTec.ViewModels
             {
                 // True only for an open contract (no close date) that still has a positive
                 // outstanding sum.
-                if (ElData.Data.OutstandingSum.Value > 0 && !ElData.Data.DateClose.HasValue)
+                if ((ElData.Data.OutstandingSum ?? 0) > 0 && !ElData.Data.DateClose.HasValue)
                     return true;
 
                 return false;
