@@ -901,7 +901,7 @@ namespace ObvaTo.NorsaTec.ViewModels
 
         private bool IsPrNoOther()
         {
-            Regex regEx = new Regex("[^A-Za-z0-9]+");
+            Regex regEx = new Regex(@"[^A-Za-z0-9\.\^\$\*\+\?\{\}\[\]\\\|\(\)\/\-,:;!%<>@_#'""№&=`~]+");
             return string.IsNullOrWhiteSpace(NewPassword) ? true : !regEx.IsMatch(NewPassword);
         }
 

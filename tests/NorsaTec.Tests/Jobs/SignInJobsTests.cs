@@ -77,6 +77,8 @@ namespace NorsaTec.Tests.Jobs
             await run.Type(login.FindByName<RoundedEntry>("ePasswOP2").EntryElement, "newpass");
             Assert.Equal(new[] { "error_small.png", "error_small.png", "succes_small.png", "error_small.png", "succes_small.png" },
                 new[] { login.ViewModel.ImagePrLength, login.ViewModel.ImagePrMinOneUpLat, login.ViewModel.ImagePrMinOneLwLat, login.ViewModel.ImagePrMinOneDigit, login.ViewModel.ImagePrNoOther });
+            await run.Type(login.FindByName<RoundedEntry>("ePasswOP2").EntryElement, "Newpass_2024!");
+            Assert.Equal("succes_small.png", login.ViewModel.ImagePrNoOther);
             await run.Type(login.FindByName<RoundedEntry>("ePasswOP2").EntryElement, "Newpass2024");
             Assert.Equal(new[] { "succes_small.png", "succes_small.png", "succes_small.png", "succes_small.png", "succes_small.png", "error_small.png" },
                 new[] { login.ViewModel.ImagePrLength, login.ViewModel.ImagePrMinOneUpLat, login.ViewModel.ImagePrMinOneLwLat, login.ViewModel.ImagePrMinOneDigit, login.ViewModel.ImagePrNoOther, login.ViewModel.ImagePrPswEq });
