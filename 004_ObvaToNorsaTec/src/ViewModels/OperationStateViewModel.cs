@@ -266,16 +266,16 @@ namespace ObvaTo.NorsaTec.ViewModels
 					var subscriptionCommentIndex = detailsData.Keys.IndexOf("subscriptionComment");
 					var createSubscriptionIndex = detailsData.Keys.IndexOf("createSubscription");						
 					var isCreateSubscription = false;
-					// createSubscriptionIndex is used without a range check; its value must parse
+					// createSubscriptionIndex must be present and its value must parse
 					// as true for the status to appear.
 					if(subscriptionCommentIndex >= 0 && !String.IsNullOrWhiteSpace(detailsData.Values[subscriptionCommentIndex])
-					 && Boolean.TryParse(detailsData.Values[createSubscriptionIndex], out isCreateSubscription) && isCreateSubscription)
+					 && createSubscriptionIndex >= 0 && Boolean.TryParse(detailsData.Values[createSubscriptionIndex], out isCreateSubscription) && isCreateSubscription)
 					{
 						var subscriptionResultIndex = detailsData.Keys.IndexOf("subscriptionResult");															
 						var isSuccessCreateSubscription = false;
 						// A missing or unparsable result leaves the flag false, so it is shown as
 						// not completed.
-						Boolean.TryParse(detailsData.Values[subscriptionResultIndex], out isSuccessCreateSubscription);
+						Boolean.TryParse(subscriptionResultIndex >= 0 ? detailsData.Values[subscriptionResultIndex] : null, out isSuccessCreateSubscription);
 						SuboperationState = isSuccessCreateSubscription ? "Оформлена" : "Не оформлена";
 						SuboperationStateColor = (Color)(isSuccessCreateSubscription ? Application.Current.Resources["GalbelixGreen"] : Application.Current.Resources["GalbelixRed"]);
 						SuboperationStateCaption = "Привязка счета";
