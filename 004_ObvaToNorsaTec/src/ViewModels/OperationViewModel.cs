@@ -562,8 +562,7 @@ namespace ObvaTo.NorsaTec.ViewModels
 			if(ord.AssignDescription.ContainsKey("<common>")) 
 			{
 				_declaration.Description = ord.AssignDescription["<common>"];
-				OnPropertyChanged("Description");
-				OnPropertyChanged("IsViDescription");
+				Description = _declaration.Description;
 			}
 			
 			UpdatePropertiesStates();
