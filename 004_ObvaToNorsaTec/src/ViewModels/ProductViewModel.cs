@@ -46,7 +46,7 @@ namespace ObvaTo.NorsaTec.ViewModels
         public string MinSum => CurrentDeposit.MinSum.HasValue ? CurrentDeposit.MinSum.Value.SumFormat(2, true) ?? string.Empty : string.Empty;
         public string MaxSum => CurrentDeposit.MaxSum.HasValue ? CurrentDeposit.MaxSum.Value.SumFormat(2, true) ?? string.Empty : string.Empty;
         public string Rate => string.IsNullOrWhiteSpace(CurrentDeposit.RateStr) ? string.Empty : CurrentDeposit.RateStr + "%";
-        public string PercenRate => CurrentDeposit.MinGuaranteedRate.ToString();
+        public string PercenRate => CurrentDeposit.MinGuaranteedRate?.ToString() ?? string.Empty;
         public string Term => CurrentDeposit.Term;
 
         public string TermTitleText
