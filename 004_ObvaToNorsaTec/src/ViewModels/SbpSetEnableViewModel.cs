@@ -242,6 +242,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                         {
                             this.SbpEnabling.IsSbpInEnabled = true;
                             this.SbpEnabling.IsSbpOutEnabled = true;
+                            throw;
                         }
                     }
                 }
