@@ -24,7 +24,7 @@ namespace ObvaTo.NorsaTec.Views
             MessagingCenter.Subscribe<Page>(this, "OnLogout", (sender) => ViewModel.OnLogout());
         }
 
-        protected override void OnParentSet()
+        protected override async void OnParentSet()
         {
             base.OnParentSet();
 
@@ -35,6 +35,7 @@ namespace ObvaTo.NorsaTec.Views
                 MessagingCenter.Unsubscribe<Page>(this, "OnInternetConnectionChanged");
                 MessagingCenter.Unsubscribe<Page>(this, "OnRefresh");
                 MessagingCenter.Unsubscribe<Page>(this, "OnLogout");        
+                await ViewModel.Disconnect();
             }
         }
 
