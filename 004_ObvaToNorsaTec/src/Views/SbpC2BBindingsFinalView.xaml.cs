@@ -81,5 +81,11 @@ namespace ObvaTo.NorsaTec.Views
 		{
 			await OnClose();
 		}
+
+		protected override bool OnBackButtonPressed()
+		{
+			Waiting.TrySetResult(null);
+			return base.OnBackButtonPressed();
+		}
     }
 }
