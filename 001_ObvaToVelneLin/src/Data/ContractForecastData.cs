@@ -15,8 +15,8 @@ namespace ObvaTo.VelneLin.Data
         }
 
         /// <summary>
-        /// Expects Data.Properties and Data.InnerData.Data to be present; a missing node makes the
-        /// loop or the property reads throw.
+        /// Expects Data.Properties to be present; a missing Data.InnerData.Data leaves no
+        /// operations.
         /// </summary>
         public ContractForecastData(JObject src) : this ()
         {
@@ -26,7 +26,9 @@ namespace ObvaTo.VelneLin.Data
             CurrencyCharCode = p.GetOrDefault<string>("currencyCharCode", string.Empty);
             // Each child of Data is a property whose value is an object with a Properties node; a
             // non-object value gives a null source, and that operation is left at default values.
-            foreach(var obj in src.SelectObject("Data.InnerData.Data"))
+            var operationsJson = src.SelectObject("Data.InnerData.Data");
+            if (operationsJson != null)
+            foreach(var obj in operationsJson)
             {
                 var props = (obj.Value as JObject).SelectObject("Properties");
                 Operations.Add(new ContractOperationForecastData(props));
