@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using System.Globalization;
 using ObvaTo.VelneLin.Services;
 
 namespace ObvaTo.VelneLin.Data
@@ -41,9 +42,9 @@ namespace ObvaTo.VelneLin.Data
             VendorId = src.GetOrDefault ("vendorId", string.Empty);
             TemplateId = src.GetOrDefault ("templateId", string.Empty);
 
-            // Sum and curr arrive as strings and are parsed with the current culture, so a decimal
-            // separator the culture does not accept yields 0.
-            if (!decimal.TryParse (src.GetOrDefault ("sum", string.Empty), out Sum))
+            // Sum and curr arrive as strings and are parsed with the invariant culture, so a dot
+            // is the decimal separator; text that does not parse yields 0.
+            if (!decimal.TryParse (src.GetOrDefault ("sum", string.Empty), NumberStyles.Number, CultureInfo.InvariantCulture, out Sum))
                 Sum = 0m;
 
             Contract = src.GetOrDefault ("contract", string.Empty);
