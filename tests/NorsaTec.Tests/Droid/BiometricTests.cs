@@ -7,7 +7,7 @@ using Xunit;
 namespace NorsaTec.Tests.Droid
 {
     /// <summary>
-    /// Sign-in by fingerprint through PlatformService (002's BiometricIdService over the device's
+    /// Sign-in by fingerprint through PlatformService (ObvaTo.FsBasicPersonalBank.Droid's BiometricIdService over the device's
     /// fingerprint sensor).
     /// </summary>
     [Collection("Device")]

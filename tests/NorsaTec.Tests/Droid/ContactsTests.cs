@@ -9,7 +9,7 @@ using Xunit;
 namespace NorsaTec.Tests.Droid
 {
     /// <summary>
-    /// The phone's address book through PlatformService (002's ContactPhoneService and ContactsService
+    /// The phone's address book through PlatformService (ObvaTo.FsBasicPersonalBank.Droid's ContactPhoneService and ContactsService
     /// over the contacts provider of the device's data).
     /// </summary>
     [Collection("Device")]

@@ -10,7 +10,7 @@ using Xamarin.Forms.Platform.Android;
 namespace NorsaTec.Tests.Droid
 {
     /// <summary>
-    /// The phone stand-in with an activity that sets up the Android platform services (002) the way
+    /// The phone stand-in with an activity that sets up the Android platform services (ObvaTo.FsBasicPersonalBank.Droid) the way
     /// the app's MainActivity does; started once per test run.
     /// </summary>
     internal static class DroidHost

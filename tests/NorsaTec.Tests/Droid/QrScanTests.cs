@@ -8,7 +8,7 @@ using Xunit;
 namespace NorsaTec.Tests.Droid
 {
     /// <summary>
-    /// Reading a QR code through PlatformService.ScanAsync (002's BarActivity and QrCodeAnalyzer): the
+    /// Reading a QR code through PlatformService.ScanAsync (ObvaTo.FsBasicPersonalBank.Droid's BarActivity and QrCodeAnalyzer): the
     /// user opens the gallery from the scanner and picks a picture.
     /// </summary>
     [Collection("Device")]
