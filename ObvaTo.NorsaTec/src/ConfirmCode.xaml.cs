@@ -16,7 +16,7 @@ namespace ObvaTo.NorsaTec
     public partial class ConfirmCode : StackLayout
     {
         /// <summary>
-        /// Seconds left before the code expires; the loop in RCVCTimer runs while this is above
+        /// Seconds left before the code expires; the loop in ReCreateVerifyCodeTimer runs while this is above
         /// zero.
         /// </summary>
         private int _liveTimeTimer = 0;
@@ -26,9 +26,9 @@ namespace ObvaTo.NorsaTec
         /// </summary>
         private int _reCreateCodeTimer = 0;
         private DateTime _timeWhenTimerStart;
-        private object _lockerRCVCTimer = new object();
+        private object _lockerReCreateVerifyCodeTimer = new object();
 
-        public bool _isRCVCTimerActive;
+        public bool _isReCreateVerifyCodeTimerActive;
 
         /// <summary>
         /// Cooldown in seconds before a resend is allowed, counted from the same start time as the
@@ -138,9 +138,9 @@ namespace ObvaTo.NorsaTec
                 // The running loop reads this start time on every tick. Activating again while it
                 // runs restarts the countdown without starting a second loop.
                 _timeWhenTimerStart = System.DateTime.Now;
-                if (!_isRCVCTimerActive)
+                if (!_isReCreateVerifyCodeTimerActive)
                 {
-                    StartRCVCTimer();               
+                    StartReCreateVerifyCodeTimer();               
                 }
                
             }
@@ -212,7 +212,7 @@ namespace ObvaTo.NorsaTec
 
         public async void ReCreateVerifyCode(object sender, EventArgs eventArgs)
         {
-            lock (_lockerRCVCTimer)
+            lock (_lockerReCreateVerifyCodeTimer)
             {
                 // Taps during the cooldown are dropped. The event is raised only once the resend
                 // counter reaches zero or is reset on deactivation.
@@ -221,17 +221,17 @@ namespace ObvaTo.NorsaTec
             ReCreateVerifyCodeEvent?.Invoke();
         }
 
-        private void StartRCVCTimer()
+        private void StartReCreateVerifyCodeTimer()
         {          
             _liveTimeTimer = VerificationCodeLifeTime != 0 ? VerificationCodeLifeTime : BankClientService.ApiState.VerificationCodeTimeLife * 60;
             // The loop sets bindable properties shown by the UI, so it runs on the main thread.
-            Device.BeginInvokeOnMainThread(RCVCTimer);
+            Device.BeginInvokeOnMainThread(ReCreateVerifyCodeTimer);
         }
 
-        public async void RCVCTimer()
+        public async void ReCreateVerifyCodeTimer()
         {
-            _isRCVCTimerActive = true;
-            lock (_lockerRCVCTimer)
+            _isReCreateVerifyCodeTimerActive = true;
+            lock (_lockerReCreateVerifyCodeTimer)
             {
                 _reCreateCodeTimer = ReCreateVerificationCodeLifeTime;
             }
@@ -258,7 +258,7 @@ namespace ObvaTo.NorsaTec
                 }
 
                 await Task.Delay(1000);
-                lock (_lockerRCVCTimer)
+                lock (_lockerReCreateVerifyCodeTimer)
                 {
                     // For example, with a lifetime of 120 and 120 seconds elapsed, this reaches 0
                     // and the loop ends.
@@ -270,7 +270,7 @@ namespace ObvaTo.NorsaTec
             IsVerifyInfoVisibile = false;
             ReCreateVerifyCodeText = "Отправить СМС код повторно";
             // The flag is cleared before deactivating, so a later activation starts a fresh loop.
-            _isRCVCTimerActive = false;
+            _isReCreateVerifyCodeTimerActive = false;
             // Deactivating runs IsVerificationCodeActiveChanged, which clears the text, locks the
             // entry and zeroes both counters.
             IsVerificationCodeActive = false;

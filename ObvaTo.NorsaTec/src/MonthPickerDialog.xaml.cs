@@ -14,8 +14,8 @@ namespace ObvaTo.NorsaTec
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MonthPickerDialog : OverlayContentView, INotifyPropertyChanged
     {
-        const double SLAVE_OPACITY = 0.75;
-        const double SLAVE_SCALE = 0.8;
+        const double UNSELECTED_OPACITY = 0.75;
+        const double UNSELECTED_SCALE = 0.8;
         private ELKeyValueViewModel _daySelected;
         private ELKeyValueViewModel _monthSelected;
         private ELKeyValueViewModel _yearSelected;
@@ -197,8 +197,8 @@ namespace ObvaTo.NorsaTec
                 {
                     ELKeyValueViewModel kvm = new ELKeyValueViewModel(i.ToString(), i.ToString())
                     {
-                        Scale = SLAVE_SCALE,
-                        Opacity = SLAVE_OPACITY,
+                        Scale = UNSELECTED_SCALE,
+                        Opacity = UNSELECTED_OPACITY,
                     };
                     Days.Add(kvm); // hardcode, 31 days
                 }
@@ -324,8 +324,8 @@ namespace ObvaTo.NorsaTec
                         monthNames[i - 1] = Char.ToUpper(monthStr[0]) + monthStr.Substring(1);
                         ELKeyValueViewModel kvm = new ELKeyValueViewModel(i.ToString(), monthNames[i - 1])
                         {
-                            Scale = SLAVE_SCALE,
-                            Opacity = SLAVE_OPACITY,
+                            Scale = UNSELECTED_SCALE,
+                            Opacity = UNSELECTED_OPACITY,
                         };
                         Months.Add(kvm);
                         if (i == currentMonthSelected)
@@ -360,8 +360,8 @@ namespace ObvaTo.NorsaTec
             {
                 ELKeyValueViewModel kvm = new ELKeyValueViewModel(i.ToString(), i.ToString())
                 {
-                    Scale = SLAVE_SCALE,
-                    Opacity = SLAVE_OPACITY
+                    Scale = UNSELECTED_SCALE,
+                    Opacity = UNSELECTED_OPACITY
                 };
                 Years.Add(kvm);
                 // When SelectedDate.Year lies outside the range, no year is selected and
@@ -387,8 +387,8 @@ namespace ObvaTo.NorsaTec
             {
                 if (y != YearSelected)
                 {
-                    y.Scale = SLAVE_SCALE;
-                    y.Opacity = SLAVE_OPACITY;
+                    y.Scale = UNSELECTED_SCALE;
+                    y.Opacity = UNSELECTED_OPACITY;
                 }
             }
             RefreshMonths();
@@ -408,8 +408,8 @@ namespace ObvaTo.NorsaTec
             {
                 if (m != MonthSelected)
                 {
-                    m.Scale = SLAVE_SCALE;
-                    m.Opacity = SLAVE_OPACITY;
+                    m.Scale = UNSELECTED_SCALE;
+                    m.Opacity = UNSELECTED_OPACITY;
                 }
             }
             RefreshDays();
@@ -423,8 +423,8 @@ namespace ObvaTo.NorsaTec
             {
                 if (d != DaySelected)
                 {
-                    d.Scale = SLAVE_SCALE;
-                    d.Opacity = SLAVE_OPACITY;
+                    d.Scale = UNSELECTED_SCALE;
+                    d.Opacity = UNSELECTED_OPACITY;
                 }
             }
         }

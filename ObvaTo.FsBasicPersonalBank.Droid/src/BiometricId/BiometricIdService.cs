@@ -29,12 +29,12 @@ namespace ObvaTo.FsBasicPersonalBank.Droid.BiometricId
             _mainActivity = mainActivity;
             // The compat manager is the fallback for when the platform fingerprint service is
             // unavailable and returns null.
-            _fmc = FingerprintManagerCompat.From(_mainActivity);
-            _fm = _mainActivity.GetSystemService(Context.FingerprintService) as Android.Hardware.Fingerprints.FingerprintManager;
+            _fingerprintManagerCompat = FingerprintManagerCompat.From(_mainActivity);
+            _fingerprintManager = _mainActivity.GetSystemService(Context.FingerprintService) as Android.Hardware.Fingerprints.FingerprintManager;
         }
 
-        private static FingerprintManagerCompat _fmc;
-        private static Android.Hardware.Fingerprints.FingerprintManager _fm;
+        private static FingerprintManagerCompat _fingerprintManagerCompat;
+        private static Android.Hardware.Fingerprints.FingerprintManager _fingerprintManager;
 
         /// <summary>
         /// Получить статус сервиса
@@ -43,28 +43,28 @@ namespace ObvaTo.FsBasicPersonalBank.Droid.BiometricId
         public static BiometricIdStatus GetStatus()
         {
             // проверяем поддержку сканера отпечатков пальцев на устройстве
-            if (_fm == null)
+            if (_fingerprintManager == null)
             {
-                if (!_fmc.IsHardwareDetected)
+                if (!_fingerprintManagerCompat.IsHardwareDetected)
                 {
                     return BiometricIdStatus.None;
                 }
 
                 // проверяем записи отпечатков пальца
-                if (!_fmc.HasEnrolledFingerprints)
+                if (!_fingerprintManagerCompat.HasEnrolledFingerprints)
                 {
                     return BiometricIdStatus.NoDeviceSecuirity;
                 }
             }
             else
             {
-                if (!_fm.IsHardwareDetected)
+                if (!_fingerprintManager.IsHardwareDetected)
                 {
                     return BiometricIdStatus.None;
                 }
 
                 // проверяем записи отпечатков пальца
-                if (!_fm.HasEnrolledFingerprints)
+                if (!_fingerprintManager.HasEnrolledFingerprints)
                 {
                     return BiometricIdStatus.NoDeviceSecuirity;
                 }
@@ -83,11 +83,11 @@ namespace ObvaTo.FsBasicPersonalBank.Droid.BiometricId
 
 
             // проверяем наличие разрешения
-            var permissionResult = _mainActivity.CheckSelfPermission(Manifest.Permission.UseFingerprint);
-            var permissionResult2 = _mainActivity.CheckSelfPermission(Manifest.Permission.UseBiometric);
+            var fingerprintPermission = _mainActivity.CheckSelfPermission(Manifest.Permission.UseFingerprint);
+            var biometricPermission = _mainActivity.CheckSelfPermission(Manifest.Permission.UseBiometric);
 
             // Either the older fingerprint permission or the biometric permission is enough.
-            if (permissionResult != Permission.Granted && permissionResult2 != Permission.Granted)
+            if (fingerprintPermission != Permission.Granted && biometricPermission != Permission.Granted)
             {
                 // нет разрашения на работу с идентификацией по отпечатками пальцев
                 return BiometricIdStatus.NoPermission;
@@ -110,21 +110,21 @@ namespace ObvaTo.FsBasicPersonalBank.Droid.BiometricId
                 // обязательный аргумент не заполнен или не выполнены условия возможности использования детектора
                 return;
             }
-            if (_fm == null)
+            if (_fingerprintManager == null)
             {
                 // Only one of the two signals is set, matching the manager in use, so
                 // CancelAuthenticate can tell which one to cancel.
                 cancellationSignal = new AndroidX.Core.OS.CancellationSignal();
-                FingerTouchIdAuthCallbacksCompat fourceCallbacks = new FingerTouchIdAuthCallbacksCompat(onSucces, onFailed);
+                FingerTouchIdAuthCallbacksCompat callbacks = new FingerTouchIdAuthCallbacksCompat(onSucces, onFailed);
                 // No crypto object is passed, so a success only confirms a finger match and is not
                 // tied to any key.
-                _fmc.Authenticate(null, 0, cancellationSignal, fourceCallbacks, null);
+                _fingerprintManagerCompat.Authenticate(null, 0, cancellationSignal, callbacks, null);
             }
             else
             {
                 cancellationSignalNew = new Android.OS.CancellationSignal();
-                FingerTouchIdAuthCallbacks fourceCallbacks = new FingerTouchIdAuthCallbacks(onSucces, onFailed);
-                _fm.Authenticate(null, cancellationSignalNew, 0, fourceCallbacks, null);
+                FingerTouchIdAuthCallbacks callbacks = new FingerTouchIdAuthCallbacks(onSucces, onFailed);
+                _fingerprintManager.Authenticate(null, cancellationSignalNew, 0, callbacks, null);
             }
         }
 

@@ -576,9 +576,9 @@ namespace ObvaTo.NorsaTec.ViewModels
                 {
                     if (operation.CatalogId != 0)
                     {
-                        var ecd = SearchCatalogById(operation.CatalogId, catalogData);
-                        if (ecd != null)
-                            operation.Picture = ecd.Picture;
+                        var found = SearchCatalogById(operation.CatalogId, catalogData);
+                        if (found != null)
+                            operation.Picture = found.Picture;
                     }
                     collection.Add(new ELAccountStatementOperationViewModel(operation, ElData.Data.CurrencySymbol));
                 }
@@ -625,9 +625,9 @@ namespace ObvaTo.NorsaTec.ViewModels
             {
                 foreach(var child in catalog.Childrens)
                 {
-                    var ecd = SearchCatalogById(id, child);
-                    if (ecd != null)
-                        return ecd;
+                    var found = SearchCatalogById(id, child);
+                    if (found != null)
+                        return found;
                 }
             }
             return null;

@@ -638,17 +638,17 @@ namespace ObvaTo.NorsaTec.ViewModels
                     return;
                 }
 
-                var Phne = NormalizePhone(Phone);
+                var phoneNumber = NormalizePhone(Phone);
 
                 await BankClientService.RegisterOperationSendAsync(Surname, Name, Patronymic, DocumentSN,
-                    string.Empty, string.Empty, null, CodeWord, Phne);
+                    string.Empty, string.Empty, null, CodeWord, phoneNumber);
 
-                Login = Phne;
+                Login = phoneNumber;
                 IsAccept = false;
                 IsRegistration = false;
 
                 SettingService.NotUseAccept = true;
-                SettingService.LastLogin = Phne;
+                SettingService.LastLogin = phoneNumber;
                 SettingService.SaveSettings();
 
             }
@@ -917,12 +917,12 @@ namespace ObvaTo.NorsaTec.ViewModels
 
             try
             {
-                var Cn = NormalizePhone(Pan);
-                if (string.IsNullOrWhiteSpace(Cn) || Cn.Length < 16)
+                var cardNumber = NormalizePhone(Pan);
+                if (string.IsNullOrWhiteSpace(cardNumber) || cardNumber.Length < 16)
                     throw new Exception("Некорректный номер карты.");
 
-                var Phne = NormalizePhone(Phone);
-                if (string.IsNullOrWhiteSpace(Phne) || Phne.Length < 11)
+                var phoneNumber = NormalizePhone(Phone);
+                if (string.IsNullOrWhiteSpace(phoneNumber) || phoneNumber.Length < 11)
                     throw new Exception("Некорректный номер телефона.");
 
                 if (!AcceptWithRules)
@@ -933,19 +933,19 @@ namespace ObvaTo.NorsaTec.ViewModels
 
                 IsVisibleIndicator = true;
                 var data = await BankClientService.RegisterOperationSendAsync(Surname, Name, Patronymic, DocumentSN,
-                    string.Empty,string.Empty, Cn, CodeWord, Phne);
+                    string.Empty,string.Empty, cardNumber, CodeWord, phoneNumber);
 
 
-                var logn = data.GetPropertyValue("login");
+                var newLogin = data.GetPropertyValue("login");
 
-                await _page?.DisplayAlert(null, $"Ваш логин: {logn}\nЗапомните или запишите его.\nПароль придет в SMS на телефон.", "OK");
+                await _page?.DisplayAlert(null, $"Ваш логин: {newLogin}\nЗапомните или запишите его.\nПароль придет в SMS на телефон.", "OK");
 
-                Login = logn;
+                Login = newLogin;
                 IsAccept = false;
                 IsRegistration = false;
 
                 SettingService.NotUseAccept = true;
-                SettingService.LastLogin = logn;
+                SettingService.LastLogin = newLogin;
                 SettingService.SaveSettings();
             }
             catch (Exception ex)

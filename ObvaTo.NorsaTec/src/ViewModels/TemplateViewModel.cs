@@ -501,23 +501,23 @@ namespace ObvaTo.NorsaTec.ViewModels
                     return;
                 IsViIndicator = true;
                 var t = await BankClientService.GetTemplateAsync(Template.Id);
-                foreach (var vl in t.Details)
+                foreach (var detail in t.Details)
                 {
                     // Stripping "-", ",", "." and "0" and testing the rest for blanks drops values
                     // that are empty or only zeros, for example "0,00" or "-".
-                    string tvl = vl.Value.Replace("-", "");
-                    tvl = tvl.Replace(",", "");
-                    tvl = tvl.Replace(".", "");
-                    tvl = tvl.Replace("0", "");
-                    if (!String.IsNullOrWhiteSpace(tvl))
+                    string significant = detail.Value.Replace("-", "");
+                    significant = significant.Replace(",", "");
+                    significant = significant.Replace(".", "");
+                    significant = significant.Replace("0", "");
+                    if (!String.IsNullOrWhiteSpace(significant))
                     {
-                        string skey = vl.Key.ToLower();
-                        string svl = vl.Value;
+                        string key = detail.Key.ToLower();
+                        string value = detail.Value;
                         // Keys starting with "сумма" get a dot as the decimal separator, except
                         // "сумма зачисления", which keeps its value as is.
-                        if (skey.Length >= 5 && skey.Substring(0, 5) == "сумма" && skey != "сумма зачисления")
-                            svl = vl.Value.Replace(",", ".");
-                        Details.Add(new ELKeyValueViewModel(vl.Key, svl));
+                        if (key.Length >= 5 && key.Substring(0, 5) == "сумма" && key != "сумма зачисления")
+                            value = detail.Value.Replace(",", ".");
+                        Details.Add(new ELKeyValueViewModel(detail.Key, value));
                     }
                 }
             }

@@ -92,8 +92,8 @@ public class MaskedEntry : Entry
     private void OnEntryTextChanged(object sender, TextChangedEventArgs args)
     {
         Entry entry = sender as Entry;
-        string text = this.Mask.Replace("?", "");
-        if (string.IsNullOrEmpty(text))
+        string mask = this.Mask.Replace("?", "");
+        if (string.IsNullOrEmpty(mask))
         {
             // Without a mask only MaxLength is enforced, and zero or less means no limit.
             if (string.IsNullOrWhiteSpace(args.NewTextValue) || args.NewTextValue.Length <= this.MaxLength || this.MaxLength <= 0)
@@ -111,52 +111,52 @@ public class MaskedEntry : Entry
             else
             {
                 string oldTextValue = string.IsNullOrEmpty(args.OldTextValue) ? string.Empty : args.OldTextValue;
-                int cursorPosition1 = entry.CursorPosition;
-                string str1 = string.IsNullOrEmpty(args.NewTextValue) ? string.Empty : args.NewTextValue;
-                bool flag1 = str1.Length > oldTextValue.Length;
-                bool flag2 = Math.Abs(str1.Length - oldTextValue.Length) > 1;
-                int val1 = entry.CursorPosition;
-                if (string.IsNullOrWhiteSpace(str1))
+                int oldCursorPosition = entry.CursorPosition;
+                string newText = string.IsNullOrEmpty(args.NewTextValue) ? string.Empty : args.NewTextValue;
+                bool isLonger = newText.Length > oldTextValue.Length;
+                bool isJump = Math.Abs(newText.Length - oldTextValue.Length) > 1;
+                int cursor = entry.CursorPosition;
+                if (string.IsNullOrWhiteSpace(newText))
                     return;
-                int index1;
+                int index;
                 // On a mismatch, a slot drops the typed character and a literal is inserted, and
                 // index steps back to recheck the same position. Mask "+7 (999)" with "+7912"
                 // gives "+7 (912".
-                for (index1 = 0; index1 < text.Length && index1 < str1.Length; ++index1)
+                for (index = 0; index < mask.Length && index < newText.Length; ++index)
                 {
-                    char ch1 = text[index1];
-                    char c = str1[index1];
-                    if (ch1 == c || ch1 == '9' && char.IsDigit(c) || ch1 == 'a' && char.IsLetter(c) || ch1 == '*' && char.IsLetterOrDigit(c))
+                    char maskChar = mask[index];
+                    char c = newText[index];
+                    if (maskChar == c || maskChar == '9' && char.IsDigit(c) || maskChar == 'a' && char.IsLetter(c) || maskChar == '*' && char.IsLetterOrDigit(c))
                         continue;
-                    if (ch1 == '9' || ch1 == 'a' || ch1 == '*')
+                    if (maskChar == '9' || maskChar == 'a' || maskChar == '*')
                     {
-                        str1 = str1.Remove(index1, 1);
-                        --index1;
-                        if (!flag1 && index1 < val1 - 2)
-                            --val1;
+                        newText = newText.Remove(index, 1);
+                        --index;
+                        if (!isLonger && index < cursor - 2)
+                            --cursor;
                     }
                     else
                     {
-                        str1 = str1.Insert(index1, ch1.ToString());
-                        --index1;
-                        if (index1 < val1 - (flag1 ? 0 : 1))
-                            ++val1;
+                        newText = newText.Insert(index, maskChar.ToString());
+                        --index;
+                        if (index < cursor - (isLonger ? 0 : 1))
+                            ++cursor;
                     }
                 }
-                if (index1 >= text.Length)
-                    str1 = str1.Substring(0, text.Length);
-                if (!(entry.Text != str1))
+                if (index >= mask.Length)
+                    newText = newText.Substring(0, mask.Length);
+                if (!(entry.Text != newText))
                     return;
                 // A jump of more than one character puts the cursor at the end. If formatting
-                // undid the edit, the cursor moves one step; otherwise val1 is clamped to 0..mask
+                // undid the edit, the cursor moves one step; otherwise cursor is clamped to 0..mask
                 // length.
-                if (flag2)
-                    this.needPos = str1.Length;
-                else if (oldTextValue == str1)
-                    this.needPos = flag1 ? cursorPosition1 + 1 : cursorPosition1 - 1;
+                if (isJump)
+                    this.needPos = newText.Length;
+                else if (oldTextValue == newText)
+                    this.needPos = isLonger ? oldCursorPosition + 1 : oldCursorPosition - 1;
                 else
-                    this.needPos = val1 > text.Length ? text.Length : (val1 < 0 ? 0 : (flag1 ? val1 + 1 : val1 - 1));
-                entry.Text = str1;
+                    this.needPos = cursor > mask.Length ? mask.Length : (cursor < 0 ? 0 : (isLonger ? cursor + 1 : cursor - 1));
+                entry.Text = newText;
             }
         }
     }
