@@ -35,9 +35,8 @@ namespace ObvaTo.NorsaTec.Views
             {
                 return;
             }
-            var operatoin = e.Item as ELCardStatementOperationViewModel;
-            var webPage = new ELCardStatementView(operatoin);
-            await Navigation.PushAsync(webPage, false);
+            var operation = e.Item as ELCardStatementOperationViewModel;
+            await Navigation.PushAsync(new ELCardStatementView(operation), false);
             (sender as ListView).SelectedItem = null;
         }
     }

@@ -31,6 +31,6 @@ namespace ObvaTo.NorsaTec.Views
             return base.DisplayAlert(title, message, accept, cancel);
         }
 
-        string IBaseViewModelPage.Title { get => base.Title as string; set => base.Title = value; }
+        string IBaseViewModelPage.Title { get => base.Title; set => base.Title = value; }
     }
 }

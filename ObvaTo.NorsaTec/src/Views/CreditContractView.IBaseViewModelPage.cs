@@ -33,13 +33,13 @@ namespace ObvaTo.NorsaTec.Views
             // The XAML must load before the lookups below; FindByName returns null for a name the
             // loaded XAML does not define.
             Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(CreditContractView));
-            SW = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.StackLayout>((Xamarin.Forms.Element)this, "SW");
-            TwoSwitchBW = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.BoxView>((Xamarin.Forms.Element)this, "TwoSwitchBW");
-            SV = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.ScrollView>((Xamarin.Forms.Element)this, "SV");
-            HistoryLayout = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.StackLayout>((Xamarin.Forms.Element)this, "HistoryLayout");
-            DP_Begin = Xamarin.Forms.NameScopeExtensions.FindByName<CysalinDatePicker>((Xamarin.Forms.Element)this, "DP_Begin");
-            DP_End = Xamarin.Forms.NameScopeExtensions.FindByName<CysalinDatePicker>((Xamarin.Forms.Element)this, "DP_End");
-            LV = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.ListView>((Xamarin.Forms.Element)this, "LV");
+            SW = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.StackLayout>(this, "SW");
+            TwoSwitchBW = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.BoxView>(this, "TwoSwitchBW");
+            SV = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.ScrollView>(this, "SV");
+            HistoryLayout = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.StackLayout>(this, "HistoryLayout");
+            DP_Begin = Xamarin.Forms.NameScopeExtensions.FindByName<CysalinDatePicker>(this, "DP_Begin");
+            DP_End = Xamarin.Forms.NameScopeExtensions.FindByName<CysalinDatePicker>(this, "DP_End");
+            LV = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.ListView>(this, "LV");
         }
 
         /// <summary>

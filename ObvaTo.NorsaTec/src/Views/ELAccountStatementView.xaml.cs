@@ -103,8 +103,7 @@ namespace ObvaTo.NorsaTec.Views
 
         private async void PrintCheck(object sender, EventArgs e)
         {
-            OperationData od = ViewModel.Operation;
-            await Navigation.PushAsync(new OperationReceiptView(od), false);
+            await Navigation.PushAsync(new OperationReceiptView(ViewModel.Operation), false);
         }
 
         private async void Repeat_Clicked(object sender, EventArgs e)

@@ -74,8 +74,7 @@ namespace ObvaTo.NorsaTec.Views
 
         async void PrintCheck(object sender, System.EventArgs e)
         {
-            var o = ViewModel.OperationData;
-            await Navigation.PushAsync(new OperationReceiptView(o), false);
+            await Navigation.PushAsync(new OperationReceiptView(ViewModel.OperationData), false);
         }
 
         async void Repeat_Clicked(object sender, System.EventArgs e)

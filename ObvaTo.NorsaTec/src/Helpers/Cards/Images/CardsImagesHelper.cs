@@ -19,10 +19,9 @@ namespace ObvaTo.NorsaTec.Helpers.Cards.Images
         /// <returns></returns>
         public static string GetFileName(CardType type, BackType imageType )
         {
-            // The file name joins the card type's hash code with the last character of the image
+            // The file name joins the card type's number with the last character of the image
             // type name in lower case, so each image type name must end in a distinct character.
-            string result = $"oldcards/{type.GetHashCode()}{imageType.ToString().Substring(imageType.ToString().Length - 1, 1).ToLower()}.png";
-            return result;
+            return $"oldcards/{(int)type}{imageType.ToString().Substring(imageType.ToString().Length - 1, 1).ToLower()}.png";
         }
     }
 }
