@@ -35,7 +35,7 @@ namespace NorsaTec.Tests.Jobs
 
         /// <summary>
         /// Starts the server (changed first by prepare, if given) and the app, freshly installed unless
-        /// keepData; the app opens LoginView.
+        /// keepData; the app opens LoginView and gets the server's state.
         /// </summary>
         public static async Task<AppRun> StartAsync(Action<BankServer> prepare = null, bool keepData = false)
         {
@@ -50,6 +50,8 @@ namespace NorsaTec.Tests.Jobs
                 File.Delete(Path.Combine(Android.StandIn.Phone.AppDataDirectory, "PropertyStore.forms"));
             run._activity = await run.Phone.Launch<MainActivity>();
             await run.WaitPage<LoginView>();
+            // The app asks the server for its state (operation codes, the rules' links) as it opens; a job starts once it has the answer.
+            await run.Until(() => BankClientService.ApiStateFailed || !string.IsNullOrEmpty(BankClientService.ApiState.RulesFile));
             return run;
         }
 
