@@ -192,6 +192,7 @@ namespace ObvaTo.NorsaTec.ViewModels
                 var mes = await BankClientService.GetMessageHistory();
                 if (mes == null || mes.Count == 0)
                     return;
+                Messages.Clear();
                 mes.ForEach(m =>
                 {
                     Messages.Add(new ELChatViewModel(new ChatData(m)));

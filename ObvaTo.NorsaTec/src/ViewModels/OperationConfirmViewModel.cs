@@ -14,8 +14,8 @@ namespace ObvaTo.NorsaTec.ViewModels
     public class OperationConfirmViewModel : BaseViewModel
     {
         /// <summary>
-        /// Page used for alerts and for moving on after execution; every call goes through ?. so a
-        /// null page only skips the alert or the step.
+        /// Page used for alerts and for moving on after execution; OperationConfirmView, the one
+        /// creator, hands in itself.
         /// </summary>
         private IOperationViewModelPage _page;
 
@@ -206,21 +206,17 @@ namespace ObvaTo.NorsaTec.ViewModels
         /// </summary>
         public async void Confirm()
         {
+            // Guards against a second execution while a request is running; it stands before the
+            // try, so its finally does not clear the indicator of that running request.
+            if (IsVisibleIndicator) return;
 
             try
             {
-                // Both code checks run before the busy check, so a tap during a running request
-                // with an expired or empty code still shows an alert, and the finally block then
-                // clears the indicator of that running request.
                 if (IsNeedConfirm && !IsVerificationCodeActive)
                     throw new Exception("Код подтверждения просрочен");
 
                 if (IsNeedConfirm && string.IsNullOrWhiteSpace(VerifyCode))
                     throw new Exception("Не введен код подтверждения.");
-
-                // Guards against a second execution while a request is running; this return still
-                // passes through finally.
-                if (IsVisibleIndicator) return;
 
                 IsVisibleIndicator = true;
 

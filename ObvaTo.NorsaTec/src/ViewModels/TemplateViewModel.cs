@@ -82,11 +82,11 @@ namespace ObvaTo.NorsaTec.ViewModels
             Period = Periods.Where(x => x.Key == Template.Period.ToString()).FirstOrDefault();
             // Without a stored date the next run defaults to tomorrow.
             NextDate = Template.NextDate.HasValue ? Template.NextDate.Value : DateTime.Today.AddDays(1);
+            IsEditable = true;
             IsViIndicator = false;
             IsViConfirmCode = false;
             IsVerificationCodeActive = false;
             IsDataMode = false;
-            IsEditable = true;
         }
         public bool IsEditable 
         { 

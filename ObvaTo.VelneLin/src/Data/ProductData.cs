@@ -73,7 +73,7 @@ namespace ObvaTo.VelneLin.Data
                     CatalogData.Id = propsSrc.GetOrDefault ("catalogId", 0);
                     CatalogData.Caption = propsSrc.GetOrDefault ("name", string.Empty);
                     CatalogData.Description = propsSrc.GetOrDefault ("desc", string.Empty);
-                    CatalogData.Picture = propsSrc.GetOrDefault ("picture", string.Empty);
+                    CatalogData.Picture = BankClientService.PrepareHttpLink(propsSrc.GetOrDefault ("picture", string.Empty));
                     Caption = CatalogData.Caption;
                     if (string.IsNullOrWhiteSpace(CatalogData.Picture))
                         Image = "catalog_operation.png";

@@ -105,9 +105,9 @@ namespace ObvaTo.VelneLin.Db
 
                 bool bResult = await BankClientService.SendPushReceivedAsync(pd.DeviceId, pd.IdMessage, pd.Subject, pd.Message);
 
-                // The record is marked as reported whatever bResult holds; only an exception
-                // leaves it pending.
-                pd.ReceiveSended = true;
+                // Only a receipt the server took marks the record as reported; otherwise it stays
+                // pending for SendAllReceivedPushsAsync.
+                pd.ReceiveSended = bResult;
                 await db.UpdateAsync(pd);
             }
             catch (Exception)
@@ -156,7 +156,7 @@ namespace ObvaTo.VelneLin.Db
         /// Upsert by name; nothing enforces unique names, so only the first match is read or
         /// updated.
         /// </summary>
-        public async void SetSettingAsync(string name, string value)
+        public async Task SetSettingAsync(string name, string value)
         {
             if (string.IsNullOrWhiteSpace(name))
                 return;

@@ -246,9 +246,8 @@ namespace ObvaTo.VelneLin.Services
             {
                 string propertyName = "ShowHiddenContracts";
 
-                // Blocks the caller until the Task.Run delegate has returned, but the inner
-                // SetSettingAsync is not awaited, so the write itself may still be pending.
-                Task.Run(() => { DbStorage.Database.SetSettingAsync(propertyName, value.ToString()); }).Wait();
+                // Blocks the caller until the database write has finished.
+                Task.Run(() => DbStorage.Database.SetSettingAsync(propertyName, value.ToString())).Wait();
             }
         }
 
@@ -396,10 +395,9 @@ namespace ObvaTo.VelneLin.Services
         }
 
         /// <summary>
-        /// The database write is not awaited, so a GetSetting right after may not yet see the
-        /// value.
+        /// Blocks until the database write has finished, so a GetSetting right after sees the value.
         /// </summary>
-        public static void SetSetting(string propertyName, string value) => DbStorage.Database.SetSettingAsync(propertyName, value);
+        public static void SetSetting(string propertyName, string value) => Task.Run(() => DbStorage.Database.SetSettingAsync(propertyName, value)).Wait();
 
         public static string GetSetting(string propertyName) => DbStorage.Database.GetSetting(propertyName);
 

@@ -101,10 +101,15 @@ namespace NorsaTec.Tests.Jobs
         [Fact]
         public async Task NewProductCategoryOpensItsCatalog()
         {
-            await using var run = await AppRun.SignedInAsync();
+            await using var run = await AppRun.SignedInAsync(s =>
+            {
+                s.State.Products.SelectTokens("$..Properties").Single(p => (string)p["type"] == "category")["picture"] = "files/deposits.png";
+                s.State.Files["products.json"] = Encoding.UTF8.GetBytes(s.State.Products.ToString());
+            });
             var products = await OpenNewProducts(run);
 
             var category = products.ViewModel.Products.Single(p => p.Caption == "Вклады и карты");
+            Assert.Equal(run.Server.BaseUrl + "files/deposits.png", category.Picture);
             await run.TapItem(Find<ListView>(products), category);
 
             var folder = await run.WaitPage<CatalogFolderView>();
